@@ -1,0 +1,12 @@
+/// <summary>
+/// Role of a board portal cell.
+/// </summary>
+public enum PortalType
+{
+	None,
+	In,
+	Out,
+	SOut,
+	Start,
+    End
+};
