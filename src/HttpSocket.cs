@@ -33,7 +33,7 @@ public class HttpSocket : MonoBehaviour
 	// Private container
 	static HttpSocket s_Instance = null;
 	//
-	string _baseUrl = "http://203.0.113.10";
+	public static string _baseUrl = "http://203.0.113.10";	// the host points it at its server
 	const string _URL_RESOURCES = "/app_ld"; 
 	const string _URL_RESOURCES_REAL = "/app_ld_real"; 
 	readonly string _resourcePath = ConstantObj.IsRealServer ? _URL_RESOURCES_REAL : _URL_RESOURCES;
