@@ -24,6 +24,8 @@ public class BoardCommon : MonoBehaviour
     public MapPreferences.LimitType  m_eLimitType        = MapPreferences.LimitType.Time;
     public int                  m_nTimeLimit             = 60;
     public List<int>            m_kScoreStar             = new List<int>();
+    public List<int>            m_arrColorsForMission    = new List<int>();
+    public int                  m_nMissionScore;
 
     ///////////////////////////////////////////////////////////////////////////
 
@@ -474,7 +476,7 @@ public class BoardCommon : MonoBehaviour
                 continue;
 
             bool Sign = true;
-            switch (_kCell.m_eType)
+            switch (_kCell.m_cellType)
             {
                 case CellType.No:
                 case CellType.Random:

@@ -221,19 +221,19 @@ public class BoardController : MonoBehaviour
 			float deltaTime = m_fCurTime - m_fPrevTime;
 			// Remaining time is the stage limit minus time since m_fPrevTime; adding seconds moves
 			// m_fPrevTime forward instead of changing the limit.
-			m_fRemainTime = BoardCommon.GetInstance().TimeRemaining - deltaTime;
+			m_fRemainTime = BoardCommon.GetInstance().m_nTimeLimit - deltaTime;
 			// Only a time-limited stage ends when the clock runs out; a turn-limited stage just
 			// resets the label to the full limit.
 			if (m_fRemainTime < 0f)
             {
-				if (BoardCommon.GetInstance().LimitType.Equals(MapPreferences.LimitType.Time))
+				if (BoardCommon.GetInstance().m_eLimitType.Equals(MapPreferences.LimitType.Time))
 				{
 					m_fRemainTime = 0f;
 					PrepareGameEnd();
 				}
 				else
 				{
-					m_fRemainTime = BoardCommon.GetInstance().TimeRemaining;
+					m_fRemainTime = BoardCommon.GetInstance().m_nTimeLimit;
 				}
 			}
 			else
@@ -295,7 +295,7 @@ public class BoardController : MonoBehaviour
 
         // In Ver3 mode every new turn resets the combo; otherwise the combo carries over while
         // matches keep coming inside the time window.
-        if (ConstantObj.Instance.m_bVer3)
+        if (ConstantObj.GetInstance().m_bVer3)
 		{
 			SetComboZero();
 		}
@@ -330,7 +330,7 @@ public class BoardController : MonoBehaviour
 			bLabelTimeAvailable = true;
 			// The same TimeRemaining value sets both the seconds left and the turns left, and the
 			// game uses whichever LimitType selects.
-			m_fRemainTime = m_nRemainLabelTurn = BoardCommon.GetInstance().TimeRemaining;
+			m_fRemainTime = m_nRemainLabelTurn = BoardCommon.GetInstance().m_nTimeLimit;
 			m_fPauseAgoTime = m_fPrevTime = m_fCurTime = Time.realtimeSinceStartup;
 		}
 		else
@@ -343,7 +343,7 @@ public class BoardController : MonoBehaviour
 		
 		// A turn-limited stage ends exactly when the counter reaches zero; mission completion ends
 		// the stage on any turn.
-		if (m_nRemainLabelTurn == 0 && BoardCommon.GetInstance().LimitType.Equals(MapPreferences.LimitType.Turn))
+		if (m_nRemainLabelTurn == 0 && BoardCommon.GetInstance().m_eLimitType.Equals(MapPreferences.LimitType.Move))
 		{
 			PrepareGameEnd();
 		}
@@ -389,7 +389,7 @@ public class BoardController : MonoBehaviour
 		SoundManager.GetInstance().PlaySound(false, Sounds.Sounds_BG_game, false, 1f, 1f, true);
 		SoundManager.GetInstance().PlaySound(false, Sounds.Sounds_BG_lobby, false, 1f, 1f, true);
 		SoundManager.GetInstance().PlaySound(true, Sounds.Sounds_BG_Ending, true, 1f, 1f, true);
-		if (ConstantObj.Instance.m_bEditMode)
+		if (ConstantObj.GetInstance().m_bEditMode)
 		{
 			TimeScale(TimeScaleType.Normal);
 			MapEditorPanel.GetInstance().OnEndPlay();
@@ -397,7 +397,7 @@ public class BoardController : MonoBehaviour
 		else
         {
 			ClearBoard();
-			int curStage = PlayerData.GetInstance().level;
+			int curStage = PlayerData.GetInstance().stage;
 			// The bonus is a fraction of the stage score taken from STAGE_BONUS by the player's
 			// level, so the level must be a valid index there. With score 20000 and a rate of 0.1,
 			// the bonus is 2000 and the best-score candidate 22000.
@@ -405,15 +405,15 @@ public class BoardController : MonoBehaviour
 			BestScore = mCurrentScore + nBonus;
 			// Season experience grows by one point for each 100 score, using integer division:
 			// 12345 score gives 123.
-			int nNewAccExp = PlayerData.GetInstance().mSeasonExp + mCurrentScore / 100;
+			int nNewAccExp = PlayerData.GetInstance().exp + mCurrentScore / 100;
 			GameController.GetInstance().CheckLevelExp(curStage, nNewAccExp);
 			GameController.GetInstance().SendPlayData();
 			bool bBestUpdate = false;
-			int bestScore = PlayerData.GetInstance().highscore;
+			int bestScore = PlayerData.GetInstance().bestScore7;
 			if (bestScore < BestScore)
 			{
 				GameController.GetInstance().SetPlayerData(MapPreferences.MapPreferencesEnum.Best7, BestScore);
-				bestScore = PlayerData.GetInstance().highscore;
+				bestScore = PlayerData.GetInstance().bestScore7;
 				bBestUpdate = true;
 			}
 			HttpSocket.GetInstance().m_bRankNeedUpdate7 = true;
@@ -499,7 +499,7 @@ public class BoardController : MonoBehaviour
 		mCurrentScore = 0;
 		SetComboZero();
 		bLabelTimeAvailable = false;
-		m_fRemainTime = m_nRemainLabelTurn = BoardCommon.GetInstance().TimeRemaining;
+		m_fRemainTime = m_nRemainLabelTurn = BoardCommon.GetInstance().m_nTimeLimit;
 		m_fCurTime = Time.realtimeSinceStartup;
 		_acPause.Clear();
         bMissionClear = false;
@@ -602,7 +602,7 @@ public class BoardController : MonoBehaviour
 
 		mBoardPlayStep = BoardPlayStep.GAME_START;
 
-		BoardCommon.GetInstance().forPreview = true;
+		BoardCommon.GetInstance().m_bRandomShowHide = true;
 		StartCoroutine(NewStage4Map_Coroutine());
         GameController.GetInstance().DecreaseLives();
 	}
@@ -667,26 +667,26 @@ public class BoardController : MonoBehaviour
         // Map colours 20 and above stand for random colour slots. Each slot gets its own randomly
         // picked real colour, unused by any other slot, so slots that share a number share a
         // colour, while different slots never match each other by design.
-        for (int i = 0; i < BoardCommon.GetInstance().MaxColors; ++i)
+        for (int i = 0; i < BoardCommon.GetInstance().m_nCellCount; ++i)
         {
             availableMatchingCodes.Add(-1);
             matchingIdList.Add(i);
         }
 
         int nIndex = 0;
-        for (int y = 0; y < BoardCommon.GetInstance().MaxY; ++y)
+        for (int y = 0; y < BoardCommon.GetInstance().m_nSizeCol; ++y)
         {
-            for (int x = 0; x < BoardCommon.GetInstance().MaxX; ++x)
+            for (int x = 0; x < BoardCommon.GetInstance().m_nSizeRow; ++x)
             {
                 BoardTile boardTile = BoardCommon.GetInstance().GetTile(nIndex);
-                switch (boardTile.boardTileType)
+                switch (boardTile.m_NormalTileType)
                 {
                 case TileType.Web1:
                 case TileType.Web2:
                 case TileType.Web3:
                 case TileType.Web4:
                 case TileType.Web5:
-                    if (BoardCommon.GetInstance().MissionType.Equals(MapPreferences.MissionType.Web))
+                    if (BoardCommon.GetInstance().m_eMissionType.Equals(MapPreferences.MissionType.Web))
                     {
                         // In a web mission, slot 0 counts all web tiles on the board; MatchCellDie
                         // counts it down.
@@ -703,17 +703,17 @@ public class BoardController : MonoBehaviour
                 default:
                     break;
                 }
-                CellType celltypeToCreate = (CellType)MapDataManager.GetInstance().CellData[nIndex];
+                CellType celltypeToCreate = (CellType)MapDataManager.GetInstance().mapBoardList[nIndex];
 
                 if ((int)celltypeToCreate >= 20)
                 {
                     int num = (int)celltypeToCreate - 20;
                     // A slot number at or above MaxColors is clamped to the last slot, so it
                     // shares that slot's colour.
-                    if (num >= BoardCommon.GetInstance().MaxColors)
+                    if (num >= BoardCommon.GetInstance().m_nCellCount)
                     {
                         Debug.LogError("Error : Random Color >= m_MaxColors");
-                        num = BoardCommon.GetInstance().MaxColors - 1;
+                        num = BoardCommon.GetInstance().m_nCellCount - 1;
                     }
                     if (availableMatchingCodes[num] == -1)
                     {
@@ -721,32 +721,32 @@ public class BoardController : MonoBehaviour
                         availableMatchingCodes[num] = matchingIdList[num2];
                         matchingIdList.RemoveAt(num2);
                     }
-                    celltypeToCreate = (CellType)((int)CellType.COLOR_0 + availableMatchingCodes[num]);
+                    celltypeToCreate = (CellType)((int)CellType.Color1 + availableMatchingCodes[num]);
                 }
 
                 BoardCell newBoardCell = BoardCommon.GetInstance().CreateCell(nIndex, x, y, celltypeToCreate);
-				CellBombType cbt = (CellBombType)MapDataManager.GetInstance().CellBomb[nIndex];
+				CellBombType cbt = (CellBombType)MapDataManager.GetInstance().mapBombList[nIndex];
 				// Clock bombs in map data are not made here, and all other bomb types are turned
 				// into their bomb when the cell is created.
 				if (cbt != CellBombType.NONE && cbt != CellBombType.CLOCK_BOMB)
 					CellChangeToBomb(nIndex, newBoardCell, cbt);
 
-                CellDrop(newBoardCell, boardTile.transform.localPosition, BoardCommon.GetInstance().MaxX, true);
+                CellDrop(newBoardCell, boardTile.transform.localPosition, BoardCommon.GetInstance().m_nSizeRow, true);
 
                 ++nIndex;
             }
         }
 
-		if (ConstantObj.Instance.m_bEditMode)
+		if (ConstantObj.GetInstance().m_bEditMode)
         {
-			m_MissionScore = BoardCommon.GetInstance().MissionScore;
-			switch (BoardCommon.GetInstance().MissionType)
+			m_MissionScore = BoardCommon.GetInstance().m_nMissionScore;
+			switch (BoardCommon.GetInstance().m_eMissionType)
 			{
 			case MapPreferences.MissionType.Web:
 				MapEditorPanel.GetInstance().MissionItemChangedMessageOnPlay(bMissionClear, m_MissionArray, m_MissionScore);
 				break;
 			case MapPreferences.MissionType.Color:
-				m_MissionArray.AddRange(BoardCommon.GetInstance().MissionArray);
+				m_MissionArray.AddRange(BoardCommon.GetInstance().m_arrColorsForMission);
 				MapEditorPanel.GetInstance().MissionItemChangedMessageOnPlay(bMissionClear, m_MissionArray, m_MissionScore);
 				break;
 			default:
@@ -774,15 +774,15 @@ public class BoardController : MonoBehaviour
 	{
 		// Boards 9 or more cells on either side use a tighter cell spacing so they fit in the same
 		// panel.
-		if (BoardCommon.GetInstance().MaxX >= 9 || BoardCommon.GetInstance().MaxY >= 9)
+		if (BoardCommon.GetInstance().m_nSizeRow >= 9 || BoardCommon.GetInstance().m_nSizeCol >= 9)
 		{
-			ConstantObj.Instance.m_colSpacing = 41.76f;
-			ConstantObj.Instance.m_rowSpacing = 48.96f;
+			ConstantObj.GetInstance().m_colSpacing = 41.76f;
+			ConstantObj.GetInstance().m_rowSpacing = 48.96f;
 		}
 		else
 		{
-			ConstantObj.Instance.m_colSpacing = 52.56f;
-			ConstantObj.Instance.m_rowSpacing = 59.76f;
+			ConstantObj.GetInstance().m_colSpacing = 52.56f;
+			ConstantObj.GetInstance().m_rowSpacing = 59.76f;
 		}
 	}
 	public void CreateTileFromTiletypes()
@@ -791,17 +791,17 @@ public class BoardController : MonoBehaviour
 		BoardCommon.GetInstance().ClearBoard();
 		ResetBoard();
 		int nIndex = 0;
-		for (int y = 0; y < BoardCommon.GetInstance().MaxY; ++y)
+		for (int y = 0; y < BoardCommon.GetInstance().m_nSizeCol; ++y)
 		{
-			for (int x = 0; x < BoardCommon.GetInstance().MaxX; ++x)
+			for (int x = 0; x < BoardCommon.GetInstance().m_nSizeRow; ++x)
 			{
-				BoardCommon.GetInstance().CreateTile(nIndex, x, y, (TileType)MapDataManager.GetInstance().TileData[nIndex]);
+				BoardCommon.GetInstance().CreateTile(nIndex, x, y, (TileType)MapDataManager.GetInstance().mapBlockList[nIndex]);
 
-				if (!BoardCommon.GetInstance().forPreview)
+				if (!BoardCommon.GetInstance().m_bRandomShowHide)
 				{
-					BoardCell cell = BoardCommon.GetInstance().CreateCell(nIndex, x, y, (CellType)MapDataManager.GetInstance().CellData[nIndex]);
+					BoardCell cell = BoardCommon.GetInstance().CreateCell(nIndex, x, y, (CellType)MapDataManager.GetInstance().mapBoardList[nIndex]);
 					cell.SetPosition(BoardCommon.GetInstance().GetTile(nIndex).transform.localPosition);
-					CellBombType cbt = (CellBombType)MapDataManager.GetInstance().CellBomb[nIndex];
+					CellBombType cbt = (CellBombType)MapDataManager.GetInstance().mapBombList[nIndex];
 					if (cbt != CellBombType.NONE && cbt != CellBombType.CLOCK_BOMB)
 						CellChangeToBomb(nIndex, cell, cbt);
 				}
@@ -816,13 +816,13 @@ public class BoardController : MonoBehaviour
 		if (cbt >= CellBombType.LINE_V)
         {
 			cell.ChangeToLineBomb(cbt);
-			MapDataManager.GetInstance().CellBomb[nIndex] = (int)cbt;
+			MapDataManager.GetInstance().mapBombList[nIndex] = (int)cbt;
 			return;
 		}
 		if (cbt == CellBombType.CIRCLE_BOMB)
         {
 			cell.ChangeToCircleBomb();
-			MapDataManager.GetInstance().CellBomb[nIndex] = (int)cbt;
+			MapDataManager.GetInstance().mapBombList[nIndex] = (int)cbt;
 			return;
 		}
 	}
@@ -831,21 +831,21 @@ public class BoardController : MonoBehaviour
 		ComputeTime();
 
 		var index = 0;
-		for (int y = 0; y < BoardCommon.GetInstance().MaxY; ++y)
+		for (int y = 0; y < BoardCommon.GetInstance().m_nSizeCol; ++y)
 		{
-			for (int x = 0; x < BoardCommon.GetInstance().MaxX; ++x)
+			for (int x = 0; x < BoardCommon.GetInstance().m_nSizeRow; ++x)
 			{
 				BoardCommon.GetInstance().CreateTile(index, x, y, TileType.No);
 				var tile = BoardCommon.GetInstance().GetTile(index);
 				var cell = BoardCommon.GetInstance().CreateCell(index, x, y, CellType.Random);
-				CellDrop(cell, tile.transform.localPosition, BoardCommon.GetInstance().MaxX, true);
+				CellDrop(cell, tile.transform.localPosition, BoardCommon.GetInstance().m_nSizeRow, true);
 				++index;
 			}
 		}
 	}
 	public void ClearBoard()
 	{
-		AnimationEvent[] ANIObjs = GamePanel.GetInstance().anchorEffect.GetComponentsInChildren<AnimationEvent>();
+		AnimationEvent[] ANIObjs = GamePanel.GetInstance().AniRootObject.GetComponentsInChildren<AnimationEvent>();
 		for (int i = 0; i < ANIObjs.Length; ++i)
 		{
 			ANIObjs[i].StopAnimation();
@@ -904,7 +904,7 @@ public class BoardController : MonoBehaviour
 				GameObject[] aniObjs = new GameObject[3];
 				for (int i = 0; i < 3; i++)
 				{
-					aniObjs[i] = NGUITools.AddChild(GamePanel.GetInstance().anchorEffect, ConstantObj.Instance.m_pfLastBombBonusAni);
+					aniObjs[i] = NGUITools.AddChild(GamePanel.GetInstance().AniRootObject, ConstantObj.GetInstance().m_pfLastBombBonusAni);
 					aniObjs[i].transform.localPosition = bcs[i].transform.localPosition;
 					SoundManager.GetInstance().PlaySound(true, Sounds.Sounds_Ending_Bonus_Bomb, false, 1f, 1f, true);
 					AnimationEvent event_ = aniObjs[i].GetComponentInChildren<AnimationEvent>();
@@ -943,12 +943,12 @@ public class BoardController : MonoBehaviour
 				for (int i = 0; i < BoardCommon.GetInstance().GetBoardSize(); ++i)
 				{
 					var cell = BoardCommon.GetInstance().GetCell(i);
-					if (cell == null || cell.IsDead() || cell.BombType == CellBombType.NONE)
+					if (cell == null || cell.IsDead() || cell.m_bombType == CellBombType.NONE)
 						continue;
 
 					bBombFound = true;
 					mListMatched.Add(i);
-					switch (cell.BombType)
+					switch (cell.m_bombType)
 					{
 					case CellBombType.DOT_BOMB:
 						AddRandomColors_ToMatch();
@@ -1035,32 +1035,32 @@ public class BoardController : MonoBehaviour
 		// board.
 		if (mListCellMove.Count == 2)
 		{
-			if (mListCellMove[0].CellType == CellType.ClearBomb)
+			if (mListCellMove[0].m_cellType == CellType.ClearBomb)
 			{
 				bClearAll = true;
 				mListMatchChecked.Add(mListCellMove[0].GetBoardIndex());
 				mListMatched.Add(mListCellMove[0].GetBoardIndex());
 				mListCellMove.Clear();
 			}
-			else if (mListCellMove[1].CellType == CellType.ClearBomb)
+			else if (mListCellMove[1].m_cellType == CellType.ClearBomb)
 			{
 				bClearAll = true;
 				mListMatchChecked.Add(mListCellMove[1].GetBoardIndex());
 				mListMatched.Add(mListCellMove[1].GetBoardIndex());
 				mListCellMove.Clear();
 			}
-			else if (mListCellMove[0].CellType == CellType.DotBomb)
+			else if (mListCellMove[0].m_cellType == CellType.DotBomb)
 			{
 				bcDotBomb = mListCellMove[0];
-				dotColor = mListCellMove[1].CellType;
+				dotColor = mListCellMove[1].m_cellType;
 				mListMatchChecked.Add(bcDotBomb.GetBoardIndex());
 				mListMatched.Add(bcDotBomb.GetBoardIndex());
 				mListCellMove.Clear();
 			}
-			else if (mListCellMove[1].CellType == CellType.DotBomb)
+			else if (mListCellMove[1].m_cellType == CellType.DotBomb)
 			{
 				bcDotBomb = mListCellMove[1];
-				dotColor = mListCellMove[0].CellType;
+				dotColor = mListCellMove[0].m_cellType;
 				mListMatchChecked.Add(bcDotBomb.GetBoardIndex());
 				mListMatched.Add(bcDotBomb.GetBoardIndex());
 				mListCellMove.Clear();
@@ -1068,7 +1068,7 @@ public class BoardController : MonoBehaviour
 		}
 		else if (mListCellMove.Count == 1)
 		{
-			if (mListCellMove[0].CellType == CellType.ClearBomb)
+			if (mListCellMove[0].m_cellType == CellType.ClearBomb)
 			{
 				bClearAll = true;
 				mListMatchChecked.Add(mListCellMove[0].GetBoardIndex());
@@ -1101,7 +1101,7 @@ public class BoardController : MonoBehaviour
 			for (int i = 0; i < BoardCommon.GetInstance().GetBoardSize(); ++i)
 			{
 				BoardCell cell = BoardCommon.GetInstance().GetCell(i);
-				if (cell == null || cell.IsDead() || cell.BombType == CellBombType.CLOCK_BOMB)
+				if (cell == null || cell.IsDead() || cell.m_bombType == CellBombType.CLOCK_BOMB)
 					continue;
 
 				bool bMatched = false;
@@ -1112,7 +1112,7 @@ public class BoardController : MonoBehaviour
 				}
 				else
 				{
-					if (dotColor == cell.CellType)
+					if (dotColor == cell.m_cellType)
 					{
 						bMatched = true;
 						bMatchAndDrop = true;
@@ -1154,7 +1154,7 @@ public class BoardController : MonoBehaviour
 	{
 		yield return StartCoroutine(Coroutine_MatchCellDie());
 
-		GameObject aniObj = NGUITools.AddChild(GamePanel.GetInstance().anchorEffect, ConstantObj.Instance.m_pfComboAni);
+		GameObject aniObj = NGUITools.AddChild(GamePanel.GetInstance().AniRootObject, ConstantObj.GetInstance().m_pfComboAni);
 		aniObj.transform.GetChild(0).GetComponent<UILabel>().text = mCombo.ToString();
 		yield return new WaitForSeconds(0.3f);
 
@@ -1167,13 +1167,13 @@ public class BoardController : MonoBehaviour
 	void AddRandomColors_ToMatch()
 	{
 		// A random colour is chosen from the board's colours, not from the bomb's own colour.
-		CellType celltype = (CellType)(UnityEngine.Random.Range(0, BoardCommon.GetInstance().MaxColors) + CellType.COLOR_0);
+		CellType celltype = (CellType)(UnityEngine.Random.Range(0, BoardCommon.GetInstance().m_nCellCount) + CellType.Color1);
 		for (int i = 0; i < BoardCommon.GetInstance().GetBoardSize(); ++i)
 		{
 			BoardCell datCell = BoardCommon.GetInstance().GetCell(i);
 			if (datCell == null)
 				continue;
-			if (datCell.CellType == celltype && !mListMatched.Contains(i))
+			if (datCell.m_cellType == celltype && !mListMatched.Contains(i))
 			{
 				mListMatched.Add(i);
 			}
@@ -1212,12 +1212,12 @@ public class BoardController : MonoBehaviour
 					mListMatched.Add(nIndex);
 					// A clear bomb in the chain adds the whole board, so the rest of this pass is
 					// skipped.
-					if (datCell.CellType == CellType.ClearBomb)
+					if (datCell.m_cellType == CellType.ClearBomb)
 					{
 						AddAll_ToMatch();
 						break;
 					}
-					if (datCell.CellType == CellType.DotBomb)
+					if (datCell.m_cellType == CellType.DotBomb)
 					{
 						AddRandomColors_ToMatch();
 					}
@@ -1285,10 +1285,10 @@ public class BoardController : MonoBehaviour
 				// A row above past MaxX, or an empty, normal or No tile above, top-left or
 				// top-right, means the old place stays empty. Otherwise a No cell is dropped in to
 				// hold it.
-				if(row + 1 < BoardCommon.GetInstance().MaxX)
+				if(row + 1 < BoardCommon.GetInstance().m_nSizeRow)
                 {
 					BoardTile boardTileAbove = BoardCommon.GetInstance().GetTile(column, row + 1);
-					switch (boardTileAbove.boardTileType)
+					switch (boardTileAbove.m_NormalTileType)
                     {
 					case TileType.No:
 					case TileType.Normal:
@@ -1311,7 +1311,7 @@ public class BoardController : MonoBehaviour
 				if (nLeftTopIndex != -1)
                 {
 					BoardTile ltTile = BoardCommon.GetInstance().GetTile(nLeftTopIndex);
-					switch (ltTile.boardTileType)
+					switch (ltTile.m_NormalTileType)
                     {
 					case TileType.No:
 					case TileType.Normal:
@@ -1330,7 +1330,7 @@ public class BoardController : MonoBehaviour
 				if (nRightTopIndex != -1)
                 {
 					BoardTile rtTile = BoardCommon.GetInstance().GetTile(nRightTopIndex);
-					switch (rtTile.boardTileType)
+					switch (rtTile.m_NormalTileType)
                     {
 					case TileType.No:
 					case TileType.Normal:
@@ -1367,9 +1367,9 @@ public class BoardController : MonoBehaviour
 	}
 	void DropLineProcess1()
 	{
-		for (int y = 0; y < BoardCommon.GetInstance().MaxY; ++y)
+		for (int y = 0; y < BoardCommon.GetInstance().m_nSizeCol; ++y)
 		{
-			for (int x = 0; x < BoardCommon.GetInstance().MaxX; ++x)
+			for (int x = 0; x < BoardCommon.GetInstance().m_nSizeRow; ++x)
 			{
 				int nIndex = BoardCommon.GetInstance().GetIndex(y, x);
 				BoardCell boardCell = BoardCommon.GetInstance().GetCell(nIndex);
@@ -1385,7 +1385,7 @@ public class BoardController : MonoBehaviour
 		int nRow = 0;
 		// Cells are searched outward along rx from the gap; the first movable one falls in. With
 		// none found, a new cell is made and starts MaxX rows above.
-		for (int rx = x + 1; boardCell == null && rx < BoardCommon.GetInstance().MaxX; ++rx)
+		for (int rx = x + 1; boardCell == null && rx < BoardCommon.GetInstance().m_nSizeRow; ++rx)
 		{
 			++nRow;
 			boardCell = BoardCommon.GetInstance().GetCell(y, rx);
@@ -1408,16 +1408,16 @@ public class BoardController : MonoBehaviour
 			{
 				boardCell = BoardCommon.GetInstance().GetNewCell(CellType.Random);
 			}
-			nRow = BoardCommon.GetInstance().MaxX;
+			nRow = BoardCommon.GetInstance().m_nSizeRow;
 		}
 		BoardTile boardTile = BoardCommon.GetInstance().GetTile(y, x);
 		CellIndexAndDrop1(boardCell, boardTile, nRow, bMadeNew);
 	}
 	void DropLineProcess2()
 	{
-		for (int x = 0; x < BoardCommon.GetInstance().MaxX; ++x)
+		for (int x = 0; x < BoardCommon.GetInstance().m_nSizeRow; ++x)
 		{
-			for (int y = 0; y < BoardCommon.GetInstance().MaxY; ++y)
+			for (int y = 0; y < BoardCommon.GetInstance().m_nSizeCol; ++y)
 			{
 				FindCellDrop2(y, x);
 			}
@@ -1433,7 +1433,7 @@ public class BoardController : MonoBehaviour
 		BoardCell newBoardCell = null;
 		BoardTile boardTile = BoardCommon.GetInstance().GetTile(nIndex);
 		bool bLooping = true;
-		for (int rx = x + 1; bLooping == true && rx < BoardCommon.GetInstance().MaxX; ++rx)
+		for (int rx = x + 1; bLooping == true && rx < BoardCommon.GetInstance().m_nSizeRow; ++rx)
 		{
 			int rIndex = BoardCommon.GetInstance().GetIndex(y, rx);
 			newBoardCell = BoardCommon.GetInstance().GetCell(rIndex);
@@ -1442,7 +1442,7 @@ public class BoardController : MonoBehaviour
 			BoardTile rTile = BoardCommon.GetInstance().GetTile(rIndex);
 			// Straight falls pass through Empty tiles, but any other tile type stops the search
 			// and the gap is filled from the top sides instead.
-			switch (rTile.boardTileType)
+			switch (rTile.m_NormalTileType)
 			{
 			case TileType.No:
 			case TileType.Normal:
@@ -1458,7 +1458,7 @@ public class BoardController : MonoBehaviour
 		if (bLooping == true)
 		{
 			newBoardCell = BoardCommon.GetInstance().GetNewCell(CellType.Random);
-			CellIndexAndDrop1(newBoardCell, boardTile, BoardCommon.GetInstance().MaxX, true);
+			CellIndexAndDrop1(newBoardCell, boardTile, BoardCommon.GetInstance().m_nSizeRow, true);
 			return;
 		}
 		
@@ -1478,7 +1478,7 @@ public class BoardController : MonoBehaviour
 			BoardTile rtTile = (nRightTopIndex == -1) ? null : BoardCommon.GetInstance().GetTile(nRightTopIndex);
 			// A side cell may only slide down from a No or Normal tile, and not when the tile
 			// under it slides the other way.
-			switch (rtTile.boardTileType)
+			switch (rtTile.m_NormalTileType)
 			{
 			case TileType.No:
 			case TileType.Normal:
@@ -1491,7 +1491,7 @@ public class BoardController : MonoBehaviour
 			{
 				int nRightIndex = BoardCommon.GetInstance().GetNeighbourIndex(rtTile, BoardNeighborNames.BNN_BOTTOM);
 				BoardTile rhTile = (nRightIndex == -1) ? null : BoardCommon.GetInstance().GetTile(nRightIndex);
-				if (rhTile != null && rhTile.boardTileType == TileType.SlideRight)
+				if (rhTile != null && rhTile.m_NormalTileType == TileType.SlideRight)
 				{
 					bcRight = null;
 				}
@@ -1505,7 +1505,7 @@ public class BoardController : MonoBehaviour
 		else
 		{
 			BoardTile ltTile = (nLeftTopIndex == -1) ? null : BoardCommon.GetInstance().GetTile(nLeftTopIndex);
-			switch (ltTile.boardTileType)
+			switch (ltTile.m_NormalTileType)
 			{
 			case TileType.No:
 			case TileType.Normal:
@@ -1518,7 +1518,7 @@ public class BoardController : MonoBehaviour
 			{
 				int nLeftIndex = BoardCommon.GetInstance().GetNeighbourIndex(ltTile, BoardNeighborNames.BNN_BOTTOM);
 				BoardTile lhTile = (nLeftIndex == -1) ? null : BoardCommon.GetInstance().GetTile(nLeftIndex);
-				if (lhTile != null && lhTile.boardTileType == TileType.SlideLeft)
+				if (lhTile != null && lhTile.m_NormalTileType == TileType.SlideLeft)
 				{
 					bcLeft = null;
 				}
@@ -1543,7 +1543,7 @@ public class BoardController : MonoBehaviour
 	IEnumerator Coroutine_Drop()
 	{
 		PrepareDrop();
-		if (ConstantObj.Instance.m_bVer3)
+		if (ConstantObj.GetInstance().m_bVer3)
 		{
 			bool bDropped;
 			do
@@ -1569,7 +1569,7 @@ public class BoardController : MonoBehaviour
 	bool NoFirstToNormal(int nIndex)
 	{
 		var bt = BoardCommon.GetInstance().GetTile(nIndex);
-		if (bt.boardTileType.Equals(TileType.NoFirst))
+		if (bt.m_NormalTileType.Equals(TileType.NoFirst))
 		{
 			BoardCommon.GetInstance().ChangeTile(bt, TileType.Normal);
 			DestroyCellNo(BoardCommon.GetInstance().GetCell(nIndex));
@@ -1581,7 +1581,7 @@ public class BoardController : MonoBehaviour
     {
 		if (bc != null)
         {
-			if (bc.CellType.Equals(CellType.No))
+			if (bc.m_cellType.Equals(CellType.No))
             {
 				BoardCommon.GetInstance().SetCell(bc.GetBoardIndex(), null);
 				GameObject.Destroy(bc.gameObject);
@@ -1594,7 +1594,7 @@ public class BoardController : MonoBehaviour
 	{
 		Vector3 vTo = vFrom;
 		// A new cell starts nRX row spacings above its target and falls down.
-		vTo.y += ConstantObj.Instance.m_rowSpacing * nRX;
+		vTo.y += ConstantObj.GetInstance().m_rowSpacing * nRX;
 		bc.SetPosition(vTo);
 	}
 	void CellDrop(BoardCell bc, Vector3 v, int nRx, bool bMakeNew = false)
@@ -1639,7 +1639,7 @@ public class BoardController : MonoBehaviour
 		// Base points per cell: 50 in Ver3 mode, else 100, times (100 + combo*100), times the tier
 		// rate, divided by 10000. With combo 2 and a rate of 100 that is 100*300*100/10000 = 300
 		// per cell. The long cast keeps the product from overflowing int before the division.
-		int newScore = (int)((long)((ConstantObj.Instance.m_bVer3 ? 50 : 100) * (100 + mCombo * 100)) * addrateComboV / 10000L);
+		int newScore = (int)((long)((ConstantObj.GetInstance().m_bVer3 ? 50 : 100) * (100 + mCombo * 100)) * addrateComboV / 10000L);
 
 		// Score is credited for every dying cell at once, before any cell runs its die command, so
 		// an early label refresh already shows the whole group.
@@ -1669,10 +1669,10 @@ public class BoardController : MonoBehaviour
     {
         if (!bMissionClear)
         {
-			switch (BoardCommon.GetInstance().MissionType)
+			switch (BoardCommon.GetInstance().m_eMissionType)
 			{
 				case MapPreferences.MissionType.Color:
-					int color = (int)bc.CellType - (int)CellType.COLOR_0;
+					int color = (int)bc.m_cellType - (int)CellType.Color1;
 					if (color >= 0 && m_MissionArray.Count > color && m_MissionArray[color] > 0)
 					{
 						m_MissionArray[color]--;
@@ -1693,7 +1693,7 @@ public class BoardController : MonoBehaviour
 							bMissionClear = mCurrentScore >= m_MissionScore;
 							if (!bMissionClear)
 							{
-								BoardCommon.GetInstance().MissionType = MapPreferences.MissionType.None;
+								BoardCommon.GetInstance().m_eMissionType = MapPreferences.MissionType.None;
 							}
 						}
 						MapEditorPanel.GetInstance().MissionItemChangedMessageOnPlay(bMissionClear, m_MissionArray, m_MissionScore);
@@ -1738,26 +1738,26 @@ public class BoardController : MonoBehaviour
         {
 			// The combo sound stops going up after combo 8.
 			int nIndex = (mCombo > 8) ? 8 : mCombo;
-			SoundManager.GetInstance().PlaySound(true, Sounds.Sounds_Cell_Combo_0 + nIndex, false, 1f, 1f, true);
+			SoundManager.GetInstance().PlaySound(true, Sounds.Sounds_Cell_Combo01 + nIndex, false, 1f, 1f, true);
 		}
 	}
 	void CrashCell(int nIndex, BoardCell bc)
     {
 		bc.Crash();
-		switch (bc.BombType)
+		switch (bc.m_bombType)
 		{
 		case CellBombType.LINE_BOMB:
             if (SoundManager.GetInstance())
             {
                 SoundManager.GetInstance().PlaySound(true, Sounds.Sounds_Cell_Line, false, 1f, 1f, true);
             }
-            for (int i = 0; i < bc.BreakDir.Count; i++)
+            for (int i = 0; i < bc.m_bombDirIDs.Count; i++)
 			{
-				int nDir = bc.BreakDir[i];
+				int nDir = bc.m_bombDirIDs[i];
 				CellDirEffect(nIndex, bc, nDir, false);
 				CellDirEffect(nIndex, bc, nDir, true);
 			}
-			if (ConstantObj.Instance.m_bVer3)
+			if (ConstantObj.GetInstance().m_bVer3)
 			{
 				AddScoreAndShow(bc, 200);
 			}
@@ -1765,7 +1765,7 @@ public class BoardController : MonoBehaviour
 			{
 				// Outside Ver3, a line bomb's score grows with how many match axes it has: 1000,
 				// 2000, or 5000 for three or more.
-				switch (bc.MatchVectors.Count)
+				switch (bc.GetMatchVectors().Count)
 				{
 				case 0:
 					break;
@@ -1787,7 +1787,7 @@ public class BoardController : MonoBehaviour
                 SoundManager.GetInstance().PlaySound(true, Sounds.Sounds_Cell_Bomb, false, 1f, 1f, true);
             }
             CellDirEffect(nIndex, bc, -1, false);
-			if (ConstantObj.Instance.m_bVer3)
+			if (ConstantObj.GetInstance().m_bVer3)
 			{
 				AddScoreAndShow(bc, 500);
 			}
@@ -1846,11 +1846,11 @@ public class BoardController : MonoBehaviour
 				CrashCell(nIndex, bc);
 			}
 			BoardTile bt = BoardCommon.GetInstance().GetTile(nIndex);
-			switch (bt.boardTileType)
+			switch (bt.m_NormalTileType)
 			{
 			case TileType.Web1:
 				BoardCommon.GetInstance().ChangeTile(bt, TileType.Normal);
-                if (BoardCommon.GetInstance().MissionType.Equals(MapPreferences.MissionType.Web))
+                if (BoardCommon.GetInstance().m_eMissionType.Equals(MapPreferences.MissionType.Web))
                 {
                     // A Web1 tile under a match is the last web layer; clearing it lowers the web
                     // count, and at zero the mission clears if the score target is met. Higher web
@@ -1861,10 +1861,10 @@ public class BoardController : MonoBehaviour
 						bMissionClear = mCurrentScore >= m_MissionScore;
 						if (!bMissionClear)
 						{
-							BoardCommon.GetInstance().MissionType = MapPreferences.MissionType.None;
+							BoardCommon.GetInstance().m_eMissionType = MapPreferences.MissionType.None;
 						}
                     }
-					if (ConstantObj.Instance.m_bEditMode)
+					if (ConstantObj.GetInstance().m_bEditMode)
 					{
 						MapEditorPanel.GetInstance().MissionItemChangedMessageOnPlay(bMissionClear, m_MissionArray, m_MissionScore);
 					}
@@ -1874,7 +1874,7 @@ public class BoardController : MonoBehaviour
             case TileType.Web3:
             case TileType.Web4:
             case TileType.Web5:
-				BoardCommon.GetInstance().ChangeTile(bt, bt.boardTileType - 1);
+				BoardCommon.GetInstance().ChangeTile(bt, bt.m_NormalTileType - 1);
                 break;
 			}
 		}
@@ -1882,9 +1882,9 @@ public class BoardController : MonoBehaviour
 	}
 	void CellDirEffect(int nIndex, BoardCell bc, int nDir = -1, bool bReverse = false)
 	{
-		if (bc.BombType == CellBombType.LINE_BOMB)
+		if (bc.m_bombType == CellBombType.LINE_BOMB)
         {
-			GameObject dirGo = ConstantObj.Instance.m_pfDirPrefab;
+			GameObject dirGo = ConstantObj.GetInstance().m_pfDirPrefab;
 			GameObject dirclone = NGUITools.AddChild(GamePanel.GetInstance().GetPanelCells(), dirGo);
 			Quaternion rot = Quaternion.identity;
 			switch ((BoardNeighborNames)nDir)
@@ -1910,15 +1910,15 @@ public class BoardController : MonoBehaviour
 			BoardCellDir cellDir = dirclone.GetComponent<BoardCellDir>();
 			cellDir.MoveAndDie(vTo, 15);
 		}
-		else if (bc.BombType == CellBombType.CIRCLE_BOMB || (bc.BombType == CellBombType.CLOCK_BOMB && mBoardPlayStep.Equals(BoardPlayStep.PREPARE_END)))
+		else if (bc.m_bombType == CellBombType.CIRCLE_BOMB || (bc.m_bombType == CellBombType.CLOCK_BOMB && mBoardPlayStep.Equals(BoardPlayStep.PREPARE_END)))
         {
-			GameObject circleGo = ConstantObj.Instance.m_pfCirclePrefab;
+			GameObject circleGo = ConstantObj.GetInstance().m_pfCirclePrefab;
 			BoardCellDir circledo = NGUITools.AddChild(GamePanel.GetInstance().GetPanelCells(), circleGo).GetComponent<BoardCellDir>();
 			Vector3 vFrom = BoardCommon.GetInstance().GetTile(nIndex).transform.localPosition;
 			vFrom.z -= 1f;
 			circledo.transform.localPosition = vFrom;
 			circledo.ScaleAndDie(Vector3.one * 4f, 15);
-			if (!ConstantObj.Instance.m_bVer3)
+			if (!ConstantObj.GetInstance().m_bVer3)
 				MakeCellListInCircleExplosion2(nIndex);
 			else
 				MakeCellListInCircleExplosion1(nIndex);
@@ -1945,13 +1945,13 @@ public class BoardController : MonoBehaviour
 			k++;
 			if (rx < 0)
 				continue;
-			if (rx >= BoardCommon.GetInstance().MaxY)
+			if (rx >= BoardCommon.GetInstance().m_nSizeCol)
 				break;
 			for (int ry = baseRow + nYs[k]; ry <= baseRow + nYe[k]; ry++)
 			{
 				if (ry < 0)
 					continue;
-				if (ry >= BoardCommon.GetInstance().MaxX)
+				if (ry >= BoardCommon.GetInstance().m_nSizeRow)
 					break;
 				int nInnerIndex = BoardCommon.GetInstance().GetIndex(rx, ry);
 				BoardTile tile = BoardCommon.GetInstance().GetTile(nInnerIndex);
@@ -1983,13 +1983,13 @@ public class BoardController : MonoBehaviour
 			k++;
 			if (rx < 0)
 				continue;
-			if (rx >= BoardCommon.GetInstance().MaxY)
+			if (rx >= BoardCommon.GetInstance().m_nSizeCol)
 				break;
 			for (int ry = baseRow + nYs[k]; ry <= baseRow + nYe[k]; ry++)
 			{
 				if (ry < 0)
 					continue;
-				if (ry >= BoardCommon.GetInstance().MaxX)
+				if (ry >= BoardCommon.GetInstance().m_nSizeRow)
 					break;
 				int nInnerIndex = BoardCommon.GetInstance().GetIndex(rx, ry);
 				BoardTile tile = BoardCommon.GetInstance().GetTile(nInnerIndex);
@@ -2049,7 +2049,7 @@ public class BoardController : MonoBehaviour
 				return false;
 			}
 		}
-		if (bc.CellType < CellType.COLOR_0)
+		if (bc.m_cellType < CellType.Color1)
 		{
 			return false;
 		}
@@ -2081,10 +2081,10 @@ public class BoardController : MonoBehaviour
 			return;
 		var btNew = BoardCommon.GetInstance().GetTile(nIdx);
 		var bcNew = BoardCommon.GetInstance().GetCell(nIdx);
-		if (!btNew || !bcNew || bcNew.BombType == CellBombType.CLOCK_BOMB)
+		if (!btNew || !bcNew || bcNew.m_bombType == CellBombType.CLOCK_BOMB)
 			return;
 
-		while (bc.CellType == bcNew.CellType)
+		while (bc.m_cellType == bcNew.m_cellType)
 		{
 			if (!aiMatched.Contains(nIdx))
 			{
@@ -2095,7 +2095,7 @@ public class BoardController : MonoBehaviour
 				break;
 			btNew = BoardCommon.GetInstance().GetTile(nIdx);
 			bcNew = BoardCommon.GetInstance().GetCell(nIdx);
-			if (!btNew || !bcNew || bcNew.BombType == CellBombType.CLOCK_BOMB)
+			if (!btNew || !bcNew || bcNew.m_bombType == CellBombType.CLOCK_BOMB)
 				break;
 		}
 	}
@@ -2125,7 +2125,7 @@ public class BoardController : MonoBehaviour
     {
 		if (aiMatched.Count > 4)
         {
-			if (ConstantObj.Instance.m_bVer3)
+			if (ConstantObj.GetInstance().m_bVer3)
 				MakeLineArrToBomb(aiMatched, CellBombType.DOT_BOMB);
 			else
 				MakeLineArrToBomb(aiMatched, CellBombType.CIRCLE_BOMB);
@@ -2234,7 +2234,7 @@ public class BoardController : MonoBehaviour
 		if (nIdx != -1)
 		{
 			var bcNew = BoardCommon.GetInstance().GetCell(nIdx);
-			if (bcNew && bc == bcNew.CellType)
+			if (bcNew && bc == bcNew.m_cellType)
 			{
 				nCount++;
 				var btNew = BoardCommon.GetInstance().GetTile(nIdx);
@@ -2242,7 +2242,7 @@ public class BoardController : MonoBehaviour
 				if (nIdx != -1)
 				{
 					bcNew = BoardCommon.GetInstance().GetCell(nIdx);
-					if (bcNew && bc == bcNew.CellType)
+					if (bcNew && bc == bcNew.m_cellType)
 					{
 						return (++nCount);
 					}
@@ -2255,12 +2255,12 @@ public class BoardController : MonoBehaviour
 	{
 		// Any swap with a dot or clear bomb counts as a match. Otherwise the types are swapped in
 		// place for the test and always put back before returning.
-		if (bc1.CellType < CellType.DotBomb || bc2.CellType < CellType.DotBomb)
+		if (bc1.m_cellType < CellType.DotBomb || bc2.m_cellType < CellType.DotBomb)
 		{
 			return false;
 		}
-		else if (bc1.CellType == CellType.DotBomb || bc1.CellType == CellType.ClearBomb ||
-			     bc2.CellType == CellType.DotBomb || bc2.CellType == CellType.ClearBomb)
+		else if (bc1.m_cellType == CellType.DotBomb || bc1.m_cellType == CellType.ClearBomb ||
+			     bc2.m_cellType == CellType.DotBomb || bc2.m_cellType == CellType.ClearBomb)
 		{
 			return true;
 		}
@@ -2270,40 +2270,40 @@ public class BoardController : MonoBehaviour
 		twoCellsMatching.Add(bc2);
 
 		List<CellType> backupCellType = new List<CellType>();
-		backupCellType.Add(bc1.CellType);
-		backupCellType.Add(bc2.CellType);
-		bc1.CellType = backupCellType[1];
-		bc2.CellType = backupCellType[0];
+		backupCellType.Add(bc1.m_cellType);
+		backupCellType.Add(bc2.m_cellType);
+		bc1.m_cellType = backupCellType[1];
+		bc2.m_cellType = backupCellType[0];
 
 		for (int i = 0; i < 2; i++)
 		{
 			BoardCell bc = twoCellsMatching[i];
-			if (bc.CellType < CellType.COLOR_0)
+			if (bc.m_cellType < CellType.Color1)
 				continue;
 			var bt = BoardCommon.GetInstance().GetTile(bc);
 			for (int n = 0; n < 3; n++)
 			{
 				int count = 1;
-				count += SameColorCount(bc.CellType, bt, n);
+				count += SameColorCount(bc.m_cellType, bt, n);
 				if (count >= 3)
 				{
-					bc1.CellType = backupCellType[0];
-					bc2.CellType = backupCellType[1];
+					bc1.m_cellType = backupCellType[0];
+					bc2.m_cellType = backupCellType[1];
 					return true;
 				}
 				// The second call adds the opposite side, so two on one side and one on the other
 				// also counts.
-				count += SameColorCount(bc.CellType, bt, n + 3);
+				count += SameColorCount(bc.m_cellType, bt, n + 3);
 				if (count >= 3)
 				{
-					bc1.CellType = backupCellType[0];
-					bc2.CellType = backupCellType[1];
+					bc1.m_cellType = backupCellType[0];
+					bc2.m_cellType = backupCellType[1];
 					return true;
 				}
 			}
 		}
-		bc1.CellType = backupCellType[0];
-		bc2.CellType = backupCellType[1];
+		bc1.m_cellType = backupCellType[0];
+		bc2.m_cellType = backupCellType[1];
 		return false;
 	}
 
@@ -2352,9 +2352,9 @@ public class BoardController : MonoBehaviour
 					// In Ver3, swapping two bombs sets off a combination even without a colour
 					// match. Two line bombs do nothing, and the swap stays done with no move
 					// counted.
-					if (ConstantObj.Instance.m_bVer3 && bc.BombType != CellBombType.NONE && bcCounter.BombType != CellBombType.NONE)
+					if (ConstantObj.GetInstance().m_bVer3 && bc.m_bombType != CellBombType.NONE && bcCounter.m_bombType != CellBombType.NONE)
 					{
-						if (bc.BombType == CellBombType.CLEAR_BOMB || bcCounter.BombType == CellBombType.CLEAR_BOMB)
+						if (bc.m_bombType == CellBombType.CLEAR_BOMB || bcCounter.m_bombType == CellBombType.CLEAR_BOMB)
 						{
 							mListCellMove.Clear();
 							mListCellMove.Add(bc);
@@ -2366,9 +2366,9 @@ public class BoardController : MonoBehaviour
 							mBoardPlayStep = BoardPlayStep.MATCH_SWITCH;
 							bMatchRequested = true;
 						}
-						else if (bcCounter.BombType == bc.BombType)
+						else if (bcCounter.m_bombType == bc.m_bombType)
 						{
-							switch (bcCounter.BombType)
+							switch (bcCounter.m_bombType)
 							{
 							case CellBombType.LINE_BOMB:
 							case CellBombType.LINE_V:
@@ -2450,7 +2450,7 @@ public class BoardController : MonoBehaviour
 
 	IEnumerator BombClicked(BoardCell bc)
 	{
-		if (bc.BombType == CellBombType.CLOCK_BOMB)
+		if (bc.m_bombType == CellBombType.CLOCK_BOMB)
 		{
 			// A clicked clock bomb waits until no drag or shuffle is running before it goes off.
 			while (!IsIdle())
@@ -2474,7 +2474,7 @@ public class BoardController : MonoBehaviour
 
                 PlayComboSound();
 				IncreaseCombo();
-				GameObject aniObj = NGUITools.AddChild(GamePanel.GetInstance().anchorEffect, ConstantObj.Instance.m_pfComboAni);
+				GameObject aniObj = NGUITools.AddChild(GamePanel.GetInstance().AniRootObject, ConstantObj.GetInstance().m_pfComboAni);
 				aniObj.transform.GetChild(0).GetComponent<UILabel>().text = mCombo.ToString();
 				bHintDragEnable = false;
 			}
@@ -2507,7 +2507,7 @@ public class BoardController : MonoBehaviour
 		if (nIndex != -1)
 		{
 			BoardCell bc = BoardCommon.GetInstance().GetCell(nIndex);
-			if (bc && curCell.CellType == bc.CellType)
+			if (bc && curCell.m_cellType == bc.m_cellType)
 			{
 				BoardTile bt = BoardCommon.GetInstance().GetTile(nIndex);
 				if (bt.IsDraggable())
@@ -2521,14 +2521,14 @@ public class BoardController : MonoBehaviour
     {
 		ClearHint(true);
 
-		for (int i = 0; i < BoardCommon.GetInstance().MaxY; ++i)
+		for (int i = 0; i < BoardCommon.GetInstance().m_nSizeCol; ++i)
         {
-			for (int j = BoardCommon.GetInstance().MaxX - 1; j >= 0; --j)
+			for (int j = BoardCommon.GetInstance().m_nSizeRow - 1; j >= 0; --j)
             {
 				int nIndex = BoardCommon.GetInstance().GetIndex(i, j);
 				BoardTile bt = BoardCommon.GetInstance().GetTile(nIndex);
 				BoardCell bc = BoardCommon.GetInstance().GetCell(nIndex);
-				if (!bt || !bt.IsBreakable() || !bc || bc.BombType == CellBombType.CLOCK_BOMB || bc.CellType < CellType.COLOR_0)
+				if (!bt || !bt.IsBreakable() || !bc || bc.m_bombType == CellBombType.CLOCK_BOMB || bc.m_cellType < CellType.Color1)
                 {
 					continue;
                 }
@@ -2559,7 +2559,7 @@ public class BoardController : MonoBehaviour
 						continue;
                     }
 
-					if (bc.CellType == bcCheck.CellType)
+					if (bc.m_cellType == bcCheck.m_cellType)
                     {
 						if (btTarget.IsDraggable())
 						{
@@ -2582,7 +2582,7 @@ public class BoardController : MonoBehaviour
                             }
                         }
                     }
-                    else if (bc.CellType == bcTarget.CellType)
+                    else if (bc.m_cellType == bcTarget.m_cellType)
                     { 
 						if (btCheck.IsDraggable())
 						{
@@ -2675,15 +2675,15 @@ public class BoardController : MonoBehaviour
 		{
 		case BombDirections.BackSlash:
 			bool bFoundBCK = false;
-			for (int i = 0; !bFoundBCK && i < BoardCommon.GetInstance().MaxY; ++i)
+			for (int i = 0; !bFoundBCK && i < BoardCommon.GetInstance().m_nSizeCol; ++i)
 			{
 				List<int> alMakeBombList = new List<int>();
-				for (int j = BoardCommon.GetInstance().MaxX - 1; j >= 0; --j)
+				for (int j = BoardCommon.GetInstance().m_nSizeRow - 1; j >= 0; --j)
 				{
 					// The rows are offset, so the valid band for the backslash diagonal shifts by
 					// half a row each step.
 					int nAdaptCode = j + (int)(i / 2);
-					if (nAdaptCode < 2 || nAdaptCode >= BoardCommon.GetInstance().MaxX)
+					if (nAdaptCode < 2 || nAdaptCode >= BoardCommon.GetInstance().m_nSizeRow)
                     {
 						continue;
                     }
@@ -2693,7 +2693,7 @@ public class BoardController : MonoBehaviour
 				{
 					int nLimit = UnityEngine.Random.Range(0, alMakeBombList.Count);
 					boardCell = BoardCommon.GetInstance().GetCell(alMakeBombList[nLimit]);
-					if (boardCell.BombType == CellBombType.NONE)
+					if (boardCell.m_bombType == CellBombType.NONE)
 					{
 						bFoundBCK = true;
 						break;
@@ -2713,10 +2713,10 @@ public class BoardController : MonoBehaviour
 			break;
 		case BombDirections.Slash:
 			bool bFoundSlash = false;
-			for (int i = BoardCommon.GetInstance().MaxY - 1; !bFoundSlash && i >= 0; --i)
+			for (int i = BoardCommon.GetInstance().m_nSizeCol - 1; !bFoundSlash && i >= 0; --i)
 			{
 				List<int> alMakeBombList = new List<int>();
-				for (int j = BoardCommon.GetInstance().MaxX - 1; j >= 0; --j)
+				for (int j = BoardCommon.GetInstance().m_nSizeRow - 1; j >= 0; --j)
 				{
 					int nAdaptCode = j - (int)((i + 1) / 2);
 					if (nAdaptCode > 3 || nAdaptCode < -1)
@@ -2729,7 +2729,7 @@ public class BoardController : MonoBehaviour
 				{
 					int nLimit = UnityEngine.Random.Range(0, alMakeBombList.Count);
 					boardCell = BoardCommon.GetInstance().GetCell(alMakeBombList[nLimit]);
-					if (boardCell.BombType == CellBombType.NONE)
+					if (boardCell.m_bombType == CellBombType.NONE)
 					{
 						bFoundSlash = true;
 						break;
@@ -2758,7 +2758,7 @@ public class BoardController : MonoBehaviour
 			{
 				int nLimit = UnityEngine.Random.Range(0, alMakeBombList2.Count);
 				boardCell = BoardCommon.GetInstance().GetCell(alMakeBombList2[nLimit]);
-				if (boardCell.BombType == CellBombType.NONE)
+				if (boardCell.m_bombType == CellBombType.NONE)
 				{
 					bFoundVertical = true;
 					break;
@@ -2780,9 +2780,9 @@ public class BoardController : MonoBehaviour
 			List<int> alMakeBombList3 = new List<int>();
 			// Circle bombs are first placed at least two cells from the edge; if none is free, the
 			// one-cell border ring is tried.
-			for (int i = 2; !bFoundCircle && i < BoardCommon.GetInstance().MaxY - 2; ++i)
+			for (int i = 2; !bFoundCircle && i < BoardCommon.GetInstance().m_nSizeCol - 2; ++i)
 			{
-				for (int j = 2; j < BoardCommon.GetInstance().MaxX - 2; ++j)
+				for (int j = 2; j < BoardCommon.GetInstance().m_nSizeRow - 2; ++j)
 				{
 					alMakeBombList3.Add(BoardCommon.GetInstance().GetIndex(i, j));
 				}
@@ -2791,7 +2791,7 @@ public class BoardController : MonoBehaviour
 			{
 				int nLimit = UnityEngine.Random.Range(0, alMakeBombList3.Count);
 				boardCell = BoardCommon.GetInstance().GetCell(alMakeBombList3[nLimit]);
-				if (boardCell.BombType == CellBombType.NONE)
+				if (boardCell.m_bombType == CellBombType.NONE)
 				{
 					bFoundCircle = true;
 					break;
@@ -2803,11 +2803,11 @@ public class BoardController : MonoBehaviour
 			}
 			if (!bFoundCircle)
 			{
-				for (int i = 1; !bFoundCircle && i < BoardCommon.GetInstance().MaxY - 1; ++i)
+				for (int i = 1; !bFoundCircle && i < BoardCommon.GetInstance().m_nSizeCol - 1; ++i)
 				{
-					for (int j = 1; j < BoardCommon.GetInstance().MaxX - 1; ++j)
+					for (int j = 1; j < BoardCommon.GetInstance().m_nSizeRow - 1; ++j)
 					{
-						if (i > 1 && i < BoardCommon.GetInstance().MaxY - 2 && j > 1 && j < BoardCommon.GetInstance().MaxX - 2)
+						if (i > 1 && i < BoardCommon.GetInstance().m_nSizeCol - 2 && j > 1 && j < BoardCommon.GetInstance().m_nSizeRow - 2)
                         {
 							continue;
                         }
@@ -2818,7 +2818,7 @@ public class BoardController : MonoBehaviour
 				{
 					int nLimit = UnityEngine.Random.Range(0, alMakeBombList3.Count);
 					boardCell = BoardCommon.GetInstance().GetCell(alMakeBombList3[nLimit]);
-					if (boardCell.BombType == CellBombType.NONE)
+					if (boardCell.m_bombType == CellBombType.NONE)
 					{
 						bFoundCircle = true;
 						break;

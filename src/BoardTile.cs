@@ -1,5 +1,4 @@
 using UnityEngine;
-using Tordenix;
 
 public class BoardTile : TileCellBase
 {

@@ -113,7 +113,7 @@ public class CountryPanel : PanelBase
 	IEnumerator ScrollToMyCountry()
 	{
 		yield return new WaitForEndOfFrame();
-		this.selectedIndex = System.Array.IndexOf(ConstantObj.COUNTRY_CODE,  GameController.GetInstance().myCountryName);
+		this.selectedIndex = System.Array.IndexOf(ConstantObj.COUNTRY_CODE,  GameController.GetInstance().country);
 		if (this.selectedIndex >= 0)
 		{
 			var childPos = this.countryScroll.GetChild(this.selectedIndex);

@@ -132,14 +132,14 @@ public class FacebookManager : MonoBehaviour
         }
         
         // Only panels currently shown are refreshed. Hidden ones are left as they are.
-        if (PanelManager.GetInstance().battleBegin.gameObject.activeSelf)
+        if (PanelManager.GetInstance().startScene.gameObject.activeSelf)
         {
-            PanelManager.GetInstance().battleBegin.UpdateLogin();
+            PanelManager.GetInstance().startScene.UpdateLogin();
         }
         
-        if (PanelManager.GetInstance().findMatch.gameObject.activeSelf)
+        if (PanelManager.GetInstance().lobbyPanel.gameObject.activeSelf)
         {
-            PanelManager.GetInstance().findMatch.UpdateLogin();
+            PanelManager.GetInstance().lobbyPanel.UpdateLogin();
         }
     }
     

@@ -95,15 +95,15 @@ public class GameController : MonoBehaviour {
 	}
 
 	public string GetItemPrice(ConstantObj.BillItems item) {
-		if (PhoneData.GetInstance().IsInited() == false || string.IsNullOrEmpty(ConstantObj.m_ItemPrice[(int)item]))
+		if (PhoneData.GetInstance().IsInited() == false || string.IsNullOrEmpty(ConstantObj.priceList[(int)item]))
 			return string.Empty;
 
-		return ConstantObj.m_ItemPrice[(int)item];
+		return ConstantObj.priceList[(int)item];
 	}
 
 	public void RetriveItemPrice(int itemPackageIndex) {
 		if (PhoneData.GetInstance().IsInited() == true)
-			PhoneData.GetInstance().InAppGetItemPrice(ConstantObj.m_BillItems[itemPackageIndex]);
+			PhoneData.GetInstance().InAppGetItemPrice(ConstantObj.productIDList[itemPackageIndex]);
 	}
 
 	public void BuyItem(int itemPackageIndex) {
@@ -115,7 +115,7 @@ public class GameController : MonoBehaviour {
 		// Walks all seven package columns; zero or negative counts are skipped, so a package
 		// grants only the items it lists.
 		for (int j = 0; j < 7; ++j) {
-			int count = ConstantObj.m_ItemPackageCount[itemPackageIndex, j];
+			int count = ConstantObj.g_nItemRewords[itemPackageIndex, j];
 			if (count <= 0)
 				continue;
 
@@ -160,29 +160,29 @@ public class GameController : MonoBehaviour {
 
     public void GetBoardAttributes()
     {
-        this.nick = EncryptedPlayerPrefs.GetString (MapPreferences.attrKeyTable [(int)MapPreferences.MapPreferencesEnum.Name], this.nick);
-        this.country = EncryptedPlayerPrefs.GetString (MapPreferences.attrKeyTable [(int)MapPreferences.MapPreferencesEnum.Country], this.country);
-        this._isBgmMute = EncryptedPlayerPrefs.GetString (MapPreferences.attrKeyTable [(int)MapPreferences.MapPreferencesEnum.BgmMute], "0") == "1";
-        this._isEffectMute = EncryptedPlayerPrefs.GetString (MapPreferences.attrKeyTable [(int)MapPreferences.MapPreferencesEnum.EffectMute], "0") == "1";
+        this.nick = EncryptedPlayerPrefs.GetString (MapPreferences.mapPreferencesString [(int)MapPreferences.MapPreferencesEnum.Nickname], this.nick);
+        this.country = EncryptedPlayerPrefs.GetString (MapPreferences.mapPreferencesString [(int)MapPreferences.MapPreferencesEnum.Country], this.country);
+        this._isBgmMute = EncryptedPlayerPrefs.GetString (MapPreferences.mapPreferencesString [(int)MapPreferences.MapPreferencesEnum.BgmMute], "0") == "1";
+        this._isEffectMute = EncryptedPlayerPrefs.GetString (MapPreferences.mapPreferencesString [(int)MapPreferences.MapPreferencesEnum.EffectMute], "0") == "1";
 
         SoundManager.GetInstance().BgmMute(_isBgmMute);
         SoundManager.GetInstance().EffectMute(_isEffectMute);
 
         // Stored values fall back to the current in-memory value as text; a stored value that is
         // not numeric makes int.Parse throw.
-        PlayerData.GetInstance().lifeCount = int.Parse(EncryptedPlayerPrefs.GetString(MapPreferences.attrKeyTable[(int)MapPreferences.MapPreferencesEnum.Lifes], PlayerData.GetInstance().lifeCount.ToString()));
-        PlayerData.GetInstance().lifeDecreaseTime = long.Parse(EncryptedPlayerPrefs.GetString(MapPreferences.attrKeyTable[(int)MapPreferences.MapPreferencesEnum.LifeUpTime], PlayerData.GetInstance().lifeDecreaseTime.ToString()));
+        PlayerData.GetInstance().hp = int.Parse(EncryptedPlayerPrefs.GetString(MapPreferences.mapPreferencesString[(int)MapPreferences.MapPreferencesEnum.Lifes], PlayerData.GetInstance().hp.ToString()));
+        PlayerData.GetInstance().timeWhenServe = long.Parse(EncryptedPlayerPrefs.GetString(MapPreferences.mapPreferencesString[(int)MapPreferences.MapPreferencesEnum.LifeUpTime], PlayerData.GetInstance().timeWhenServe.ToString()));
         // Run after both life values are loaded so the alarm reflects the restored life timer.
         CheckAlarm();
 
-        PlayerData.GetInstance().level = int.Parse(EncryptedPlayerPrefs.GetString(MapPreferences.attrKeyTable[(int)MapPreferences.MapPreferencesEnum.Level], PlayerData.GetInstance().level.ToString()));
-        PlayerData.GetInstance().exp = int.Parse(EncryptedPlayerPrefs.GetString(MapPreferences.attrKeyTable[(int)MapPreferences.MapPreferencesEnum.Exp], PlayerData.GetInstance().exp.ToString()));
-        PlayerData.GetInstance().myRank7 = int.Parse(EncryptedPlayerPrefs.GetString(MapPreferences.attrKeyTable[(int)MapPreferences.MapPreferencesEnum.Rank7], PlayerData.GetInstance().myRank7.ToString()));
-        PlayerData.GetInstance().bestScore7 = int.Parse (EncryptedPlayerPrefs.GetString (MapPreferences.attrKeyTable [(int)MapPreferences.MapPreferencesEnum.Best7], PlayerData.GetInstance().bestScore7.ToString()));
+        PlayerData.GetInstance().stage = int.Parse(EncryptedPlayerPrefs.GetString(MapPreferences.mapPreferencesString[(int)MapPreferences.MapPreferencesEnum.Level], PlayerData.GetInstance().stage.ToString()));
+        PlayerData.GetInstance().exp = int.Parse(EncryptedPlayerPrefs.GetString(MapPreferences.mapPreferencesString[(int)MapPreferences.MapPreferencesEnum.Exp], PlayerData.GetInstance().exp.ToString()));
+        PlayerData.GetInstance().myRank7 = int.Parse(EncryptedPlayerPrefs.GetString(MapPreferences.mapPreferencesString[(int)MapPreferences.MapPreferencesEnum.Rank7], PlayerData.GetInstance().myRank7.ToString()));
+        PlayerData.GetInstance().bestScore7 = int.Parse (EncryptedPlayerPrefs.GetString (MapPreferences.mapPreferencesString [(int)MapPreferences.MapPreferencesEnum.Best7], PlayerData.GetInstance().bestScore7.ToString()));
 
         // Normalises the loaded level and exp and writes them back, so exp above a level threshold
         // is carried over on every load.
-        CheckLevelExp(PlayerData.GetInstance().level, PlayerData.GetInstance().exp);
+        CheckLevelExp(PlayerData.GetInstance().stage, PlayerData.GetInstance().exp);
     }
 
 	/// <summary>
@@ -190,17 +190,17 @@ public class GameController : MonoBehaviour {
 	/// unboxing cast throws. The string form is saved before the in-memory value is updated.
 	/// </summary>
 	public void SetPlayerData(MapPreferences.MapPreferencesEnum attrKey, object val) {
-		EncryptedPlayerPrefs.SetString(MapPreferences.attrKeyTable[(int)attrKey], val.ToString());
+		EncryptedPlayerPrefs.SetString(MapPreferences.mapPreferencesString[(int)attrKey], val.ToString());
 
 		switch (attrKey) {
 		case MapPreferences.MapPreferencesEnum.Lifes:
-			PlayerData.GetInstance().lifeCount = (int)val;
+			PlayerData.GetInstance().hp = (int)val;
 			break;
 		case MapPreferences.MapPreferencesEnum.LifeUpTime:
-			PlayerData.GetInstance().lifeDecreaseTime = (long)val;
+			PlayerData.GetInstance().timeWhenServe = (long)val;
 			break;
 		case MapPreferences.MapPreferencesEnum.Level:
-			PlayerData.GetInstance().level = (int)val;
+			PlayerData.GetInstance().stage = (int)val;
 			break;
 		case MapPreferences.MapPreferencesEnum.Exp:
 			PlayerData.GetInstance().exp = (int)val;
@@ -219,41 +219,41 @@ public class GameController : MonoBehaviour {
 	/// only reset or released when that value actually changes.
 	/// </summary>
 	public void CheckAlarm() {
-		long lastCountingLife = PlayerData.GetInstance().lastCountingLife;
+		long lastCountingLife = PlayerData.GetInstance().refreshLeftMsecs;
 		PlayerData.GetInstance ().ComputeLeftSeconds ();
-		if (ConstantObj.NOTIFICATION_ENABLED && lastCountingLife != PlayerData.GetInstance().lastCountingLife)
+		if (ConstantObj.NOTIFICATION_ENABLED && lastCountingLife != PlayerData.GetInstance().refreshLeftMsecs)
 		{
-			if (PlayerData.GetInstance().lastCountingLife == 0) {
+			if (PlayerData.GetInstance().refreshLeftMsecs == 0) {
 				if (PhoneData.GetInstance().IsInited() == true)
 					PhoneData.GetInstance().ReleaseAlarm();
 			}
 			else {
 				if (PhoneData.GetInstance().IsInited() == true)
-					PhoneData.GetInstance().SetAlarm(PlayerData.GetInstance().lastCountingLife);
+					PhoneData.GetInstance().SetAlarm(PlayerData.GetInstance().refreshLeftMsecs);
 			}
 		}
 	}
 
 	public void DecreaseLives() {
 		if (PlayerData.GetInstance().DecreaseLives() == true) {
-			SetPlayerData(MapPreferences.MapPreferencesEnum.Lifes, PlayerData.GetInstance().lifeCount);
-			SetPlayerData(MapPreferences.MapPreferencesEnum.LifeUpTime, PlayerData.GetInstance().lifeDecreaseTime);
+			SetPlayerData(MapPreferences.MapPreferencesEnum.Lifes, PlayerData.GetInstance().hp);
+			SetPlayerData(MapPreferences.MapPreferencesEnum.LifeUpTime, PlayerData.GetInstance().timeWhenServe);
 			CheckAlarm();
 		}
 	}
 
     public void AddLives(int cnt) {
 		PlayerData.GetInstance().AddLives(cnt);
-		SetPlayerData(MapPreferences.MapPreferencesEnum.Lifes, PlayerData.GetInstance().lifeCount);
-		SetPlayerData(MapPreferences.MapPreferencesEnum.LifeUpTime, PlayerData.GetInstance().lifeDecreaseTime);
+		SetPlayerData(MapPreferences.MapPreferencesEnum.Lifes, PlayerData.GetInstance().hp);
+		SetPlayerData(MapPreferences.MapPreferencesEnum.LifeUpTime, PlayerData.GetInstance().timeWhenServe);
 		CheckAlarm();
 	}
 
 	public string	ComputeRemainedTime() {
 		string remainedTime = string.Empty;
 		if (PlayerData.GetInstance().CheckLife(ref remainedTime) == true) {
-			SetPlayerData(MapPreferences.MapPreferencesEnum.Lifes, PlayerData.GetInstance().lifeCount);
-			SetPlayerData(MapPreferences.MapPreferencesEnum.LifeUpTime, PlayerData.GetInstance().lifeDecreaseTime);
+			SetPlayerData(MapPreferences.MapPreferencesEnum.Lifes, PlayerData.GetInstance().hp);
+			SetPlayerData(MapPreferences.MapPreferencesEnum.LifeUpTime, PlayerData.GetInstance().timeWhenServe);
 		}
 		return remainedTime;
 	}
@@ -326,7 +326,7 @@ public class GameController : MonoBehaviour {
 			}
 		}
 
-		PanelManager.GetInstance().gamePanel.MakeRanks();
+		PanelManager.GetInstance().lobbyPanel.MakeRanks();
 	}
 
 	public void SetNickName(string nick, bool toPost=true) {
@@ -334,7 +334,7 @@ public class GameController : MonoBehaviour {
 			return;
 		
 		this.nick = nick;
-		EncryptedPlayerPrefs.SetString (MapPreferences.attrKeyTable [(int)MapPreferences.MapPreferencesEnum.Name], this.nick);
+		EncryptedPlayerPrefs.SetString (MapPreferences.mapPreferencesString [(int)MapPreferences.MapPreferencesEnum.Nickname], this.nick);
 		if (toPost)
 			DoLogin();
 	}
@@ -344,7 +344,7 @@ public class GameController : MonoBehaviour {
 			return;
 
 		this.country = country;
-		EncryptedPlayerPrefs.SetString (MapPreferences.attrKeyTable [(int)MapPreferences.MapPreferencesEnum.Country], this.country);
+		EncryptedPlayerPrefs.SetString (MapPreferences.mapPreferencesString [(int)MapPreferences.MapPreferencesEnum.Country], this.country);
 
 		if (refreshRank)
 			DoLogin();
@@ -354,14 +354,14 @@ public class GameController : MonoBehaviour {
 		this._isBgmMute = !this._isBgmMute;
 
 		SoundManager.GetInstance().BgmMute(this._isBgmMute);
-		EncryptedPlayerPrefs.SetString(MapPreferences.attrKeyTable[(int)MapPreferences.MapPreferencesEnum.BgmMute], this._isBgmMute ? "1" : "0");
+		EncryptedPlayerPrefs.SetString(MapPreferences.mapPreferencesString[(int)MapPreferences.MapPreferencesEnum.BgmMute], this._isBgmMute ? "1" : "0");
 	}
 
 	public void InvertEffectMute() {
 		this._isEffectMute = !this._isEffectMute;
 
 		SoundManager.GetInstance().EffectMute(this._isEffectMute);
-		EncryptedPlayerPrefs.SetString(MapPreferences.attrKeyTable[(int)MapPreferences.MapPreferencesEnum.EffectMute], this._isEffectMute ? "1" : "0");
+		EncryptedPlayerPrefs.SetString(MapPreferences.mapPreferencesString[(int)MapPreferences.MapPreferencesEnum.EffectMute], this._isEffectMute ? "1" : "0");
 	}
 	
 	public bool IsTopRank() {
@@ -423,7 +423,7 @@ public class GameController : MonoBehaviour {
 	/// request, so every non-login packet goes after a login attempt.
 	/// </summary>
 	public void AddPacket(HttpSocket.PacketType ptype, string parameter) {
-		if (HttpSocket.GetInstance().isLogined == false && ptype != HttpSocket.PacketType.LOGIN)
+		if (HttpSocket.GetInstance().isLogin == false && ptype != HttpSocket.PacketType.LOGIN)
 			HttpSocket.GetInstance().POST(HttpSocket.PacketType.LOGIN, "P", loginInfo);
 		HttpSocket.GetInstance().POST(ptype, "P", parameter);
 	}
@@ -484,14 +484,14 @@ public class GameController : MonoBehaviour {
 	private void ComputeRouletteTime() {
 		// Equal server and client times mean no elapsed interval is known, so the roulette is
 		// treated as available at once (0).
-		if (HttpSocket.GetInstance().ServerTime == HttpSocket.GetInstance().ClientTime) {
+		if (HttpSocket.GetInstance().timestampServer == HttpSocket.GetInstance().attentionTime) {
 			this.rouletteTime = (long)0;
 			return;
 		}
 		
 		// TimeSpan built from a seconds count cast to int; e.g. a 3600 second gap gives
 		// TotalSeconds 3600, so the roulette unlocks 86400 - 3600 = 82800 seconds from now.
-		TimeSpan	ts	= new TimeSpan( (int)0, (int)0, (int)(HttpSocket.GetInstance().ServerTime - HttpSocket.GetInstance().ClientTime) );
+		TimeSpan	ts	= new TimeSpan( (int)0, (int)0, (int)(HttpSocket.GetInstance().timestampServer - HttpSocket.GetInstance().attentionTime) );
 		
 		// Seconds still left of the one-day cooldown; zero or negative means the day has already
 		// passed and rouletteTime becomes 0.
@@ -530,14 +530,14 @@ public class GameController : MonoBehaviour {
 		    // into the login string.
 		    if (string.IsNullOrEmpty(this.country) == true) {
 		        this.country = PhoneData.GetInstance().GetSimCountry();
-		        EncryptedPlayerPrefs.SetString(MapPreferences.attrKeyTable[(int)MapPreferences.MapPreferencesEnum.Country], this.country);
+		        EncryptedPlayerPrefs.SetString(MapPreferences.mapPreferencesString[(int)MapPreferences.MapPreferencesEnum.Country], this.country);
 		    }
 		    
 		    if (ConstantObj.FACEBOOK_USAGE == true) {
 		        while (FacebookManager.GetInstance().IsInited() == false)
 		            yield return new WaitForSeconds(1);
 
-		        if (FacebookManager.GetInstance().userID != string.Empty) {
+		        if (FacebookManager.GetInstance().MyFacebookId != string.Empty) {
 		            yield return new WaitForSeconds(1);
 		        }
 		    }
@@ -566,10 +566,10 @@ public class GameController : MonoBehaviour {
 		    long	userId = 0;
 		    // The Facebook flag "1" and ID are sent only when the ID parses as a number; otherwise
 		    // "0" and a trailing comma.
-		    if (ConstantObj.FACEBOOK_USAGE == true && long.TryParse(FacebookManager.GetInstance().userID, out userId)) {
+		    if (ConstantObj.FACEBOOK_USAGE == true && long.TryParse(FacebookManager.GetInstance().MyFacebookId, out userId)) {
 		        sb.Append("1");
 		        sb.Append(",");
-                sb.Append(FacebookManager.GetInstance().userID);
+                sb.Append(FacebookManager.GetInstance().MyFacebookId);
 		        loginInfo = sb.ToString();
 		    }
 		    else {
@@ -589,11 +589,11 @@ public class GameController : MonoBehaviour {
 	public void HttpLoginDone () {
 		ComputeRouletteTime();
 		
-		if (HttpSocket.GetInstance().GetLevel() > PlayerData.GetInstance().level) {
+		if (HttpSocket.GetInstance().GetLevel() > PlayerData.GetInstance().stage) {
 			SetPlayerData(MapPreferences.MapPreferencesEnum.Level, HttpSocket.GetInstance().GetLevel());
 			SetPlayerData(MapPreferences.MapPreferencesEnum.Exp, HttpSocket.GetInstance().GetExp());
 		}
-		else if (HttpSocket.GetInstance().GetLevel() == PlayerData.GetInstance().level) {
+		else if (HttpSocket.GetInstance().GetLevel() == PlayerData.GetInstance().stage) {
 			if (HttpSocket.GetInstance().GetExp() > PlayerData.GetInstance().exp)
 				SetPlayerData(MapPreferences.MapPreferencesEnum.Exp, HttpSocket.GetInstance().GetExp());
 		}
@@ -651,7 +651,7 @@ public class GameController : MonoBehaviour {
 	}
 
 	public RankData GetMyRankData () {
-		return new RankData (0, 0, this.country, this.nick, PlayerData.GetInstance().bestScore7, PlayerData.GetInstance().level.ToString(), PlayerData.GetInstance().playTime);
+		return new RankData (0, 0, this.country, this.nick, PlayerData.GetInstance().bestScore7, PlayerData.GetInstance().stage.ToString(), PlayerData.GetInstance().playTime);
 	}
 
 	public	void	GetItems () {
@@ -694,9 +694,9 @@ public class GameController : MonoBehaviour {
 
 	public	void SendPlayData() {
 		AddPacket(HttpSocket.PacketType.SAVE_DATA, HttpSocket.GetInstance().GetPlayerKey(),
-			BoardController.GetInstance().bestScore.ToString(),
+			BoardController.GetInstance().BestScore.ToString(),
 			string.Empty, "7",
-			PlayerData.GetInstance().level.ToString(), PlayerData.GetInstance().exp.ToString());
+			PlayerData.GetInstance().stage.ToString(), PlayerData.GetInstance().exp.ToString());
 	}
 
 	public	void	HttpSaveDone() {

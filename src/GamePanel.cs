@@ -100,7 +100,7 @@ public class GamePanel : PanelBase
         this.plus5Off = GameObject.Find("GamePlus5Off");
         this.plus5On = GameObject.Find("GamePlus5On");
 
-        if (!ConstantObj.Settings.m_bVer3)
+        if (!ConstantObj.GetInstance().m_bVer3)
         {
             // combSprites is assigned again below outside edit mode, so this only matters when
             // edit mode is on.
@@ -111,7 +111,7 @@ public class GamePanel : PanelBase
         this.labelShuffle = GameObject.Find("GameLabelShuffle");
         this.add5Sec = GameObject.Find("GameAdd5Sec");
 
-        if (!ConstantObj.Settings.m_bEditMode)
+        if (!ConstantObj.GetInstance().m_bEditMode)
         {
             this.combSprites[0] = GameObject.Find("GameCombNormal").GetComponent<UISprite>();
             this.combSprites[1] = GameObject.Find("GameCombTwinkle").GetComponent<UISprite>();
@@ -156,7 +156,7 @@ public class GamePanel : PanelBase
         this.add5Sec.SetActive(false);
         this.SetCombo(0);
         
-        if (!ConstantObj.Settings.m_bEditMode)
+        if (!ConstantObj.GetInstance().m_bEditMode)
         {
             this.ani321Go.gameObject.SetActive(true);
             this.ani321Go.RestartAnimation();
@@ -208,7 +208,7 @@ public class GamePanel : PanelBase
     {
         // Cross-fades the combo sprites over 8 steps, e.g. combo 2 gives normal alpha 0.75 and
         // twinkle 0.25; 8 or more shows only twinkle.
-        if (!ConstantObj.Settings.m_bEditMode)
+        if (!ConstantObj.GetInstance().m_bEditMode)
         {
             if (this.comboCount < 8)
             {
@@ -287,7 +287,7 @@ public class GamePanel : PanelBase
     /// </summary>
     public new bool ValidPanel()
     {
-        if (ConstantObj.Settings.m_bEditMode)
+        if (ConstantObj.GetInstance().m_bEditMode)
             return true;
 
         return base.ValidPanel();
@@ -297,7 +297,7 @@ public class GamePanel : PanelBase
     {
         if (!this.ValidPanel()) return;
 
-        if (!ConstantObj.Settings.m_bEditMode)
+        if (!ConstantObj.GetInstance().m_bEditMode)
             PanelManager.GetInstance().OnShowPausePanel(true);
     }
 

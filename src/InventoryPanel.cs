@@ -100,7 +100,7 @@ public class InventoryPanel : PanelBase
 
     private void UpdateItemCounts(bool isInit)
     {
-        if (HttpSocket.GetInstance().m_bOnlineMode)
+        if (HttpSocket.GetInstance().isLogin)
         {
             this.onlineRoot.SetActive(true);
             this.offlineRoot.SetActive(false);
@@ -182,7 +182,7 @@ public class InventoryPanel : PanelBase
         SoundManager.GetInstance().PlaySound(true, Sounds.Sounds_Cell_ui, false, 1.0f, 1.0f, true);
 
         // Insufficient stars then show the purchase panel
-        if (PlayerData.GetInstance().m_StarNum == 0)
+        if (PlayerData.GetInstance().hp == 0)
         {
             PanelManager.GetInstance().OnShowPurchasePanel(true, true, -1);
         }
@@ -203,7 +203,7 @@ public class InventoryPanel : PanelBase
                     GameController.GetInstance().m_StartingItems[this.itemIndexes[i]] = this.itemAmounts[i];
             }
 
-            if (!ConstantObj.Settings.m_bVer3)
+            if (!ConstantObj.GetInstance().m_bVer3)
                 BoardController.GetInstance().NewStage();
             else
                 BoardController.GetInstance().NewStage4Map();

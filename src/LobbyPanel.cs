@@ -213,7 +213,7 @@ public class LobbyPanel : PanelBase {
 	}
 	
 	public void UpdateLevelExp() {
-		m_UILabel_Level.text = PlayerData.GetInstance().m_iCurrentXPLevel.ToString();
+		m_UILabel_Level.text = PlayerData.GetInstance().stage.ToString();
 		float percent = PlayerData.GetInstance().GetExpPercent();
 		m_UIProgress_Exp.value = percent;
 		// "f" gives two decimals, e.g. 0.4567 is shown as "45.67%".
@@ -222,7 +222,7 @@ public class LobbyPanel : PanelBase {
 	
 	public void UpdateLifeTime() {
 		m_UILabel_Time.text = GameController.GetInstance().ComputeRemainedTime();
-		m_UILabel_Life.text = PlayerData.GetInstance().iTotalLifeCount.ToString();
+		m_UILabel_Life.text = PlayerData.GetInstance().hp.ToString();
 	}
 
 	/// <summary>
@@ -244,7 +244,7 @@ public class LobbyPanel : PanelBase {
 	/// when the server is unreachable or has not answered.
 	/// </summary>
 	public void MakeRanks() {
-		if(HttpSocket.GetInstance().m_bServerConnected && HttpSocket.GetInstance().m_bServerResponsed) {
+		if(HttpSocket.GetInstance().isLogin && HttpSocket.GetInstance().isSaveComplete) {
 			m_ObjectRankContainer.SetActive(true);
 			m_ObjectNoNet.SetActive(false);
 			
@@ -263,26 +263,26 @@ public class LobbyPanel : PanelBase {
 				// Ranks are zero-based. The top three with a positive score get a medal sprite
 				// named "1" to "3" in place of the number label. A zero score always shows the
 				// plain number.
-				if(rankData.m_iRank < 3 && rankData.m_iScore > 0) {
-					m_UIsprite_Rank[i].spriteName = (rankData.m_iRank+1).ToString();
+				if(rankData.rank < 3 && rankData.point > 0) {
+					m_UIsprite_Rank[i].spriteName = (rankData.rank+1).ToString();
 					m_UIsprite_Rank[i].gameObject.SetActive(true);
 					m_UILabel_Rank[i].gameObject.SetActive(false);
 				} else {
-					m_UILabel_Rank[i].text = (rankData.m_iRank+1).ToString();
+					m_UILabel_Rank[i].text = (rankData.rank+1).ToString();
 					m_UIsprite_Rank[i].gameObject.SetActive(false);
 					m_UILabel_Rank[i].gameObject.SetActive(true);
 				}
 				
-				m_UIsprite_Flag[i].spriteName = rankData.m_sCountry;
-				m_UILabel_Name[i].text = rankData.m_sName;
+				m_UIsprite_Flag[i].spriteName = rankData.http;
+				m_UILabel_Name[i].text = rankData.nick;
 				// "n0" adds group separators with no decimals, e.g. 12345 becomes "12,345" under
 				// the current culture.
-				m_UILabel_Score[i].text = rankData.m_iScore.ToString("n0");
-				m_UILabel_RankLevel[i].text = rankData.m_sLevel;
+				m_UILabel_Score[i].text = rankData.point.ToString("n0");
+				m_UILabel_RankLevel[i].text = rankData.person;
 				
 				// GetMyRank is compared with the zero-based m_iRank, so both must use the same
 				// base. The matching row is remembered so the view can scroll to it.
-				if(playerPos == rankData.m_iRank) {
+				if(playerPos == rankData.rank) {
 					targetTable = i;
 					m_UILabel_Score[i].fontSize = 24;
 					m_UILabel_Score[i].color = new Color32(0, 80, 20, 255);
@@ -298,7 +298,7 @@ public class LobbyPanel : PanelBase {
 				// requested while the panel is shown. The placeholder sprite set above stays until
 				// a download succeeds.
 				if(this.gameObject.activeSelf) {
-					StartCoroutine(DownPic(i, rankData.m_sSnsID));
+					StartCoroutine(DownPic(i, rankData.time));
 				}
 			}
 			
@@ -326,10 +326,10 @@ public class LobbyPanel : PanelBase {
 			// Offline view. A negative m_iIndex leaves the labels as they were. Missing country or
 			// name fall back to "_none" and "You".
 			RankData kRankData = GameController.GetInstance().GetMyRankData();
-			if( kRankData.m_iIndex >= 0 ) {
-				m_UISprite_PlayerFlag.spriteName = kRankData.m_sCountry == null ? "_none" : kRankData.m_sCountry;
-				m_UILabel_PlayerName.text = kRankData.m_sName == null ? "You" : kRankData.m_sName;
-				m_UILabel_PlayerScore.text = kRankData.m_iScore.ToString("n0");
+			if( kRankData.rankGap >= 0 ) {
+				m_UISprite_PlayerFlag.spriteName = kRankData.http == null ? "_none" : kRankData.http;
+				m_UILabel_PlayerName.text = kRankData.nick == null ? "You" : kRankData.nick;
+				m_UILabel_PlayerScore.text = kRankData.point.ToString("n0");
 			}	
 			
 		}
@@ -382,10 +382,10 @@ public class LobbyPanel : PanelBase {
 	
 		// With zero lives the purchase panel opens instead of the game start. m_bVer3 chooses
 		// between the map list and the inventory as the next screen.
-		if(PlayerData.GetInstance().iTotalLifeCount == 0) {
+		if(PlayerData.GetInstance().hp == 0) {
 			PanelManager.GetInstance().OnShowPurchasePanel(true, true);
 		} else {
-			if(ConstantObj.g_info.m_bVer3) {
+			if(ConstantObj.GetInstance().m_bVer3) {
 				PanelManager.GetInstance().OnShowMapListPanel(true);
 			} else {
 				PanelManager.GetInstance().OnShowInventoryPanel(true);
@@ -418,9 +418,9 @@ public class LobbyPanel : PanelBase {
 	void OnClickedStingPlus() {
 		// This passes when ValidPanel succeeds or when the current panel is Inventory. Without a
 		// server connection nothing opens.
-		if( !ValidPanel() && PanelManager.GetInstance().m_eCurPanelType != PanelType.Inventory ) return;
+		if( !ValidPanel() && PanelManager.GetInstance().panelType != PanelType.Inventory ) return;
 		
-		if(!HttpSocket.GetInstance().m_bServerConnected)
+		if(!HttpSocket.GetInstance().isLogin)
 			return;
 		
 		PanelManager.GetInstance().OnShowPurchasePanel(true, true);
@@ -436,9 +436,9 @@ public class LobbyPanel : PanelBase {
 		// state, and only if they exist.
 		if(ConstantObj.m_bNormal) {
 			if(m_Button_Test2)
-				m_Button_Test2.gameObject.SetActive(!FacebookManager.GetInstance().m_bIsLoggedIn);
+				m_Button_Test2.gameObject.SetActive(!FacebookManager.GetInstance().IsLogin());
 			if(m_Button_Test3)
-				m_Button_Test3.gameObject.SetActive(FacebookManager.GetInstance().m_bIsLoggedIn);	
+				m_Button_Test3.gameObject.SetActive(FacebookManager.GetInstance().IsLogin());	
 		}
 	}
 	void OnClickedTest3() { FacebookManager.GetInstance().LogoutFacebook(); }
@@ -449,17 +449,17 @@ public class LobbyPanel : PanelBase {
 	}
 	IEnumerator CaptureAndFeed() { 
 		// Polls every 0.1 s until the screenshot is written, so the path read below is complete.
-		while(FileManager.GetInstance().m_bShotingScreen) {
+		while(FileManager.GetInstance().IsScreenShot) {
 			yield return new WaitForSeconds(0.1f);
 		}
-		string path = FileManager.GetInstance().m_sScreenShotPath;
+		string path = FileManager.GetInstance().FileUrl;
 		FacebookManager.GetInstance().PostImage(path);
 		yield return null;
 	}
 	void OnClickedTest6() { FacebookManager.GetInstance().RequestFriends(); }
 	void OnClickedTest7() { FacebookManager.GetInstance().InviteFriends("Facebook Android Invite Friend test", false); }
 	void OnClickedTest8() { FacebookManager.GetInstance().InviteFriends("Facebook Android Invite Friend test", true); }
-	void OnClickedTest9() { FacebookManager.GetInstance().RequestBrag(FacebookManager.GetInstance().m_sRequestFriendSnsID, "Unity3D Facebook Android", "Request Brag!!", "http://img.podgate.com/content/photo/2012/0101/13401445693104781.jpg"); }
+	void OnClickedTest9() { FacebookManager.GetInstance().RequestBrag(FacebookManager.GetInstance().MyFacebookId, "Unity3D Facebook Android", "Request Brag!!", "http://img.podgate.com/content/photo/2012/0101/13401445693104781.jpg"); }
 	void OnClickedTest10() {
 	}
 

@@ -139,7 +139,7 @@ public class MapDataManager : MonoBehaviour
 		mapBlockList.Clear();
 		mapBoardList.Clear();
 		mapBombList.Clear();
-		BoardCommon.GetInstance().mission = MapPreferences.MissionType.None;
+		BoardCommon.GetInstance().m_eMissionType = MapPreferences.MissionType.None;
 
 		int pos = 0;
 		for( int i = 0; i < row.Length; i++ )
@@ -161,29 +161,29 @@ public class MapDataManager : MonoBehaviour
 						switch (fild)
 						{
 							case KeyValue.Rows :
-								BoardCommon.GetInstance().totalHeight = int.Parse( col[1] );
+								BoardCommon.GetInstance().m_nSizeRow = int.Parse( col[1] );
 								break;
 							case KeyValue.Cols :
-								BoardCommon.GetInstance().totalWidth = int.Parse( col[1] );
+								BoardCommon.GetInstance().m_nSizeCol = int.Parse( col[1] );
 								break;
 							case KeyValue.Colors :
-								BoardCommon.GetInstance().totalColNumber = int.Parse( col[1] );
+								BoardCommon.GetInstance().m_nCellCount = int.Parse( col[1] );
 								break;
 							case KeyValue.LimitType :
 								if (col[1] == MapPreferences.MoveMatchType2String[(int)MapPreferences.MoveMatchType.MoveFreely])
-									BoardCommon.GetInstance().limitType = MapPreferences.LimitType.Move;
+									BoardCommon.GetInstance().m_eLimitType = MapPreferences.LimitType.Move;
 								else
-									BoardCommon.GetInstance().limitType = MapPreferences.LimitType.Time;
+									BoardCommon.GetInstance().m_eLimitType = MapPreferences.LimitType.Time;
 								break;
 							case KeyValue.LimitValue :
-								BoardCommon.GetInstance().limitValue = int.Parse( col[1] );
+								BoardCommon.GetInstance().m_nTimeLimit = int.Parse( col[1] );
 								break;
 							case KeyValue.MissionType:
 								for (int j = 0; j < MapPreferences.MissionType2String.Length; j++)
 								{
 									if (col[1] == MapPreferences.MissionType2String[j])
 									{
-										BoardCommon.GetInstance().mission = (MapPreferences.MissionType)j;
+										BoardCommon.GetInstance().m_eMissionType = (MapPreferences.MissionType)j;
 										break;
 									}
 								}
@@ -191,14 +191,14 @@ public class MapDataManager : MonoBehaviour
 							case KeyValue.MissionItems :
 								for( int j = 0; j < col.Length -1; j++ )
 								{
-									if (BoardCommon.GetInstance().missionColor.Count < j + 1)
-										BoardCommon.GetInstance().missionColor.Add(int.Parse(col[j + 1]));
+									if (BoardCommon.GetInstance().m_arrColorsForMission.Count < j + 1)
+										BoardCommon.GetInstance().m_arrColorsForMission.Add(int.Parse(col[j + 1]));
 									else
-										BoardCommon.GetInstance().missionColor[j] = int.Parse( col[j + 1] );
+										BoardCommon.GetInstance().m_arrColorsForMission[j] = int.Parse( col[j + 1] );
 								}
 								break;
 							case KeyValue.MissionScore :
-								BoardCommon.GetInstance().missionScore = int.Parse( col[1] );
+								BoardCommon.GetInstance().m_nMissionScore = int.Parse( col[1] );
 								break;
 							case KeyValue.Tiles :
 								break;
@@ -256,17 +256,17 @@ public class MapDataManager : MonoBehaviour
 
 		StringBuilder file = new StringBuilder();
 
-		int width = BoardCommon.GetInstance().totalWidth;
-		int height = BoardCommon.GetInstance().totalHeight;
+		int width = BoardCommon.GetInstance().m_nSizeCol;
+		int height = BoardCommon.GetInstance().m_nSizeRow;
 
 		file.Append( MapPreferences2String( KeyValue.Cols, width.ToString( ) ) );
 		file.Append( MapPreferences2String( KeyValue.Rows, height.ToString( ) ) );
-		file.Append( MapPreferences2String( KeyValue.Colors, BoardCommon.GetInstance().totalColNumber.ToString() ) );
-		file.Append( MapPreferences2String( KeyValue.LimitType, MapPreferences.MoveMatchType2String[(int)BoardCommon.GetInstance( ).limitType] ) );
-		file.Append( MapPreferences2String( KeyValue.LimitValue, BoardCommon.GetInstance().limitValue.ToString() ) );
-		file.Append( MapPreferences2String( KeyValue.MissionType, MapPreferences.MissionType2String[(int)BoardCommon.GetInstance( ).mission] ) );
-		file.Append( MapPreferences2String( KeyValue.MissionItems, BoardCommon.GetInstance().missionColor ) );
-		file.Append( MapPreferences2String( KeyValue.MissionScore, BoardCommon.GetInstance().missionScore.ToString() ) );
+		file.Append( MapPreferences2String( KeyValue.Colors, BoardCommon.GetInstance().m_nCellCount.ToString() ) );
+		file.Append( MapPreferences2String( KeyValue.LimitType, MapPreferences.MoveMatchType2String[(int)BoardCommon.GetInstance( ).m_eLimitType] ) );
+		file.Append( MapPreferences2String( KeyValue.LimitValue, BoardCommon.GetInstance().m_nTimeLimit.ToString() ) );
+		file.Append( MapPreferences2String( KeyValue.MissionType, MapPreferences.MissionType2String[(int)BoardCommon.GetInstance( ).m_eMissionType] ) );
+		file.Append( MapPreferences2String( KeyValue.MissionItems, BoardCommon.GetInstance().m_arrColorsForMission ) );
+		file.Append( MapPreferences2String( KeyValue.MissionScore, BoardCommon.GetInstance().m_nMissionScore.ToString() ) );
 
 		//
 		file.Append( MapPreferences2String( KeyValue.Tiles, string.Empty ) );

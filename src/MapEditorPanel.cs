@@ -81,7 +81,7 @@ public class MapEditorPanel : MonoBehaviour
 	{
 		// Default
 		ConstantObj.GetInstance().m_bEditMode = true;
-		BoardCommon.GetInstance().m_bPlayFlag = false;
+		BoardCommon.GetInstance().m_bRandomShowHide = false;
 
 		AwakeTotalPanels();
 
@@ -148,9 +148,9 @@ public class MapEditorPanel : MonoBehaviour
 	/// </summary>
 	void OnClickedPlay()
 	{
-		if ( BoardCommon.GetInstance().m_bPlayFlag )
+		if ( BoardCommon.GetInstance().m_bRandomShowHide )
 			return;
-		BoardCommon.GetInstance().m_bPlayFlag = true;
+		BoardCommon.GetInstance().m_bRandomShowHide = true;
 		m_btnPlay.enabled = false;	
 		m_btnStop.enabled = true;
 		CheckMapVariables();
@@ -163,7 +163,7 @@ public class MapEditorPanel : MonoBehaviour
 	/// </summary>
 	void OnClickedStop()
 	{
-		if ( !BoardCommon.GetInstance().m_bPlayFlag )
+		if ( !BoardCommon.GetInstance().m_bRandomShowHide )
 			return;
 		BoardController.GetInstance().ShowGameEnd();
 	}
@@ -173,9 +173,9 @@ public class MapEditorPanel : MonoBehaviour
 	/// </summary>
 	public void OnEndPlay()
 	{
-		if ( !BoardCommon.GetInstance().m_bPlayFlag )
+		if ( !BoardCommon.GetInstance().m_bRandomShowHide )
 			return;
-		BoardCommon.GetInstance().m_bPlayFlag = false;
+		BoardCommon.GetInstance().m_bRandomShowHide = false;
 		m_btnPlay.enabled = true;	
 		m_btnStop.enabled = false;
 
@@ -272,20 +272,20 @@ public class MapEditorPanel : MonoBehaviour
 
 		Transform tr4 = tr.Find("MapInputColors");
 		m_inputColors = tr4.GetComponent<UIInput>();
-		m_inputColors.value = BoardCommon.GetInstance().m_nJellyColors.ToString();
+		m_inputColors.value = BoardCommon.GetInstance().m_nCellCount.ToString();
 
 		
 		Transform tr5 = tr.Find("MapLimit");
 		m_popLimit = tr5.Find("MapLimitType").GetComponent<UIPopupList>();
-		for(int i=0; i<MapPreferences.m_strMapLimit.Length; i++)
+		for(int i=0; i<MapPreferences.MoveMatchType2String.Length; i++)
 		{
-			m_popLimit.AddItem(MapPreferences.m_strMapLimit[i]);
+			m_popLimit.AddItem(MapPreferences.MoveMatchType2String[i]);
 		}
 		// m_nLimit is used as an index into m_strMapLimit, so the enum and the string array must
 		// stay in the same order.
-		m_popLimit.value = MapPreferences.m_strMapLimit[(int)BoardCommon.GetInstance().m_nLimit];
+		m_popLimit.value = MapPreferences.MoveMatchType2String[(int)BoardCommon.GetInstance().m_eLimitType];
 		m_inputLimit = tr5.Find("MapInputLimit").GetComponent<UIInput>();
-		m_inputLimit.value = BoardCommon.GetInstance().m_nLimitCount.ToString();
+		m_inputLimit.value = BoardCommon.GetInstance().m_nTimeLimit.ToString();
 
 		// Mission
 		one = tr.Find("MapMission");
@@ -334,48 +334,48 @@ public class MapEditorPanel : MonoBehaviour
 		switch( (MapSize)a_sizeIndex )
 		{
 		case MapSize.Map7x7:
-			BoardCommon.GetInstance().m_nRow = 7;
-			BoardCommon.GetInstance().m_nCol = 7;
+			BoardCommon.GetInstance().m_nSizeRow = 7;
+			BoardCommon.GetInstance().m_nSizeCol = 7;
 			break;
 		case MapSize.Map7x9:
-			BoardCommon.GetInstance().m_nRow = 7;
-			BoardCommon.GetInstance().m_nCol = 9;
+			BoardCommon.GetInstance().m_nSizeRow = 7;
+			BoardCommon.GetInstance().m_nSizeCol = 9;
 			break;
 		case MapSize.Map7x11:
-			BoardCommon.GetInstance().m_nRow = 7;
-			BoardCommon.GetInstance().m_nCol = 11;
+			BoardCommon.GetInstance().m_nSizeRow = 7;
+			BoardCommon.GetInstance().m_nSizeCol = 11;
 			break;
 		case MapSize.Map9x9:
-			BoardCommon.GetInstance().m_nRow = 9;
-			BoardCommon.GetInstance().m_nCol = 9;
+			BoardCommon.GetInstance().m_nSizeRow = 9;
+			BoardCommon.GetInstance().m_nSizeCol = 9;
 			break;
 		case MapSize.Map9x11:
-			BoardCommon.GetInstance().m_nRow = 9;
-			BoardCommon.GetInstance().m_nCol = 11;
+			BoardCommon.GetInstance().m_nSizeRow = 9;
+			BoardCommon.GetInstance().m_nSizeCol = 11;
 			break;
 		case MapSize.Map5x5:
-			BoardCommon.GetInstance().m_nRow = 5;
-			BoardCommon.GetInstance().m_nCol = 5;
+			BoardCommon.GetInstance().m_nSizeRow = 5;
+			BoardCommon.GetInstance().m_nSizeCol = 5;
 			break;
 		default:
 			return;
 		}
 		m_mapSize = (MapSize)a_sizeIndex;
 		BoardController.GetInstance().ChangeSpacing4RowCol();
-		MapDataManager.GetInstance().m_listTileTypes.Clear();
+		MapDataManager.GetInstance().mapBlockList.Clear();
 		for( int i=0; i<BoardCommon.GetInstance().GetBoardSize(); i++ )
 		{
-			MapDataManager.GetInstance().m_listTileTypes.Add(1);
+			MapDataManager.GetInstance().mapBlockList.Add(1);
 		}
-		MapDataManager.GetInstance().m_listCellTypes.Clear();
+		MapDataManager.GetInstance().mapBoardList.Clear();
 		for( int i=0; i<BoardCommon.GetInstance().GetBoardSize(); i++ )
 		{
-			MapDataManager.GetInstance().m_listCellTypes.Add(2);
+			MapDataManager.GetInstance().mapBoardList.Add(2);
 		}
-		MapDataManager.GetInstance().m_listCellBombTypes.Clear();
+		MapDataManager.GetInstance().mapBombList.Clear();
 		for( int i=0; i<BoardCommon.GetInstance().GetBoardSize(); i++ )
 		{
-			MapDataManager.GetInstance().m_listCellBombTypes.Add(0);
+			MapDataManager.GetInstance().mapBombList.Add(0);
 		}
 		BoardController.GetInstance().CreateTileFromTiletypes();
 	}
@@ -387,19 +387,19 @@ public class MapEditorPanel : MonoBehaviour
 	// MapListPanel OnClickedMapList Callback
 	public void OnFileLoaded()
 	{
-		if ( MapDataManager.GetInstance().m_listTileTypes.Count != BoardCommon.GetInstance().GetBoardSize() )
+		if ( MapDataManager.GetInstance().mapBlockList.Count != BoardCommon.GetInstance().GetBoardSize() )
 		{
-			MapDataManager.GetInstance().m_listTileTypes.Clear();
+			MapDataManager.GetInstance().mapBlockList.Clear();
 			return;
 		}
 		m_btnPlay.enabled = true;
 		m_btnSave.enabled = true;
 
 		// m_mapSize
-		switch( BoardCommon.GetInstance().m_nRow )
+		switch( BoardCommon.GetInstance().m_nSizeRow )
 		{
 		case 7:
-			switch( BoardCommon.GetInstance().m_nCol )
+			switch( BoardCommon.GetInstance().m_nSizeCol )
 			{
 			case 7:	m_mapSize = MapSize.Map7x7;		break;
 			case 9:	m_mapSize = MapSize.Map7x9;		break;
@@ -408,7 +408,7 @@ public class MapEditorPanel : MonoBehaviour
 			}
 			break;
 		case 9:
-			switch( BoardCommon.GetInstance().m_nCol )
+			switch( BoardCommon.GetInstance().m_nSizeCol )
 			{
 			case 9:	m_mapSize = MapSize.Map9x9;		break;
 			case 11:	m_mapSize = MapSize.Map9x11;	break;
@@ -416,7 +416,7 @@ public class MapEditorPanel : MonoBehaviour
 			}
 			break;
 		case 5:
-			switch( BoardCommon.GetInstance().m_nCol )
+			switch( BoardCommon.GetInstance().m_nSizeCol )
 			{
 			case 5:	m_mapSize = MapSize.Map5x5;		break;
 			default:	return;
@@ -425,20 +425,20 @@ public class MapEditorPanel : MonoBehaviour
 		default:	return;
 		}
 		m_popSize.value = s_MapSize[ (int)m_mapSize ];
-		m_inputColors.value = BoardCommon.GetInstance().m_nJellyColors.ToString();
+		m_inputColors.value = BoardCommon.GetInstance().m_nCellCount.ToString();
 
-		m_inputMapFilename.value = MapDataManager.GetInstance().m_strLastLoadedFilename;
-		m_popLimit.value = MapPreferences.m_strMapLimit[ (int)BoardCommon.GetInstance().m_nLimit ];
-		m_inputLimit.value = BoardCommon.GetInstance().m_nLimitCount.ToString();
+		m_inputMapFilename.value = MapDataManager.GetInstance().loadMapFileName;
+		m_popLimit.value = MapPreferences.MoveMatchType2String[ (int)BoardCommon.GetInstance().m_eLimitType ];
+		m_inputLimit.value = BoardCommon.GetInstance().m_nTimeLimit.ToString();
 		// m_nMissionType indexes the mission toggles directly, which assumes every MissionType
 		// value has a matching toggle.
-		m_Missions[ (int)BoardCommon.GetInstance().m_nMissionType ].value = true;
+		m_Missions[ (int)BoardCommon.GetInstance().m_eMissionType ].value = true;
 		// All colour inputs are reset first, so goals from a previously loaded map do not remain.
 		for( int i=0; i<m_MissionColors.Count; i++ )
 		{
 			m_MissionColors[i].value = "0";
 		}
-		switch( BoardCommon.GetInstance().m_nMissionType )
+		switch( BoardCommon.GetInstance().m_eMissionType )
 		{
 		case MapPreferences.MissionType.Color:
 			for( int i=0; i<m_MissionColors.Count && i < BoardCommon.GetInstance().m_arrColorsForMission.Count; i++ )
@@ -452,20 +452,20 @@ public class MapEditorPanel : MonoBehaviour
 
 		// Older files may lack cell or bomb lists; those are rebuilt from the tiles and zeros so
 		// their length matches the board.
-		if ( MapDataManager.GetInstance().m_listCellTypes.Count != BoardCommon.GetInstance().GetBoardSize() )
+		if ( MapDataManager.GetInstance().mapBoardList.Count != BoardCommon.GetInstance().GetBoardSize() )
 		{
-			MapDataManager.GetInstance().m_listCellTypes.Clear();
+			MapDataManager.GetInstance().mapBoardList.Clear();
 			for( int i=0; i<BoardCommon.GetInstance().GetBoardSize(); i++ )
 			{
-				MapDataManager.GetInstance().m_listCellTypes.Add((int)( GetCellType_DefendOnTile( (TileType)MapDataManager.GetInstance().m_listTileTypes[i] ) ) );
+				MapDataManager.GetInstance().mapBoardList.Add((int)( GetCellType_DefendOnTile( (TileType)MapDataManager.GetInstance().mapBlockList[i] ) ) );
 			}
 		}
-		if ( MapDataManager.GetInstance().m_listCellBombTypes.Count != BoardCommon.GetInstance().GetBoardSize() )
+		if ( MapDataManager.GetInstance().mapBombList.Count != BoardCommon.GetInstance().GetBoardSize() )
 		{
-			MapDataManager.GetInstance().m_listCellBombTypes.Clear();
+			MapDataManager.GetInstance().mapBombList.Clear();
 			for( int i=0; i<BoardCommon.GetInstance().GetBoardSize(); i++ )
 			{
-				MapDataManager.GetInstance().m_listCellBombTypes.Add(0);
+				MapDataManager.GetInstance().mapBombList.Add(0);
 			}
 		}
 		BoardController.GetInstance().CreateTileFromTiletypes();
@@ -484,7 +484,7 @@ public class MapEditorPanel : MonoBehaviour
 			SetMessage("MapInputColors Error");
 			bRet = false;
 		}
-		BoardCommon.GetInstance().m_nJellyColors = nColors;
+		BoardCommon.GetInstance().m_nCellCount = nColors;
 
 		if ( m_inputMapFilename.value == string.Empty )
 		{
@@ -493,7 +493,7 @@ public class MapEditorPanel : MonoBehaviour
 		}
 		m_strFilename = m_inputMapFilename.value;
 
-		BoardCommon.GetInstance().m_nLimit = (MapPreferences.LimitType)m_popLimit.items.IndexOf(m_popLimit.value);
+		BoardCommon.GetInstance().m_eLimitType = (MapPreferences.LimitType)m_popLimit.items.IndexOf(m_popLimit.value);
 		// nColors is reused here as a plain parse target for the limit count, and later for the
 		// score.
 		if ( !int.TryParse(m_inputLimit.value, out nColors) )
@@ -501,20 +501,20 @@ public class MapEditorPanel : MonoBehaviour
 			SetMessage("MapLimit s/turn Error");
 			bRet = false;
 		}
-		BoardCommon.GetInstance().m_nLimitCount = nColors;
+		BoardCommon.GetInstance().m_nTimeLimit = nColors;
 		
 		// The first checked mission toggle wins; with none checked the type stays None.
-		BoardCommon.GetInstance().m_nMissionType = MapPreferences.MissionType.None;
+		BoardCommon.GetInstance().m_eMissionType = MapPreferences.MissionType.None;
 		for( int i=0; i<m_Missions.Count; i++ )
 		{
 			if ( m_Missions[i].value )
 			{
-				BoardCommon.GetInstance().m_nMissionType = (MapPreferences.MissionType)i;
+				BoardCommon.GetInstance().m_eMissionType = (MapPreferences.MissionType)i;
 				break;
 			}
 		}
 		BoardCommon.GetInstance().m_arrColorsForMission.Clear();
-		switch( BoardCommon.GetInstance().m_nMissionType )
+		switch( BoardCommon.GetInstance().m_eMissionType )
 		{
 		case MapPreferences.MissionType.Color:
 			for( int i=0; i<m_MissionColors.Count; i++ )
@@ -566,7 +566,7 @@ public class MapEditorPanel : MonoBehaviour
 	{
 		const string textCleared = "Mission clear";
 		StringBuilder sb = new StringBuilder();
-		switch( BoardCommon.GetInstance().m_nMissionType )
+		switch( BoardCommon.GetInstance().m_eMissionType )
 		{
 		case MapPreferences.MissionType.Web:
 			if ( bClear )
@@ -641,7 +641,7 @@ public class MapEditorPanel : MonoBehaviour
 			{
 				// The tile type comes from the BoardTile component on the toggle itself, so each
 				// toggle must carry one.
-				m_SelectedTileType = (TileType) m_TileTypeToggles[i].GetComponent<BoardTile>().m_nType;
+				m_SelectedTileType = (TileType) m_TileTypeToggles[i].GetComponent<BoardTile>().m_NormalTileType;
 				break;
 			}
 		}
@@ -668,10 +668,10 @@ public class MapEditorPanel : MonoBehaviour
 		
 		BoardCommon.GetInstance().SetTile( nIndex, newItem);
 		
-		MapDataManager.GetInstance().m_listTileTypes[nIndex] = (int)m_SelectedTileType;
+		MapDataManager.GetInstance().mapBlockList[nIndex] = (int)m_SelectedTileType;
 		Destroy( item.gameObject );
 
-		CellType eCellType = GetCellType_DefendOnTile(newItem.m_nType);
+		CellType eCellType = GetCellType_DefendOnTile(newItem.m_NormalTileType);
 		ChangeCellDefendOnTile( eCellType, CellBombType.NONE, v3Pos, nIndex, nRow, nColumn);
 	}
 
@@ -783,14 +783,14 @@ public class MapEditorPanel : MonoBehaviour
 	void ChangeCellDefendOnTile(CellType a_eCellType, CellBombType a_eBombType, Vector3 a_v3Pos, int a_nIndex, int a_nRow, int a_nColumn)
 	{
 		BoardCell item = BoardCommon.GetInstance().GetCell(a_nIndex);
-		if ( item.m_type != a_eCellType && m_eSelCell != CellType.None )
+		if ( item.m_cellType != a_eCellType && m_eSelCell != CellType.None )
 		{
 			BoardCell newItem = BoardCommon.GetInstance().GetNewCell(a_eCellType);
 			newItem.SetPosition( a_v3Pos );
 			newItem.SetBoardIndex( a_nIndex, a_nRow, a_nColumn );
 			BoardCommon.GetInstance().SetCell( newItem);
-			MapDataManager.GetInstance().m_listCellTypes[a_nIndex] = (int)a_eCellType;
-			MapDataManager.GetInstance().m_listCellBombTypes[a_nIndex] = (int)a_eBombType;
+			MapDataManager.GetInstance().mapBoardList[a_nIndex] = (int)a_eCellType;
+			MapDataManager.GetInstance().mapBombList[a_nIndex] = (int)a_eBombType;
 			Destroy( item.gameObject );
 		}
 		else

@@ -84,7 +84,7 @@ public class MapListPanel : PanelBase
 	void OnClickedMapList(object obj=null, ClickEventArgs evt=null)
 	{
 		if (!ValidPanel()) return;
-		m_nSelecteded = (int)evt.m_nData;
+		m_nSelecteded = (int)evt.data;
 		MapDataManager.GetInstance().LoadMapFile( m_nSelecteded );
 		if ( ConstantObj.GetInstance().m_bEditMode )
 		{
@@ -106,7 +106,7 @@ public class MapListPanel : PanelBase
 		float pos = m_uiPanelMapListScroll.clipOffset.y + m_uiPanelMapListScroll.baseClipRegion.y;
 		float max = pos + m_uiPanelMapListScroll.GetViewSize().y;
 		float min = pos - m_uiPanelMapListScroll.GetViewSize().y;
-		for( int i=0; i<MapDataManager.m_listFiles.Count; i++ )
+		for( int i=0; i<MapDataManager.mapFileList.Count; i++ )
 		{
 			Transform tr = m_MapListScroll.GetChild(i);
 			tr.gameObject.SetActive(tr.localPosition.y < max && tr.localPosition.y > min);
@@ -124,7 +124,7 @@ public class MapListPanel : PanelBase
 
 		MapDataManager.LoadMapList();
 
-		for( int i=0; i<MapDataManager.m_listFiles.Count; i++ )
+		for( int i=0; i<MapDataManager.mapFileList.Count; i++ )
 		{
 			GameObject childObj = NGUITools.AddChild(m_MapListScroll.gameObject, m_pfMapListItem);
 			ClickEventButton comp = childObj.GetComponent<ClickEventButton>();
@@ -132,7 +132,7 @@ public class MapListPanel : PanelBase
 			comp.onClick += OnClickedMapList;
 
 			UILabel labelMapListItem = childObj.GetComponentInChildren<UILabel>();
-			labelMapListItem.text = MapDataManager.m_listFiles[i];
+			labelMapListItem.text = MapDataManager.mapFileList[i];
 			childObj.transform.localPosition = new Vector3( 0, -1 * i * m_ItemHeight, 0 );
 		}
 	}

@@ -56,7 +56,7 @@ public class NickPanel : PanelBase
     {
         UpdateCountry();
         // A null nickname shows the placeholder; an empty one is shown as empty.
-        idLabel.text = GameController.GetInstance().nickName ?? IDPHOLDER;
+        idLabel.text = GameController.GetInstance().nick ?? IDPHOLDER;
     }
 
     void OnInputChange()
@@ -94,8 +94,8 @@ public class NickPanel : PanelBase
     public void UpdateCountry()
     {
         // A country not in the list gives -1, which clears the flag sprite and the name label.
-        int selectedCountry = System.Array.IndexOf(ConstantObj.COUNTRY_LIST, GameController.GetInstance().country);
-        countryButton.gameObject.GetComponentInChildren<UISprite>().spriteName = selectedCountry >= 0 ? ConstantObj.COUNTRY_LIST[selectedCountry] : null;
-        countryButton.gameObject.GetComponentInChildren<UILabel>().text = selectedCountry >= 0 ? ConstantObj.COUNTRY_LIST_NAME[selectedCountry] : string.Empty;
+        int selectedCountry = System.Array.IndexOf(ConstantObj.COUNTRY_CODE, GameController.GetInstance().country);
+        countryButton.gameObject.GetComponentInChildren<UISprite>().spriteName = selectedCountry >= 0 ? ConstantObj.COUNTRY_CODE[selectedCountry] : null;
+        countryButton.gameObject.GetComponentInChildren<UILabel>().text = selectedCountry >= 0 ? ConstantObj.COUNTRY_NAME[selectedCountry] : string.Empty;
     }
 }

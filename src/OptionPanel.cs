@@ -83,9 +83,9 @@ public class OptionPanel : PanelBase
 
     public void UpdateCountry()
     {
-        int selectedCountry = System.Array.IndexOf(ConstantObj.COUNTRY_LIST, GameController.GetInstance().country);
-        countryButton.gameObject.GetComponentInChildren<UISprite>().spriteName = selectedCountry >= 0 ? ConstantObj.COUNTRY_LIST[selectedCountry] : null;
-        countryButton.gameObject.GetComponentInChildren<UILabel>().text = selectedCountry >= 0 ? ConstantObj.COUNTRY_LIST_NAME[selectedCountry] : string.Empty;
+        int selectedCountry = System.Array.IndexOf(ConstantObj.COUNTRY_CODE, GameController.GetInstance().country);
+        countryButton.gameObject.GetComponentInChildren<UISprite>().spriteName = selectedCountry >= 0 ? ConstantObj.COUNTRY_CODE[selectedCountry] : null;
+        countryButton.gameObject.GetComponentInChildren<UILabel>().text = selectedCountry >= 0 ? ConstantObj.COUNTRY_NAME[selectedCountry] : string.Empty;
     }
 
     private void UpdateBtnBgm()
@@ -124,7 +124,7 @@ public class OptionPanel : PanelBase
         verLabel.text = ConstantObj.VERSION;
 		// The input field is also reset to the stored name, so an unsubmitted edit is dropped
 		// whenever the panel is reopened.
-		idInput.value = idLabel.text = GameController.GetInstance().nickName ?? IDPHOLDER;
+		idInput.value = idLabel.text = GameController.GetInstance().nick ?? IDPHOLDER;
     }
 
     /// <summary>

@@ -127,7 +127,7 @@ public class PanelManager : MonoBehaviour
         gamePanel.SetActive(false);
         countryPanel.SetActive(false);
         // The map list panel is only hidden under the m_bVer3 flag.
-        if (ConstantObj.ITEM.m_bVer3)
+        if (ConstantObj.GetInstance().m_bVer3)
             MapListPanel.GetInstance().gameObject.SetActive(false);
         panelInventory.SetActive(false);
         panelPurchase.SetActive(false);
@@ -157,7 +157,7 @@ public class PanelManager : MonoBehaviour
         {
             panelType = PanelType.Start;
             // A missing nickname opens the nick panel on top, so input goes to it first.
-            if (string.IsNullOrEmpty(GameController.GetInstance().nickName))
+            if (string.IsNullOrEmpty(GameController.GetInstance().nick))
             {
                 OnShowNickPanel(true);
             }
@@ -182,7 +182,7 @@ public class PanelManager : MonoBehaviour
         {
             panelType = PanelType.Start;
             startPanel.SetActive(true);
-            if (string.IsNullOrEmpty(GameController.GetInstance().nickName))
+            if (string.IsNullOrEmpty(GameController.GetInstance().nick))
             {
                 OnShowNickPanel(true);
             }

@@ -130,9 +130,9 @@ public class PhoneData : MonoBehaviour {
     public void InAppInit(bool bVer3 = false)
     {
 		string basStr;
-		// The key is picked by ConstantObj.Inst.m_bVer3, not by the bVer3 argument, which is only
+		// The key is picked by ConstantObj.GetInstance().m_bVer3, not by the bVer3 argument, which is only
 		// passed on to the native call.
-		if ( !ConstantObj.Inst.m_bVer3 )
+		if ( !ConstantObj.GetInstance().m_bVer3 )
 			basStr = "YOUR_BILLING_PUBLIC_KEY";
 		else
 			basStr = "YOUR_BILLING_PUBLIC_KEY_VER3";

@@ -24,12 +24,16 @@ public class PlayerData {
 	public long timeWhenServe;		//	remained time for refilling lives
 	public int exp;
 	public long refreshLeftMsecs;	//	remained time for refreshing
+	public int myRank7;
+	public int bestScore7;
+	public string playTime;
+	public string m_name;
 	
 	public float GetExpPercent() {
 		float per;
-		// ConstantObj.EXPS must hold an entry for every stage below 100.
+		// ConstantObj.LEVEL_EXIT must hold an entry for every stage below 100.
 		if ( stage < 100 )
-			per = (float)exp / ConstantObj.EXPS[stage];
+			per = (float)exp / ConstantObj.LEVEL_EXIT[stage];
 		else
 			per = 1;	//	already 5 star
 		return per;

@@ -75,10 +75,10 @@ public class PlayerInput : MonoBehaviour
 	void DragObj(Vector3 pos)
     {
 		RaycastHit rayHit;
-		if ( Physics.Raycast(UICamera.mainCamera.ScreenPointToRay(pos), out rayHit, Mathf.Infinity, (int)ConstantObj.Inst.m_maskPick) )
+		if ( Physics.Raycast(UICamera.mainCamera.ScreenPointToRay(pos), out rayHit, Mathf.Infinity, (int)ConstantObj.GetInstance().m_maskPick) )
 		{
 			bool bGoDrag = true;
-			if ( !ConstantObj.Inst.m_bVer3 )
+			if ( !ConstantObj.GetInstance().m_bVer3 )
 			{
 				string tag = rayHit.transform.gameObject.tag;
 				// Outside ver3 only hits on objects tagged BoardTile may start or continue a drag.
@@ -122,7 +122,7 @@ public class PlayerInput : MonoBehaviour
 					}
 
 					// A clock bomb fires on touch instead of being swapped.
-					if ( m_currCell.sn == CellBombType.CLOCK_BOMB )
+					if ( m_currCell.m_bombType == CellBombType.CLOCK_BOMB )
 					{
 						m_bDrag = false;
 						BoardController.GetInstance().CellClicked( m_currCell );

@@ -1,5 +1,4 @@
 using UnityEngine;
-using BingoGameData;
 
 /// <summary>
 /// Holds the widgets of one purchasable item entry.

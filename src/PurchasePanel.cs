@@ -69,34 +69,34 @@ public class PurchasePanel : PanelBase
             m_Items[i] = GameObject.Find("PurchaseItems" + i);
         for (int i = 0; i < 7; ++i)
             m_ePanels[i] = new PurchaseItemPanel();
-        m_ePanels[(int)ePANEL.ITEM0].m_TitleLocalize = m_Items[0].transform.Find("Title").GetComponent<UILocalize>();
-        m_ePanels[(int)ePANEL.ITEM0].m_TitleLabel = m_Items[0].transform.Find("Title").GetComponent<UILabel>();
-        m_ePanels[(int)ePANEL.ITEM0].m_ContentLocalize = m_Items[(int)ePANEL.ITEM0].transform.FindChild("Content").GetComponent<UILocalize>();
-        m_ePanels[(int)ePANEL.ITEM0].m_ContentLabel = m_Items[(int)ePANEL.ITEM0].transform.FindChild("Content").GetComponent<UILabel>();
-        m_ePanels[(int)ePANEL.ITEM0].m_ThumbSprite = m_Items[(int)ePANEL.ITEM0].transform.FindChild("Icon").GetComponent<UISprite>();
-        m_ePanels[(int)ePANEL.ITEM0].m_CountLabel = m_ePanels[(int)ePANEL.ITEM0].m_ThumbSprite.transform.GetChild(0).GetComponent<UILabel>();
+        m_ePanels[(int)ePANEL.ITEM0].titleLabel = m_Items[0].transform.Find("Title").GetComponent<UILocalize>();
+        m_ePanels[(int)ePANEL.ITEM0].titleLabelContent = m_Items[0].transform.Find("Title").GetComponent<UILabel>();
+        m_ePanels[(int)ePANEL.ITEM0].boostLabel = m_Items[(int)ePANEL.ITEM0].transform.FindChild("Content").GetComponent<UILocalize>();
+        m_ePanels[(int)ePANEL.ITEM0].boostLabelContent = m_Items[(int)ePANEL.ITEM0].transform.FindChild("Content").GetComponent<UILabel>();
+        m_ePanels[(int)ePANEL.ITEM0].boostSprite = m_Items[(int)ePANEL.ITEM0].transform.FindChild("Icon").GetComponent<UISprite>();
+        m_ePanels[(int)ePANEL.ITEM0].billStateLabel = m_ePanels[(int)ePANEL.ITEM0].boostSprite.transform.GetChild(0).GetComponent<UILabel>();
 
-        m_ePanels[(int)ePANEL.ITEM1].m_TitleLocalize = m_Items[(int)ePANEL.ITEM1].transform.FindChild("Title").GetComponent<UILocalize>();
-        m_ePanels[(int)ePANEL.ITEM1].m_TitleLabel = m_Items[(int)ePANEL.ITEM1].transform.FindChild("Title").GetComponent<UILabel>();
-        m_ePanels[(int)ePANEL.ITEM1].m_ContentLocalize = m_Items[(int)ePANEL.ITEM1].transform.FindChild("Content").GetComponent<UILocalize>();
-        m_ePanels[(int)ePANEL.ITEM1].m_ContentLabel = m_Items[(int)ePANEL.ITEM1].transform.FindChild("Content").GetComponent<UILabel>();
-        m_ePanels[(int)ePANEL.ITEM1].m_ThumbSprite = m_Items[(int)ePANEL.ITEM1].transform.FindChild("Icon").GetComponent<UISprite>();
-        m_ePanels[(int)ePANEL.ITEM1].m_CountLabel = m_ePanels[(int)ePANEL.ITEM1].m_ThumbSprite.transform.GetChild(0).GetComponent<UILabel>();
+        m_ePanels[(int)ePANEL.ITEM1].titleLabel = m_Items[(int)ePANEL.ITEM1].transform.FindChild("Title").GetComponent<UILocalize>();
+        m_ePanels[(int)ePANEL.ITEM1].titleLabelContent = m_Items[(int)ePANEL.ITEM1].transform.FindChild("Title").GetComponent<UILabel>();
+        m_ePanels[(int)ePANEL.ITEM1].boostLabel = m_Items[(int)ePANEL.ITEM1].transform.FindChild("Content").GetComponent<UILocalize>();
+        m_ePanels[(int)ePANEL.ITEM1].boostLabelContent = m_Items[(int)ePANEL.ITEM1].transform.FindChild("Content").GetComponent<UILabel>();
+        m_ePanels[(int)ePANEL.ITEM1].boostSprite = m_Items[(int)ePANEL.ITEM1].transform.FindChild("Icon").GetComponent<UISprite>();
+        m_ePanels[(int)ePANEL.ITEM1].billStateLabel = m_ePanels[(int)ePANEL.ITEM1].boostSprite.transform.GetChild(0).GetComponent<UILabel>();
 
-        m_ePanels[(int)ePANEL.ITEM2].m_ThumbSprite = m_Items[(int)ePANEL.ITEM2].transform.FindChild("Icon1").GetComponent<UISprite>();
-        m_ePanels[(int)ePANEL.ITEM2].m_CountLabel = m_ePanels[(int)ePANEL.ITEM2].m_ThumbSprite.transform.GetChild(0).GetComponent<UILabel>();
+        m_ePanels[(int)ePANEL.ITEM2].boostSprite = m_Items[(int)ePANEL.ITEM2].transform.FindChild("Icon1").GetComponent<UISprite>();
+        m_ePanels[(int)ePANEL.ITEM2].billStateLabel = m_ePanels[(int)ePANEL.ITEM2].boostSprite.transform.GetChild(0).GetComponent<UILabel>();
         // ITEM3 reads from the ITEM2 root, because both icons of the two-reward bundle sit under
         // that one root.
-        m_ePanels[(int)ePANEL.ITEM3].m_ThumbSprite = m_Items[(int)ePANEL.ITEM2].transform.FindChild("Icon2").GetComponent<UISprite>();
-        m_ePanels[(int)ePANEL.ITEM3].m_CountLabel = m_ePanels[(int)ePANEL.ITEM3].m_ThumbSprite.transform.GetChild(0).GetComponent<UILabel>();
+        m_ePanels[(int)ePANEL.ITEM3].boostSprite = m_Items[(int)ePANEL.ITEM2].transform.FindChild("Icon2").GetComponent<UISprite>();
+        m_ePanels[(int)ePANEL.ITEM3].billStateLabel = m_ePanels[(int)ePANEL.ITEM3].boostSprite.transform.GetChild(0).GetComponent<UILabel>();
 
         // ITEM4 to ITEM6 all read from the ITEM3 root, which holds the three-reward bundle.
-        m_ePanels[(int)ePANEL.ITEM4].m_ThumbSprite = m_Items[(int)ePANEL.ITEM3].transform.FindChild("Icon1").GetComponent<UISprite>();
-        m_ePanels[(int)ePANEL.ITEM4].m_CountLabel = m_ePanels[(int)ePANEL.ITEM4].m_ThumbSprite.transform.GetChild(0).GetComponent<UILabel>();
-        m_ePanels[(int)ePANEL.ITEM5].m_ThumbSprite = m_Items[(int)ePANEL.ITEM3].transform.FindChild("Icon2").GetComponent<UISprite>();
-        m_ePanels[(int)ePANEL.ITEM5].m_CountLabel = m_ePanels[(int)ePANEL.ITEM5].m_ThumbSprite.transform.GetChild(0).GetComponent<UILabel>();
-        m_ePanels[(int)ePANEL.ITEM6].m_ThumbSprite = m_Items[(int)ePANEL.ITEM3].transform.FindChild("Icon3").GetComponent<UISprite>();
-        m_ePanels[(int)ePANEL.ITEM6].m_CountLabel = m_ePanels[(int)ePANEL.ITEM6].m_ThumbSprite.transform.GetChild(0).GetComponent<UILabel>();
+        m_ePanels[(int)ePANEL.ITEM4].boostSprite = m_Items[(int)ePANEL.ITEM3].transform.FindChild("Icon1").GetComponent<UISprite>();
+        m_ePanels[(int)ePANEL.ITEM4].billStateLabel = m_ePanels[(int)ePANEL.ITEM4].boostSprite.transform.GetChild(0).GetComponent<UILabel>();
+        m_ePanels[(int)ePANEL.ITEM5].boostSprite = m_Items[(int)ePANEL.ITEM3].transform.FindChild("Icon2").GetComponent<UISprite>();
+        m_ePanels[(int)ePANEL.ITEM5].billStateLabel = m_ePanels[(int)ePANEL.ITEM5].boostSprite.transform.GetChild(0).GetComponent<UILabel>();
+        m_ePanels[(int)ePANEL.ITEM6].boostSprite = m_Items[(int)ePANEL.ITEM3].transform.FindChild("Icon3").GetComponent<UISprite>();
+        m_ePanels[(int)ePANEL.ITEM6].billStateLabel = m_ePanels[(int)ePANEL.ITEM6].boostSprite.transform.GetChild(0).GetComponent<UILabel>();
     }
 
     /// <summary>
@@ -137,8 +137,8 @@ public class PurchasePanel : PanelBase
         int iRewardStart = vList.Length == 2 ? (int)ePANEL.ITEM2 : (int)ePANEL.ITEM4;
         for (int i = 0; i < vList.Length; ++i)
         {
-            m_ePanels[i + iRewardStart].m_ThumbSprite.spriteName = PanelManager.GetInstance().m_Icons[vList[i]].spriteName;
-            m_ePanels[i + iRewardStart].m_CountLabel.text = ConstantObj.g_nItemRewords[m_PackageItem, vList[i]].ToString();
+            m_ePanels[i + iRewardStart].boostSprite.spriteName = PanelManager.GetInstance().inventoryList[vList[i]].spriteName;
+            m_ePanels[i + iRewardStart].billStateLabel.text = ConstantObj.g_nItemRewords[m_PackageItem, vList[i]].ToString();
         }
     }
 
@@ -164,13 +164,13 @@ public class PurchasePanel : PanelBase
         return;
         }
         GameController.GetInstance().RetriveItemPrice(m_JustOneItem);
-        m_ePanels[(int)ePANEL.ITEM0].m_TitleLocalize.key = ConstantObj.g_sItemNames[m_JustOneItem];
-        m_ePanels[(int)ePANEL.ITEM0].m_TitleLabel.text = Localization.Get(m_ePanels[(int)ePANEL.ITEM0].m_TitleLocalize.key);
-        m_ePanels[(int)ePANEL.ITEM0].m_ContentLocalize.key = ConstantObj.g_sHelpMessage[m_JustOneItem];
-        m_ePanels[(int)ePANEL.ITEM0].m_ContentLabel.text = Localization.Get(m_ePanels[(int)ePANEL.ITEM0].m_ContentLocalize.key);
-        m_ePanels[(int)ePANEL.ITEM0].m_ThumbSprite.spriteName = PanelManager.GetInstance().m_Icons[m_JustOneItem].spriteName;
+        m_ePanels[(int)ePANEL.ITEM0].titleLabel.key = ConstantObj.g_sItemNames[m_JustOneItem];
+        m_ePanels[(int)ePANEL.ITEM0].titleLabelContent.text = Localization.Get(m_ePanels[(int)ePANEL.ITEM0].titleLabel.key);
+        m_ePanels[(int)ePANEL.ITEM0].boostLabel.key = ConstantObj.g_sHelpMessage[m_JustOneItem];
+        m_ePanels[(int)ePANEL.ITEM0].boostLabelContent.text = Localization.Get(m_ePanels[(int)ePANEL.ITEM0].boostLabel.key);
+        m_ePanels[(int)ePANEL.ITEM0].boostSprite.spriteName = PanelManager.GetInstance().inventoryList[m_JustOneItem].spriteName;
         // The diagonal entry is the count granted by buying the single item itself.
-        m_ePanels[(int)ePANEL.ITEM0].m_CountLabel.text = ConstantObj.g_nItemRewords[m_JustOneItem, m_JustOneItem].ToString();
+        m_ePanels[(int)ePANEL.ITEM0].billStateLabel.text = ConstantObj.g_nItemRewords[m_JustOneItem, m_JustOneItem].ToString();
         // Lists every bundle row (7 to 27) that contains the chosen item.
         List<int> vPackageItems = new List<int>();
         for (int i = 7; i < 28; ++i) {
@@ -190,13 +190,13 @@ public class PurchasePanel : PanelBase
             m_Items[(int)ePANEL.ITEM1].SetActive(true);
             m_Items[(int)ePANEL.ITEM2].SetActive(false);
             m_Items[(int)ePANEL.ITEM3].SetActive(false);
-            m_ePanels[(int)ePANEL.ITEM1].m_TitleLocalize.key = ConstantObj.g_sItemNames[m_PackageItem];
-            m_ePanels[(int)ePANEL.ITEM1].m_TitleLabel.text = Localization.Get(m_ePanels[(int)ePANEL.ITEM1].m_TitleLocalize.key);
-            m_ePanels[(int)ePANEL.ITEM1].m_ContentLocalize.key = ConstantObj.g_sHelpMessage[m_PackageItem];
-            m_ePanels[(int)ePANEL.ITEM1].m_ContentLabel.text = Localization.Get(m_ePanels[(int)ePANEL.ITEM1].m_ContentLocalize.key);
+            m_ePanels[(int)ePANEL.ITEM1].titleLabel.key = ConstantObj.g_sItemNames[m_PackageItem];
+            m_ePanels[(int)ePANEL.ITEM1].titleLabelContent.text = Localization.Get(m_ePanels[(int)ePANEL.ITEM1].titleLabel.key);
+            m_ePanels[(int)ePANEL.ITEM1].boostLabel.key = ConstantObj.g_sHelpMessage[m_PackageItem];
+            m_ePanels[(int)ePANEL.ITEM1].boostLabelContent.text = Localization.Get(m_ePanels[(int)ePANEL.ITEM1].boostLabel.key);
             // The icon is the single item's, since a one-reward bundle holds only that item.
-            m_ePanels[(int)ePANEL.ITEM1].m_ThumbSprite.spriteName = PanelManager.GetInstance().m_Icons[m_JustOneItem].spriteName;
-            m_ePanels[(int)ePANEL.ITEM1].m_CountLabel.text = ConstantObj.g_nItemRewords[m_PackageItem, m_JustOneItem].ToString();
+            m_ePanels[(int)ePANEL.ITEM1].boostSprite.spriteName = PanelManager.GetInstance().inventoryList[m_JustOneItem].spriteName;
+            m_ePanels[(int)ePANEL.ITEM1].billStateLabel.text = ConstantObj.g_nItemRewords[m_PackageItem, m_JustOneItem].ToString();
         }
         else if (m_PackageItem < 21)
         {
@@ -222,8 +222,8 @@ public class PurchasePanel : PanelBase
     /// </summary>
     public void FillItemPrice()
     {
-        m_LabelPriceOne.text = ConstantObj.g_sPrice[m_JustOneItem];
-        m_LabelPricePackage.text = ConstantObj.g_sPrice[m_PackageItem];
+        m_LabelPriceOne.text = ConstantObj.priceList[m_JustOneItem];
+        m_LabelPricePackage.text = ConstantObj.priceList[m_PackageItem];
     }
 
     void OnClickedPurchaseTest0()

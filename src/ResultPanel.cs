@@ -54,7 +54,7 @@ public class ResultPanel : PanelBase
         m_ResultScoreLabel.text = nScore.ToString("n0");
         m_ResultLevelBonusLabel.text = nLevelBonus.ToString("n0");
         m_ResultHighScoreLabel.text = nHighScore.ToString("n0");        
-        m_ResultLevelLabel.text = PlayerData.GetInstance().m_nLevel.ToString();
+        m_ResultLevelLabel.text = PlayerData.GetInstance().stage.ToString();
         float fExpPercent = PlayerData.GetInstance().GetExpPercent();
         m_ResultExpProgress.value = fExpPercent;
         // The fraction is turned into a percentage with two decimals, e.g. 0.4567 becomes
@@ -77,7 +77,7 @@ public class ResultPanel : PanelBase
         if (SoundManager.GetInstance())
             SoundManager.GetInstance().PlaySound(true, Sounds.Sounds_Cell_ui);
         PanelManager.GetInstance().OnGotoLobby();
-        if (PlayerData.GetInstance().m_nLifeGagePercentage == 0)
+        if (PlayerData.GetInstance().hp == 0)
             PanelManager.GetInstance().OnShowPurchasePanel(true, true);
         else
             PanelManager.GetInstance().OnShowInventoryPanel(true, false);

@@ -100,7 +100,7 @@ public class RoulettePanel : PanelBase
         if (m_MessageTimeGO.activeSelf)
         {
             System.DateTime cur = System.DateTime.Now;
-            System.DateTime time = System.DateTime.FromBinary(GameController.GetInstance().m_LastRouletteTime);
+            System.DateTime time = System.DateTime.FromBinary(GameController.GetInstance().rouletteTime);
             // m_LastRouletteTime is read as the binary DateTime when the next spin becomes
             // allowed, so a positive diff is the time left.
             System.TimeSpan diff = time - cur;
@@ -218,9 +218,9 @@ public class RoulettePanel : PanelBase
     /// </summary>
     void CheckInitialState()
     {
-        if (!HttpSocket.GetInstance().m_State)
+        if (!HttpSocket.GetInstance().isLogin)
             m_State = RouletteState.NoConnection;
-        else if (GameController.GetInstance().m_LastRouletteTime == 0)
+        else if (GameController.GetInstance().rouletteTime == 0)
             m_State = RouletteState.Ready;
         else
             m_State = RouletteState.NotTime;
@@ -279,7 +279,7 @@ public class RoulettePanel : PanelBase
                 if (ConstantObj.g_nRouletteReward[m_nResultNumber, i] > 0)
                 {
                     m_GetItems[j].gameObject.SetActive(true);
-                    m_GetItems[j].spriteName = PanelManager.GetInstance().m_Icons[i].spriteName;
+                    m_GetItems[j].spriteName = PanelManager.GetInstance().inventoryList[i].spriteName;
                     j++;
                 }
             }

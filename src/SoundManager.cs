@@ -28,7 +28,7 @@ public class SoundManager : MonoBehaviour {
 	}
 
 	public void PlaySound (bool bPlay, Sounds sound, bool bLoop = false, float pitchMin = 1.0f, float pitchMax = 1.0f, bool bForce = true) {
-		SoundContainer sc = ConstantObj.Inst.m_sounds [(int)sound];
+		SoundContainer sc = ConstantObj.GetInstance().m_sounds [(int)sound];
 		if ( sc ) {
 			// Values 0 to Sounds_BG_Ending are background music. The last one is remembered even
 			// while muted, so unmuting can resume it.
@@ -53,13 +53,13 @@ public class SoundManager : MonoBehaviour {
 		
 		if ( mute ) {
 			for ( int i = 0 ; i <= (int)Sounds.Sounds_BG_Ending ; ++i ) {
-				SoundContainer sc = ConstantObj.Inst.m_sounds[i];
+				SoundContainer sc = ConstantObj.GetInstance().m_sounds[i];
 				if ( sc )
 					sc.Play( false );
 			}
 		} else {
 			if ( nBGSound != Sounds.Sounds_None ) {
-				SoundContainer sc = ConstantObj.Inst.m_sounds[(int)nBGSound];
+				SoundContainer sc = ConstantObj.GetInstance().m_sounds[(int)nBGSound];
 				if ( sc )
 					sc.Play( true, true );
 			}

@@ -1,5 +1,5 @@
 /// <summary>
-/// Values index ConstantObj.Inst.m_sounds. The background tracks must stay at 0 to
+/// Values index ConstantObj.GetInstance().m_sounds. The background tracks must stay at 0 to
 /// Sounds_BG_Ending, because SoundManager treats everything after that as an effect. Sounds_MAX is
 /// the count.
 /// </summary>

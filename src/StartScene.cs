@@ -17,7 +17,7 @@ public class StartScene : PanelBase
         EventDelegate.Add(m_ButtonExit.onClick, new EventDelegate.Callback(OnClickedExit));
         // The login button is wired only when Facebook is enabled. Otherwise it is hidden if
         // present.
-        if (ConstantObj.g_bIsFacebook)
+        if (ConstantObj.FACEBOOK_USAGE)
         {
             m_ButtonFBLogin = GameObject.Find("StartFBloginBtn").GetComponent<UIButton>();
             EventDelegate.Add(m_ButtonFBLogin.onClick, new EventDelegate.Callback(OnClickedFacebookLogin));
@@ -55,7 +55,7 @@ public class StartScene : PanelBase
     /// </summary>
     public void UpdateLogin()
     {
-        if (ConstantObj.g_bIsFacebook)
-            m_ButtonFBLogin.gameObject.SetActive(!FacebookManager.GetInstance().m_IsLogined);
+        if (ConstantObj.FACEBOOK_USAGE)
+            m_ButtonFBLogin.gameObject.SetActive(!FacebookManager.GetInstance().IsLogin());
     }
 }

@@ -20,7 +20,7 @@ public class UpdatePanel : PanelBase
     {
         if (!ValidPanel()) return;
         // The store page opened depends on the version flag.
-        if (!ConstantObj.g_VersionInfo.m_bVer3)
+        if (!ConstantObj.GetInstance().m_bVer3)
             Application.OpenURL("https://play.google.com/store/apps/details?id=com.example.puzzlegame");
         else
             Application.OpenURL("https://play.google.com/store/apps/details?id=com.example.puzzlegame3");

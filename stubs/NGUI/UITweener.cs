@@ -1,0 +1,56 @@
+// Stand-in for NGUI's UITweener and TweenRotation: a factor running 0..1 over duration seconds,
+// handed to OnUpdate each frame; TweenRotation turns the object from one Euler rotation to another.
+using UnityEngine;
+
+public abstract class UITweener : MonoBehaviour
+{
+	public enum Style { Once, Loop, PingPong }
+
+	public Style style = Style.Once;
+	public float duration = 1f;
+
+	float mFactor = 0f;
+	float mDirection = 1f;
+
+	protected virtual void Update()
+	{
+		mFactor += (duration > 0f ? Time.deltaTime / duration : 1f) * mDirection;
+		bool finished = false;
+		if (style == Style.Loop && mFactor > 1f) mFactor -= Mathf.Floor(mFactor);
+		else if (style == Style.PingPong && (mFactor > 1f || mFactor < 0f))
+		{
+			mFactor = mFactor > 1f ? 2f - mFactor : -mFactor;
+			mDirection = -mDirection;
+		}
+		else if (style == Style.Once && mFactor >= 1f)
+		{
+			mFactor = 1f;
+			finished = true;
+		}
+		OnUpdate(mFactor, finished);
+		if (finished) enabled = false;
+	}
+
+	protected abstract void OnUpdate(float factor, bool isFinished);
+}
+
+public class TweenRotation : UITweener
+{
+	protected Transform mTrans;
+	protected Vector3 mFrom;
+	protected Vector3 mTo;
+
+	public Vector3 from { get { return mFrom; } set { mFrom = value; } }
+	public Vector3 to { get { return mTo; } set { mTo = value; } }
+
+	protected override void Update()
+	{
+		if (mTrans == null) mTrans = transform;
+		base.Update();
+	}
+
+	protected override void OnUpdate(float factor, bool isFinished)
+	{
+		mTrans.localRotation = Quaternion.Slerp(Quaternion.Euler(mFrom), Quaternion.Euler(mTo), factor);
+	}
+}
