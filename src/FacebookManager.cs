@@ -198,7 +198,7 @@ public class FacebookManager : MonoBehaviour
         PlayerData.GetInstance().m_name = NameMe = strArray[0];
         
         MyFacebookId = strArray[1];
-        MyFacebookPictureUrl = FacebookManager.GetPictureUrl(NameMe);
+        MyFacebookPictureUrl = FacebookManager.GetPictureUrl(MyFacebookId);
         
         isLogin = true;
         // DoLogin runs only on the first successful profile reply in this run. Later logins just

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -24,8 +25,10 @@ namespace UnityEngine
 		public long AlarmMsecs;
 		public bool AlarmSet;
 
-		// Billing: the store's price per product id (a product not listed gets no price answer).
-		public Dictionary<string, string> Prices = new Dictionary<string, string>();
+		// Billing: the store's price per product id "item00".."item28" (a product not listed gets no price answer):
+		// single items, then one-, two- and three-reward bundles.
+		public Dictionary<string, string> Prices = Enumerable.Range(0, 29).ToDictionary(i => "item" + i.ToString("D2"),
+			i => "USD " + (i < 7 ? "1.00" : i < 13 ? "2.50" : i < 21 ? "4.00" : "5.50"));
 		/// <summary>Only a test sets this: purchases then succeed and the product is consumed.</summary>
 		public bool Paid;
 		int orders;
