@@ -104,7 +104,7 @@ public class PlayerData {
 				timeWhenServe = basDateTime.ToBinary();
 				DateTime futDateTime = DateTime.FromBinary(timeWhenServe);
 				
-				leftTime = GetRemainedTimeString(futDateTime, basDateTime);
+				leftTime = GetRemainedTimeString(futDateTime, DateTime.Now);
 				
 				return true;								//	just show string
 			} else {
