@@ -69,6 +69,13 @@ namespace UnityEngine
 			Action[] todo;
 			lock (posted) { todo = posted.ToArray(); posted.Clear(); }
 			foreach (var a in todo) Call(a);
+			if (loading != null)
+			{
+				// Done one frame before the switch, so the loading scene sees its operation finish.
+				if (loading.progress < 0.9f) loading.progress = Math.Min(0.9f, loading.progress + 0.3f);
+				else if (!loading.isDone) { loading.progress = 1f; loading.isDone = true; }
+				else { loading = null; LoadScene(loadingIndex); }
+			}
 			frame++;
 			Time.frameCount = frame;
 			Time.unscaledDeltaTime = FrameTime;
@@ -89,18 +96,6 @@ namespace UnityEngine
 			var due = doomed.Where(d => d.time <= Time.time).ToArray();
 			doomed.RemoveAll(d => d.time <= Time.time);
 			foreach (var d in due) Kill(d.obj);
-			if (loading != null)
-			{
-				if (loading.progress < 0.9f) loading.progress = Math.Min(0.9f, loading.progress + 0.3f);
-				else
-				{
-					var op = loading;
-					loading = null;
-					LoadScene(loadingIndex);
-					op.progress = 1f;
-					op.isDone = true;
-				}
-			}
 			Input.EndFrame();
 		}
 
