@@ -37,10 +37,23 @@ public static partial class Host
 		Application.dataPath = Path.Combine(RepoRoot(), "src");
 		Application.persistentDataPath = data;
 		Engine.Logged += (type, text) => { if (type != LogType.Log && type != LogType.Warning) errors++; };
+		Console.WriteLine("host: scene " + scene + (Ver3 ? " (ver3)" : "") + ", server " + server + ", data " + data);
+		Open(scene);
+		Engine.Run(Settle);
+		for (string line; !Engine.QuitRequested && (line = Console.ReadLine()) != null;)
+			if (!Command(line.Trim())) break;
+		if (Engine.QuitRequested) Console.WriteLine("host: the game quit");
+		if (errors > 0) Console.WriteLine("host: " + errors + " errors logged");
+		return 0;
+	}
+
+	/// <summary>Registers the scenes and opens one as Unity's player does: the game through the loading scene
+	/// (0, which loads 1), or the editor scene (2).</summary>
+	public static void Open(string scene)
+	{
 		Engine.RegisterScene(0, LoadingScene);
 		Engine.RegisterScene(1, GameScene);
 		Engine.RegisterScene(2, EditorScene);
-		Console.WriteLine("host: scene " + scene + (Ver3 ? " (ver3)" : "") + ", server " + server + ", data " + data);
 
 		if (scene == "editor") Engine.LoadScene(2);
 		else
@@ -55,12 +68,6 @@ public static partial class Host
 			}
 			Console.WriteLine("scene 1 loaded");
 		}
-		Engine.Run(Settle);
-		for (string line; !Engine.QuitRequested && (line = Console.ReadLine()) != null;)
-			if (!Command(line.Trim())) break;
-		if (Engine.QuitRequested) Console.WriteLine("host: the game quit");
-		if (errors > 0) Console.WriteLine("host: " + errors + " errors logged");
-		return 0;
 	}
 
 	// The folder of src/ is found from the folder that holds Game.slnx, above the build output.
@@ -71,7 +78,7 @@ public static partial class Host
 		return Environment.CurrentDirectory;
 	}
 
-	static bool Command(string line)
+	public static bool Command(string line)
 	{
 		if (line.Length == 0 || line.StartsWith("#")) return true;
 		Console.WriteLine("> " + line);
