@@ -201,6 +201,8 @@ public class FacebookManager : MonoBehaviour
         MyFacebookPictureUrl = FacebookManager.GetPictureUrl(MyFacebookId);
         
         isLogin = true;
+        PanelManager.GetInstance().startScene.UpdateLogin();
+        PanelManager.GetInstance().lobbyPanel.UpdateLogin();
         // DoLogin runs only on the first successful profile reply in this run. Later logins just
         // refresh the name, id and flag.
         if (isFirst_login)

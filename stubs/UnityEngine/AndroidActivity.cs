@@ -21,8 +21,9 @@ namespace UnityEngine
 		public string Locale = "en_US", Model = "Stand-in Phone", OsVersion = "14", DeviceId = "0123456789abcdef",
 			SimCountry = "us", Accounts = "player@example.com";
 
-		// Alarms: milliseconds from the time it was set, and whether one is pending.
-		public long AlarmMsecs;
+		// Alarms: seconds from the time it was set (the game passes PlayerData.refreshLeftMsecs, which holds
+		// seconds), and whether one is pending.
+		public long AlarmSeconds;
 		public bool AlarmSet;
 
 		// Billing: the store's price per product id "item00".."item28" (a product not listed gets no price answer):
@@ -58,9 +59,9 @@ namespace UnityEngine
 
 		public virtual void SetAlarm(long time)
 		{
-			AlarmMsecs = time;
+			AlarmSeconds = time;
 			AlarmSet = true;
-			Debug.Log("Android: alarm set in " + time + " ms");
+			Debug.Log("Android: alarm set in " + time + " s");
 		}
 
 		public virtual void releaseAlarm()
