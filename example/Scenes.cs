@@ -68,6 +68,20 @@ public static partial class Host
 			panel.transform.localPosition += new Vector3(0, panel.clipOffset.y - y, 0);
 			panel.clipOffset = new Vector2(panel.clipOffset.x, y);
 		});
+		panel.gameObject.AddComponent<ShownToBar>().bar = scrollBar;
+	}
+	// As NGUI's scroll view, a list once shown tells its bar where it is (on the next frame, when the
+	// panel that showed it is current), so the rows in view are made even if nothing scrolls.
+	class ShownToBar : MonoBehaviour
+	{
+		public UIScrollBar bar;
+		bool shown;
+		void OnEnable() => shown = true;
+		void Update()
+		{
+			if (shown) EventDelegate.Execute(bar.onChange);
+			shown = false;
+		}
 	}
 
 	// Scene 0: the loading screen.
@@ -169,7 +183,7 @@ public static partial class Host
 		Game(root, false);
 
 		Label(root, "RootLabelMessage");
-		for (int i = 0; i < 7; i++) Sprite(root, "InventoryItemIcon" + i);
+		for (int i = 0; i < 7; i++) Sprite(root, "InventoryItemIcon" + i).spriteName = ((ConstantObj.ItemPackageIndexes)i).ToString();	// by reward column
 		Obj(root, "Cursor", typeof(UICursor)).GetComponent<UICursor>().uiCamera = camera;
 	}
 
