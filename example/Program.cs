@@ -15,6 +15,9 @@ public static partial class Host
 	const float Settle = 0.5f;
 	static int errors;
 
+	// explorer.exe, which the map editor's folder button starts, is the stand-in in stubs/bin.
+	static Host() => Environment.SetEnvironmentVariable("PATH", Path.Combine(RepoRoot(), "stubs", "bin") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+
 	static int Main(string[] args)
 	{
 		string scene = "game", server = "http://127.0.0.1:8080";

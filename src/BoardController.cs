@@ -737,16 +737,17 @@ public class BoardController : MonoBehaviour
             }
         }
 
+		m_MissionScore = BoardCommon.GetInstance().m_nMissionScore;
+		if (BoardCommon.GetInstance().m_eMissionType.Equals(MapPreferences.MissionType.Color))
+			m_MissionArray.AddRange(BoardCommon.GetInstance().m_arrColorsForMission);
 		if (ConstantObj.GetInstance().m_bEditMode)
         {
-			m_MissionScore = BoardCommon.GetInstance().m_nMissionScore;
 			switch (BoardCommon.GetInstance().m_eMissionType)
 			{
 			case MapPreferences.MissionType.Web:
 				MapEditorPanel.GetInstance().MissionItemChangedMessageOnPlay(bMissionClear, m_MissionArray, m_MissionScore);
 				break;
 			case MapPreferences.MissionType.Color:
-				m_MissionArray.AddRange(BoardCommon.GetInstance().m_arrColorsForMission);
 				MapEditorPanel.GetInstance().MissionItemChangedMessageOnPlay(bMissionClear, m_MissionArray, m_MissionScore);
 				break;
 			default:
@@ -1696,7 +1697,8 @@ public class BoardController : MonoBehaviour
 								BoardCommon.GetInstance().m_eMissionType = MapPreferences.MissionType.None;
 							}
 						}
-						MapEditorPanel.GetInstance().MissionItemChangedMessageOnPlay(bMissionClear, m_MissionArray, m_MissionScore);
+						if (ConstantObj.GetInstance().m_bEditMode)
+							MapEditorPanel.GetInstance().MissionItemChangedMessageOnPlay(bMissionClear, m_MissionArray, m_MissionScore);
 					}
 					break;
 				case MapPreferences.MissionType.Web:
@@ -1705,7 +1707,8 @@ public class BoardController : MonoBehaviour
                     if (m_MissionScore > 0)
                     {
 						bMissionClear = mCurrentScore >= m_MissionScore;
-						MapEditorPanel.GetInstance().MissionItemChangedMessageOnPlay(bMissionClear, m_MissionArray, m_MissionScore);
+						if (ConstantObj.GetInstance().m_bEditMode)
+							MapEditorPanel.GetInstance().MissionItemChangedMessageOnPlay(bMissionClear, m_MissionArray, m_MissionScore);
                     }
                     break;
             }

@@ -777,13 +777,12 @@ public class MapEditorPanel : MonoBehaviour
 
 	/// <summary>
 	/// A new cell object replaces the old one only when the type differs and a cell type is
-	/// selected (the check reads the field, not the argument). Otherwise only the bomb type is
-	/// changed, in place.
+	/// given. Otherwise only the bomb type is changed, in place.
 	/// </summary>
 	void ChangeCellDefendOnTile(CellType a_eCellType, CellBombType a_eBombType, Vector3 a_v3Pos, int a_nIndex, int a_nRow, int a_nColumn)
 	{
 		BoardCell item = BoardCommon.GetInstance().GetCell(a_nIndex);
-		if ( item.m_cellType != a_eCellType && m_eSelCell != CellType.None )
+		if ( item.m_cellType != a_eCellType && a_eCellType != CellType.None )
 		{
 			BoardCell newItem = BoardCommon.GetInstance().GetNewCell(a_eCellType);
 			newItem.SetPosition( a_v3Pos );
