@@ -199,7 +199,7 @@ public class HttpSocket : MonoBehaviour
 		if( www.error != null )
 		{
 			if( protocol != PacketType.LOGIN )
-				this.isLogin = true;
+				this.isLogin = false;
 		}
 		else
 		{
