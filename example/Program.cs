@@ -204,6 +204,8 @@ public static partial class Host
 		if (g.GetComponent<UIButtonColor>() is UIButtonColor button && button.state != UIButtonColor.State.Normal) parts.Add(button.state.ToString().ToLower());
 		float z = g.transform.localEulerAngles.z;
 		if (parts.Count > 0 && z > 0.5f && z < 359.5f) parts.Add("rot=" + z.ToString("0", CultureInfo.InvariantCulture));
+		float scale = g.transform.localScale.x;	// a hinted cell pulses, a dying one shrinks
+		if (parts.Count > 0 && Mathf.Abs(scale - 1) > 0.01f) parts.Add("scale=" + scale.ToString("0.00", CultureInfo.InvariantCulture));
 		var box = g.GetComponent<BoxCollider>();
 		if (box != null || g.GetComponent<UICursor>() != null)
 		{

@@ -246,8 +246,9 @@ public static partial class Host
 		Label(p, "InventoryOffline");
 		for (int i = 0; i < 6; i++)
 		{
-			Sprite(online, "InvenIcon" + i);
-			var toggle = Button(online, "InvenToggle" + i, typeof(UIButton), typeof(UIToggle));
+			Sprite(online, "InvenIcon" + i).spriteName = ((ConstantObj.InGameItems)i).ToString();
+			// The toggle before the button: it flips first, then a counted item's click sets it checked.
+			var toggle = Button(online, "InvenToggle" + i, typeof(UIToggle), typeof(UIButton));
 			Button(toggle, "PurchaseButton");
 			Label(toggle, "Label");
 			Label(online, "InvenExplainItem" + (i + 1));
@@ -296,7 +297,8 @@ public static partial class Host
 		Animated(p, "GameOver", AnimationEventType.None, 2, typeof(UISprite));
 		Animated(p, "GameAdd5Sec", AnimationEventType.DeActive, 1, typeof(UILabel));
 		Sprites(p, "GamePlus5Off", "GamePlus5On");
-		if (!edit) Sprites(p, "GameCombNormal", "GameCombTwinkle", "GameItemIcon0", "GameItemIcon1", "GameItemIcon2", "GameItemIcon3", "GameItemIcon4", "GameItemIcon5");
+		if (!edit) Sprites(p, "GameCombNormal", "GameCombTwinkle");
+		for (int i = 0; i < 6 && !edit; i++) Sprite(p, "GameItemIcon" + i).spriteName = ((ConstantObj.InGameItems)i).ToString();
 		for (int i = 0; i < 3; i++) Label(Button(p, "GameItem" + i, typeof(UIButton), typeof(UISprite)), "Count");
 	}
 

@@ -502,6 +502,8 @@ public class BoardController : MonoBehaviour
 		m_fRemainTime = m_nRemainLabelTurn = BoardCommon.GetInstance().m_nTimeLimit;
 		m_fCurTime = Time.realtimeSinceStartup;
 		_acPause.Clear();
+		mListCellDrop.Clear();
+		bComputingAndShuffling = false;
         bMissionClear = false;
         m_MissionArray.Clear();
         m_MissionScore = 0;
@@ -2535,9 +2537,8 @@ public class BoardController : MonoBehaviour
                 {
 					continue;
                 }
-				// Only directions 1 to 3 are checked; their opposites are covered by starting from
-				// the cell at the other end.
-				for (int nDir = 1; nDir < 4; nDir++)
+				// All six directions are checked, so a pair is tried with the gap on either side.
+				for (int nDir = 0; nDir < 6; nDir++)
                 {
 					int nIdx = BoardCommon.GetInstance().GetNeighbourIndex(bt, (BoardNeighborNames)nDir);
 					if (nIdx == -1)
