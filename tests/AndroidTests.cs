@@ -26,25 +26,14 @@ public class AndroidTests : TestHost
 
 	readonly Phone phone = new Phone();
 	readonly string[] prices = (string[])ConstantObj.priceList.Clone();
-	readonly List<string> logs = new List<string>(), errors = new List<string>();
-	readonly System.Action<LogType, string> onLog;
-	GameServer.Server server;
 
 	public AndroidTests()
 	{
-		Application.platform = RuntimePlatform.Android;
 		AndroidActivity.Current = phone;
-		HttpSocket._baseUrl = "http://127.0.0.1:1";	// no server: nothing answers
-		onLog = (type, text) => (type == LogType.Log || type == LogType.Warning ? logs : errors).Add(text);
-		Engine.Logged += onLog;
 	}
 
 	public override void Dispose()
 	{
-		Engine.Logged -= onLog;
-		server?.Stop();
-		Application.platform = RuntimePlatform.LinuxPlayer;
-		AndroidActivity.Current = new AndroidActivity();
 		ConstantObj.priceList = prices;
 		ConstantObj.g_bIsIAP = true;
 		base.Dispose();

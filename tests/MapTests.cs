@@ -7,14 +7,6 @@ using Xunit;
 
 public class MapTests : TestHost
 {
-	public MapTests() => HttpSocket._baseUrl = "http://127.0.0.1:9";
-
-	public override void Dispose()
-	{
-		Host.Ver3 = false;
-		base.Dispose();
-	}
-
 	static void Do(params string[] commands) { foreach (var c in commands) Host.Command(c); }
 	static bool Shown(string name) => GameObject.Find(name) != null;
 	static string Text(string name) => GameObject.Find(name).GetComponent<UILabel>().text;

@@ -11,26 +11,14 @@ public class MenuTests : TestHost
 {
 	readonly StringWriter output = new StringWriter();
 	readonly TextWriter console = Console.Out;
-	readonly Action<LogType, string> onLog;
-	string errors = "";
 
-	public MenuTests()
-	{
-		HttpSocket._baseUrl = "http://127.0.0.1:9";
-		Application.platform = RuntimePlatform.Android;
-		AndroidActivity.Current = new AndroidActivity();
-		Console.SetOut(output);
-		onLog = (type, text) => { if (type != LogType.Log && type != LogType.Warning) errors += text + "\n"; };
-		Engine.Logged += onLog;
-	}
+	public MenuTests() => Console.SetOut(output);
 
 	public override void Dispose()
 	{
-		Engine.Logged -= onLog;
 		Console.SetOut(console);
-		Application.platform = RuntimePlatform.LinuxPlayer;
 		base.Dispose();
-		Assert.Equal("", errors);
+		Assert.Empty(errors);
 	}
 
 	// The game opened (after a first run that saved this nickname, unless null), settled as the example settles it.
@@ -193,24 +181,18 @@ public class MenuTests : TestHost
 	[InlineData(true, "https://play.google.com/store/apps/details?id=com.example.puzzlegame3")]
 	public void UpdatePanelOpensTheStorePageOrAsksToQuit(bool ver3, string url)
 	{
-		var server = new GameServer.Server("9.0.0");
-		server.Start(0);
-		HttpSocket._baseUrl = "http://127.0.0.1:" + server.Port;
+		StartServer("9.0.0");
 		Host.Ver3 = ver3;
-		try
-		{
-			Open();
-			Do("wait 2", "click UpdateBtnYes");
-			Assert.Contains("OpenURL: " + url + Environment.NewLine, Printed());
-			Do("click UpdateBtnNo");
-			Assert.True(Shown("QuitPanel"));
-			Do("click QuitBtnNo");
-			Assert.True(Shown("UpdatePanel") && !Shown("QuitPanel"));
-			Assert.Equal(PanelType.Update, Current);
-			Do("click UpdateBtnNo", "click QuitBtnYes");
-			Assert.True(Engine.QuitRequested);
-		}
-		finally { Host.Ver3 = false; server.Stop(); }
+		Open();
+		Do("wait 2", "click UpdateBtnYes");
+		Assert.Contains("OpenURL: " + url + Environment.NewLine, Printed());
+		Do("click UpdateBtnNo");
+		Assert.True(Shown("QuitPanel"));
+		Do("click QuitBtnNo");
+		Assert.True(Shown("UpdatePanel") && !Shown("QuitPanel"));
+		Assert.Equal(PanelType.Update, Current);
+		Do("click UpdateBtnNo", "click QuitBtnYes");
+		Assert.True(Engine.QuitRequested);
 	}
 
 	[Fact]

@@ -9,26 +9,10 @@ using Key = MapPreferences.MapPreferencesEnum;
 
 public class OnlineTests : TestHost
 {
-	GameServer.Server server = new GameServer.Server();
-	readonly List<string> errors = new List<string>();
-	readonly System.Action<LogType, string> onLog;
-
-	public OnlineTests()
-	{
-		server.Start(0);
-		HttpSocket._baseUrl = "http://127.0.0.1:" + server.Port;
-		Application.platform = RuntimePlatform.Android;
-		AndroidActivity.Current = new AndroidActivity();
-		onLog = (type, text) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(text); };
-		Engine.Logged += onLog;
-	}
+	public OnlineTests() => StartServer();
 
 	public override void Dispose()
 	{
-		Engine.Logged -= onLog;
-		server?.Stop();
-		Application.platform = RuntimePlatform.LinuxPlayer;
-		AndroidActivity.Current = new AndroidActivity();
 		base.Dispose();
 		Assert.Empty(errors);
 	}

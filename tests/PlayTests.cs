@@ -12,26 +12,10 @@ using Key = MapPreferences.MapPreferencesEnum;
 
 public class PlayTests : TestHost
 {
-	GameServer.Server server;
-
-	public PlayTests() => HttpSocket._baseUrl = "http://127.0.0.1:9";	// offline unless Online
-
-	public override void Dispose()
-	{
-		server?.Stop();
-		Application.platform = RuntimePlatform.LinuxPlayer;
-		AndroidActivity.Current = new AndroidActivity();
-		base.Dispose();
-	}
-
 	// The server stand-in, where this device's player holds the given items (number "01".."06", count).
 	void Online(params (string item, int count)[] items)
 	{
-		server = new GameServer.Server();
-		server.Start(0);
-		HttpSocket._baseUrl = "http://127.0.0.1:" + server.Port;
-		Application.platform = RuntimePlatform.Android;
-		AndroidActivity.Current = new AndroidActivity();
+		StartServer();
 		string reply = server.Answer("/app_ld/src/login.php", AndroidActivity.Current.DeviceId + ",Tester,0,1.0.0,us,en_US,Phone,a@b.c,us,0,");
 		foreach (var (item, count) in items)
 			server.Answer("/app_ld/src/save_item.php", Regex.Match(reply, "\\ba='([^']*)'").Groups[1].Value + "," + item + "," + count);

@@ -1,6 +1,8 @@
 // Shared set-up of the tests. The engine stand-in is static, so tests run one at a time; each starts
-// from a reset engine, an empty PlayerPrefs folder of its own and src/ as Application.dataPath.
+// from a reset engine, an empty PlayerPrefs folder of its own and src/ as Application.dataPath, with the
+// platform reported as Android (a fresh activity stand-in) and the game offline (a closed local port).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -14,12 +16,29 @@ public abstract class TestHost : IDisposable
 	public static readonly string RepoRoot = FindRoot();
 	/// <summary>This test's own folder, Application.persistentDataPath.</summary>
 	protected readonly string TempDir = Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));
+	/// <summary>What the game logged: plain lines and warnings, and errors and exceptions.</summary>
+	protected readonly List<string> logs = new List<string>(), errors = new List<string>();
+	readonly Action<LogType, string> onLog;
+	protected GameServer.Server server;
 
 	protected TestHost()
 	{
 		Restart();
 		Application.persistentDataPath = TempDir;
 		Application.dataPath = Path.Combine(RepoRoot, "src");
+		Application.platform = RuntimePlatform.Android;
+		AndroidActivity.Current = new AndroidActivity();
+		HttpSocket._baseUrl = "http://127.0.0.1:9";
+		onLog = (type, text) => (type == LogType.Log || type == LogType.Warning ? logs : errors).Add(text);
+		Engine.Logged += onLog;
+	}
+
+	/// <summary>Starts the game server stand-in on a free port and points the game at it.</summary>
+	protected void StartServer(string version = "1.0.0")
+	{
+		server = new GameServer.Server(version);
+		server.Start(0);
+		HttpSocket._baseUrl = "http://127.0.0.1:" + server.Port;
 	}
 
 	/// <summary>As if the app were closed and started again: objects, statics and the PlayerPrefs cache
@@ -33,6 +52,11 @@ public abstract class TestHost : IDisposable
 
 	public virtual void Dispose()
 	{
+		Engine.Logged -= onLog;
+		server?.Stop();
+		Application.platform = RuntimePlatform.LinuxPlayer;
+		AndroidActivity.Current = new AndroidActivity();
+		Host.Ver3 = false;
 		Restart();
 		if (Directory.Exists(TempDir)) Directory.Delete(TempDir, true);
 	}
