@@ -194,7 +194,7 @@ public static partial class Host
 	static string Describe(GameObject g)
 	{
 		var parts = new List<string>();
-		if (g.GetComponent<UILabel>() is UILabel label) parts.Add("\"" + label.text?.Replace("\n", "\\n") + "\"");
+		if (g.GetComponent<UILabel>() is UILabel label) parts.Add("\"" + label.text?.Replace("\n", "\\n") + "\"" + (label.fontSize != 16 ? " size=" + label.fontSize : ""));	// the lobby marks the player's row by size
 		if (g.GetComponent<UISprite>() is UISprite sprite) parts.Add("sprite=\"" + sprite.spriteName + "\"");
 		if (g.GetComponent<UITexture>() is UITexture tex) parts.Add(tex.mainTexture ? "texture " + tex.mainTexture.width + "x" + tex.mainTexture.height : "texture none");
 		if (g.GetComponent<UIToggle>() is UIToggle toggle) parts.Add(toggle.value ? "[x]" : "[ ]");
