@@ -36,7 +36,7 @@ public static partial class Host
 		Toggle(mission, "MissionWeb", 3);
 		var colors = Toggle(mission, "ColorClear", 3);
 		for (i = 1; i <= 7; i++) Button(Obj(colors, "Color" + i), "ColorInput" + i, typeof(UIInput));
-		Button(Obj(tab[0], "MapMissionScore"), "Score0", typeof(UIInput));
+		Button(Obj(tab[0], "MapMissionScore"), "Score0", typeof(UIInput)).GetComponent<UIInput>().value = "0";
 
 		slot = tabSlot;
 		var tiles = Obj(tab[1], "TileType");

@@ -634,7 +634,6 @@ public class BoardController : MonoBehaviour
 		CreateTileFromTiletypes();
         yield return StartCoroutine(CreateBoardCells4PlayTest());
 
-        bHintDragEnable = false;
 		yield return null;
     }
 

@@ -405,6 +405,7 @@ public class InventoryPanel : PanelBase
             // remove an icon
             this.selectedItems[selI].SetActive(false);
             this.itemIndexes[selI] = -1;
+            this.itemAmounts[selI] = 0;
             // Reset UIToggle.value to false
             this.itemToggles[it].value = false;
         }

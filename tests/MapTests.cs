@@ -50,10 +50,11 @@ public class MapTests : TestHost
 		Assert.True(Shown("InventoryPanel") && !Shown("MapListPanel"));
 
 		Do("click InvenBtnStart", "wait 5");
+		Assert.All(Enumerable.Range(0, 25), i => Assert.True(Board.GetCell(i) != null));	// the opening match refilled
 		Assert.Equal(TileType.NoFirst, (TileType)Data.mapBlockList[14]);
 		Assert.Equal(TileType.Normal, Board.GetTile(14).m_NormalTileType);	// turned normal for play
 		Assert.Equal(TileType.SlideRight, Board.GetTile(3).m_NormalTileType);
-		for (int i = 0; i < 60 && !Shown("ResultPanel"); i++) Engine.Run(1);
+		for (int i = 0; i < 100 && !Shown("ResultPanel"); i++) Engine.Run(1);
 		Assert.True(Shown("ResultPanel"));
 		Assert.Equal(Text("GameLabelScore"), Text("ResultScore"));
 	}

@@ -81,10 +81,10 @@ public class PlayTests : TestHost
 	[Fact]
 	public void InventorySlotsTakeCountedItemsUpToTheirMaximumAndToggledItemsOnce()
 	{
-		Online(("01", 5), ("03", 1));	// Shuffle 5, Combo 1, no Line
+		Online(("01", 5), ("03", 1), ("04", 1));	// Shuffle 5, Combo 1, Hint 1, no Line
 		Lobby();
 		Host.Command("click LobbyBtnStart");
-		Assert.Equal(new[] { "5", "0", "1", "0", "0", "0" }, Enumerable.Range(0, 6).Select(i => Text("InvenToggle" + i + "/Label")));
+		Assert.Equal(new[] { "5", "0", "1", "1", "0", "0" }, Enumerable.Range(0, 6).Select(i => Text("InvenToggle" + i + "/Label")));
 		for (int i = 0; i < 4; i++) Host.Command("click InvenToggle0");	// counted: one a click, up to three
 		Assert.Equal(("Shuffle", "3", "2", true), (GameObject.Find("InvenSelectedItem0").GetComponent<UISprite>().spriteName, Text("InvenSelectedItem0/Count"), Text("InvenToggle0/Label"), GameObject.Find("InvenToggle0").GetComponent<UIToggle>().value));
 		Host.Command("click InvenToggle2");	// toggled: takes the next slot, and the slot's click gives it back
@@ -92,6 +92,8 @@ public class PlayTests : TestHost
 		Host.Command("click InvenSelectedItem1");
 		Assert.False(Shown("InvenSelectedItem1"));
 		Assert.Equal((false, "1"), (GameObject.Find("InvenToggle2").GetComponent<UIToggle>().value, Text("InvenToggle2/Label")));
+		Host.Command("click InvenToggle3");	// the slot given back takes another toggled item
+		Assert.Equal(("Hint", "0"), (GameObject.Find("InvenSelectedItem1").GetComponent<UISprite>().spriteName, Text("InvenToggle3/Label")));
 		Host.Command("click InvenToggle1");	// none in stock
 		Assert.True(Shown("PurchasePanel"));
 		Host.Command("click PurchaseButtonExit");
