@@ -12,7 +12,6 @@ public class UIButtonColor : MonoBehaviour
 	public State state
 	{
 		get { return mState; }
-		set { SetState(value, false); }
 	}
 
 	public virtual bool isEnabled { get { return enabled; } }

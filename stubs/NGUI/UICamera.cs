@@ -7,9 +7,6 @@ public class UICamera : MonoBehaviour
 {
 	static List<UICamera> list = new List<UICamera>();
 
-	// Layers whose colliders receive events; all by default.
-	public int eventReceiverMask = -1;
-
 	GameObject mPressed;
 
 	// The camera of the first enabled UICamera.
@@ -50,7 +47,7 @@ public class UICamera : MonoBehaviour
 			if (cam == null) continue;
 			GameObject best = null;
 			int bestDepth = int.MinValue;
-			foreach (RaycastHit hit in Physics.RaycastAll(cam.ScreenPointToRay(pos), float.MaxValue, uc.eventReceiverMask))
+			foreach (RaycastHit hit in Physics.RaycastAll(cam.ScreenPointToRay(pos), float.MaxValue, -1))
 			{
 				UIWidget w = hit.collider.GetComponent<UIWidget>();
 				int depth = w != null ? w.depth : 0;

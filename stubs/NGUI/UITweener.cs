@@ -1,5 +1,5 @@
 // Stand-in for NGUI's UITweener and TweenRotation: a factor running 0..1 over duration seconds,
-// handed to OnUpdate each frame; TweenRotation turns the object from one Euler rotation to another.
+// handed to OnUpdate each frame; TweenRotation keeps the from/to Euler rotations and the transform its subclass turns.
 using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
@@ -34,23 +34,17 @@ public abstract class UITweener : MonoBehaviour
 	protected abstract void OnUpdate(float factor, bool isFinished);
 }
 
-public class TweenRotation : UITweener
+public abstract class TweenRotation : UITweener
 {
 	protected Transform mTrans;
 	protected Vector3 mFrom;
 	protected Vector3 mTo;
 
-	public Vector3 from { get { return mFrom; } set { mFrom = value; } }
 	public Vector3 to { get { return mTo; } set { mTo = value; } }
 
 	protected override void Update()
 	{
 		if (mTrans == null) mTrans = transform;
 		base.Update();
-	}
-
-	protected override void OnUpdate(float factor, bool isFinished)
-	{
-		mTrans.localRotation = Quaternion.Slerp(Quaternion.Euler(mFrom), Quaternion.Euler(mTo), factor);
 	}
 }

@@ -34,7 +34,6 @@ namespace UnityEngine
 			var found = Files(dir, SearchOption.TopDirectoryOnly).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == file);
 			return found == null ? null : Asset(found);
 		}
-		public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
 		public static Object[] LoadAll(string path, Type type)
 		{
 			string dir = Path.Combine(Root, path);
@@ -48,42 +47,22 @@ namespace UnityEngine
 		static Object Asset(string file) => new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };
 	}
 
-	// Read on first use, written on every change: one "type<TAB>key<TAB>value" line a key, escaped.
+	// Read on first use, written on every change: one "key<TAB>value" line a key, escaped.
 	public static class PlayerPrefs
 	{
-		static Dictionary<string, object> prefs;
+		static Dictionary<string, string> prefs;
 		static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt");
-		static Dictionary<string, object> Prefs
-		{
-			get
-			{
-				if (prefs != null) return prefs;
-				prefs = new Dictionary<string, object>();
-				if (File.Exists(FilePath))
-					foreach (var p in File.ReadAllLines(FilePath).Select(l => l.Split('\t')).Where(p => p.Length == 3))
-					{
-						string v = Uri.UnescapeDataString(p[2]);
-						prefs[Uri.UnescapeDataString(p[1])] = p[0] == "i" ? int.Parse(v, CultureInfo.InvariantCulture)
-							: p[0] == "f" ? float.Parse(v, CultureInfo.InvariantCulture) : (object)v;
-					}
-				return prefs;
-			}
-		}
-		static void Set(string key, object value) { Prefs[key] = value; Save(); }
-		public static void SetInt(string key, int value) => Set(key, value);
-		public static void SetFloat(string key, float value) => Set(key, value);
-		public static void SetString(string key, string value) => Set(key, value);
-		public static int GetInt(string key, int defaultValue = 0) => Prefs.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-		public static float GetFloat(string key, float defaultValue = 0f) => Prefs.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-		public static string GetString(string key, string defaultValue = "") => Prefs.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
+		static Dictionary<string, string> Prefs => prefs ??= File.Exists(FilePath)
+			? File.ReadAllLines(FilePath).Select(l => l.Split('\t')).Where(p => p.Length == 2)
+				.ToDictionary(p => Uri.UnescapeDataString(p[0]), p => Uri.UnescapeDataString(p[1]))
+			: new Dictionary<string, string>();
+		public static void SetString(string key, string value) { Prefs[key] = value; Save(); }
+		public static string GetString(string key, string defaultValue = "") => Prefs.TryGetValue(key, out var v) ? v : defaultValue;
 		public static bool HasKey(string key) => Prefs.ContainsKey(key);
-		public static void DeleteKey(string key) { Prefs.Remove(key); Save(); }
-		public static void DeleteAll() { Prefs.Clear(); Save(); }
 		public static void Save()
 		{
 			Directory.CreateDirectory(Application.persistentDataPath);
-			File.WriteAllLines(FilePath, Prefs.Select(p => (p.Value is int ? "i" : p.Value is float ? "f" : "s") + "\t"
-				+ Uri.EscapeDataString(p.Key) + "\t" + Uri.EscapeDataString(Convert.ToString(p.Value, CultureInfo.InvariantCulture))));
+			File.WriteAllLines(FilePath, Prefs.Select(p => Uri.EscapeDataString(p.Key) + "\t" + Uri.EscapeDataString(p.Value)));
 		}
 		internal static void Forget() => prefs = null;
 	}
@@ -121,7 +100,6 @@ namespace UnityEngine
 				else Array.Copy(src.data, (sy * src.width + sx) * 4, data, at, Math.Min(w, src.width - sx) * 4);
 			}
 		}
-		public void Apply() { }
 		public byte[] EncodeToPNG()
 		{
 			var raw = new MemoryStream();
@@ -160,7 +138,6 @@ namespace UnityEngine
 	{
 		internal readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
 		public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value));
-		public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString(CultureInfo.InvariantCulture));
 	}
 
 	// A real HTTP request (GET, or a form-urlencoded POST); a coroutine yielding it goes on once it is done.
@@ -184,8 +161,6 @@ namespace UnityEngine
 			}
 			catch (Exception e) { error = e.Message; }
 		}
-		public bool isDone => request.IsCompleted;
-		public float progress => isDone ? 1f : 0f;
 		internal bool Wait() { request.Wait(); return true; }
 		public string text => Encoding.UTF8.GetString(bytes);
 		// The image's size is read from a PNG header; other data gives Unity's 8x8 placeholder.

@@ -62,38 +62,32 @@ namespace UnityEngine
 		}
 	}
 
-	// Orthographic by default, with the clip planes of a UI camera; it looks along its transform's forward.
+	// Orthographic, with the clip planes of a UI camera; it looks along its transform's forward.
 	public class Camera : Behaviour
 	{
-		public bool orthographic = true;
-		public float orthographicSize = 1f, fieldOfView = 60f, nearClipPlane = -10f, farClipPlane = 10f, depth;
-		public int cullingMask = -1;
-		public Color backgroundColor = Color.black;
+		public float orthographicSize = 1f, nearClipPlane = -10f;
 		public RenderTexture targetTexture;
-		public bool isOrthoGraphic { get => orthographic; set => orthographic = value; }
+		public bool isOrthoGraphic => true;
 		public float aspect => (float)Screen.width / Screen.height;
 		public int pixelWidth => Screen.width;
 		public int pixelHeight => Screen.height;
 
-		public static Camera main => allCameras.FirstOrDefault(c => c.CompareTag("MainCamera"));
 		// Set only while a camera renders, as in Unity.
 		public static Camera current { get; private set; }
-		public static Camera[] allCameras => Object.FindObjectsOfType(typeof(Camera)).Cast<Camera>().Where(c => c.enabled).ToArray();
 
 		// Nothing is drawn: the target keeps its blank pixels.
 		public void Render() { current = this; current = null; }
 
 		Vector3 Local(float vx, float vy, float z)
 		{
-			float h = orthographic ? orthographicSize : z * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+			float h = orthographicSize;
 			return new Vector3((vx * 2 - 1) * h * aspect, (vy * 2 - 1) * h, z);
 		}
 		public Vector3 ViewportToWorldPoint(Vector3 v) => transform.position + transform.rotation * Local(v.x, v.y, v.z);
-		public Vector3 ScreenToWorldPoint(Vector3 s) => ViewportToWorldPoint(new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z));
 		public Vector3 WorldToViewportPoint(Vector3 w)
 		{
 			var l = Quaternion.Inverse(transform.rotation) * (w - transform.position);
-			float h = orthographic ? orthographicSize : l.z * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+			float h = orthographicSize;
 			return new Vector3(l.x / (h * aspect) * 0.5f + 0.5f, l.y / h * 0.5f + 0.5f, l.z);
 		}
 		public Vector3 WorldToScreenPoint(Vector3 w)
@@ -101,12 +95,10 @@ namespace UnityEngine
 			var v = WorldToViewportPoint(w);
 			return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
 		}
-		public Vector3 ScreenToViewportPoint(Vector3 s) => new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z);
 		public Ray ScreenPointToRay(Vector3 s)
 		{
 			float vx = s.x / pixelWidth, vy = s.y / pixelHeight;
-			if (orthographic) return new Ray(ViewportToWorldPoint(new Vector3(vx, vy, nearClipPlane)), transform.forward);
-			return new Ray(transform.position, ViewportToWorldPoint(new Vector3(vx, vy, 1f)) - transform.position);
+			return new Ray(ViewportToWorldPoint(new Vector3(vx, vy, nearClipPlane)), transform.forward);
 		}
 	}
 
@@ -120,8 +112,8 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
-		public bool loop, mute;
-		public float pitch = 1f, volume = 1f;
+		public bool loop;
+		public float pitch = 1f;
 		float ends;
 		public bool isPlaying { get; private set; }
 		public void Play()
@@ -148,7 +140,6 @@ namespace UnityEngine
 		public float length = 1f;
 		float played = -1f;
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) => played = 0f;
-		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => played = 0f;
 		void OnEnable() => played = 0f;
 		void Update()
 		{

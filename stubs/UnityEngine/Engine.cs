@@ -277,11 +277,8 @@ namespace UnityEngine
 		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 		public static Vector3 mousePosition { get; internal set; }
 		public static bool multiTouchEnabled { get; set; } = true;
-		public static bool GetMouseButton(int button) => held.Contains(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonDown(int button) => down.Contains(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonUp(int button) => up.Contains(KeyCode.Mouse0 + button);
-		public static bool GetKey(KeyCode key) => held.Contains(key);
-		public static bool GetKeyDown(KeyCode key) => down.Contains(key);
 		public static bool GetKeyUp(KeyCode key) => up.Contains(key);
 		// A press and a release between two frames both show in the next frame.
 		internal static void Set(KeyCode key, bool on)
@@ -317,7 +314,6 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) => Write(LogType.Log, message);
-		public static void Log(object message, Object context) => Write(LogType.Log, message);
 		public static void LogWarning(object message) => Write(LogType.Warning, message);
 		public static void LogError(object message) => Write(LogType.Error, message);
 		public static void LogException(Exception exception) => Write(LogType.Exception, exception);

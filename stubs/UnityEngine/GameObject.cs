@@ -78,12 +78,6 @@ namespace UnityEngine
 			foreach (var t in transform.children.ToArray())
 				if (all || t.go.self) foreach (var g in t.go.Tree(all)) yield return g;
 		}
-		public T GetComponentInParent<T>()
-		{
-			for (var t = transform; t != null; t = t.parent)
-				if (t.go.GetComponent<T>() is T c) return c;
-			return default;
-		}
 
 		// Reaches the method of that name, whatever its access, on every component of an active object.
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
@@ -102,8 +96,6 @@ namespace UnityEngine
 
 		// Active objects only, by exact name or by a path of names ending at the object ("Panel/Button").
 		public static GameObject Find(string name) => Engine.objects.FirstOrDefault(g => g.activeInHierarchy && g.transform.Matches(name));
-		public static GameObject FindWithTag(string tag) => Engine.objects.FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-		public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.objects.Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
 
 		internal GameObject CloneTree(Transform parent, Dictionary<Object, Object> map)
 		{
@@ -133,7 +125,6 @@ namespace UnityEngine
 		public int childCount => children.Count;
 		public Transform GetChild(int index) => children[index];
 		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
-		public bool IsChildOf(Transform t) => this == t || (object)p != null && p.IsChildOf(t);
 		// A child name or a path of child names; inactive children count.
 		public Transform Find(string path)
 		{
@@ -183,8 +174,7 @@ namespace UnityEngine
 			set => localRotation = (object)p == null ? value : Quaternion.Inverse(p.rotation) * value;
 		}
 		public Vector3 lossyScale => (object)p == null ? localScale : Vector3.Scale(p.lossyScale, localScale);
-		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-		public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+		public Vector3 localEulerAngles => localRotation.eulerAngles;
 		public Vector3 forward => rotation * Vector3.forward;
 		public Vector3 TransformPoint(Vector3 v)
 		{

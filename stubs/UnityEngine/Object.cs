@@ -24,7 +24,6 @@ namespace UnityEngine
 
 		// Takes effect at the end of the frame in which t seconds of game time have passed.
 		public static void Destroy(Object obj, float t = 0f) { if (obj) Engine.doomed.Add((obj, Time.time + t)); }
-		public static void DestroyImmediate(Object obj) => Engine.Kill(obj);
 		public static void DontDestroyOnLoad(Object target)
 		{
 			var go = target as GameObject ?? (target as Component)?.gameObject;
@@ -33,7 +32,6 @@ namespace UnityEngine
 		public static Object[] FindObjectsOfType(Type type) => Engine.objects.Where(g => g.activeInHierarchy)
 			.SelectMany(g => g.comps.Cast<Object>().Prepend(g)).Where(type.IsInstanceOfType).ToArray();
 		public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
-		public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
 
 		// A GameObject (or a component's GameObject) is copied with its children and components; references
 		// that point inside the copied hierarchy are pointed at the copies, as Unity does for prefabs.
@@ -65,14 +63,8 @@ namespace UnityEngine
 		public GameObject gameObject => go;
 		public Transform transform => go.transform;
 		public override string name { get => go.name; set => go.name = value; }
-		public string tag { get => go.tag; set => go.tag = value; }
-		public bool CompareTag(string t) => go.tag == t;
 		public T GetComponent<T>() => go.GetComponent<T>();
-		public Component GetComponent(Type type) => go.GetComponent(type);
-		public T[] GetComponents<T>() => go.GetComponents<T>();
 		public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-		public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.SendMessage(methodName, value, options);
 		public AudioSource audio => GetComponent<AudioSource>();
 		public Collider collider => GetComponent<Collider>();
@@ -149,9 +141,6 @@ namespace UnityEngine
 			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
 			return Engine.StartRoutine(this, (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }), methodName);
 		}
-		public void StopCoroutine(string methodName) => Engine.StopRoutines(c => c.owner == this && c.name == methodName);
-		public void StopCoroutine(IEnumerator routine) => Engine.StopRoutines(c => c.owner == this && c.routine == routine);
-		public void StopCoroutine(Coroutine routine) => Engine.StopRoutines(c => c == routine);
 		public void StopAllCoroutines() => Engine.StopRoutines(c => c.owner == this);
 		public static void print(object message) => Debug.Log(message);
 	}
@@ -188,7 +177,4 @@ namespace UnityEngine
 		public readonly Type m_Type0;
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
 	}
-	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
 }
