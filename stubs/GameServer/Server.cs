@@ -92,17 +92,11 @@ namespace GameServer
 			}
 		}
 
-		// P from the query, a url-encoded form body, or a multipart form body.
+		// P from a url-encoded form body (as WWWForm posts it) or the query.
 		static string ReadP(HttpListenerRequest req)
 		{
 			string body = new StreamReader(req.InputStream, Encoding.UTF8).ReadToEnd();
-			if ((req.ContentType ?? "").StartsWith("multipart/"))
-			{
-				Match m = Regex.Match(body, "name=\"P\"\r\n(?:[^\r\n]+\r\n)*\r\n(.*?)\r\n--", RegexOptions.Singleline);
-				return m.Success ? m.Groups[1].Value : "";
-			}
-			string p = System.Web.HttpUtility.ParseQueryString(body)["P"] ?? req.QueryString["P"];
-			return p ?? "";
+			return System.Web.HttpUtility.ParseQueryString(body)["P"] ?? req.QueryString["P"] ?? "";
 		}
 
 		// The reply for a path and P, or null for an unknown path.

@@ -4,24 +4,18 @@ using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
 {
-	public enum Style { Once, Loop, PingPong }
+	public enum Style { Once, Loop }
 
 	public Style style = Style.Once;
 	public float duration = 1f;
 
 	float mFactor = 0f;
-	float mDirection = 1f;
 
 	protected virtual void Update()
 	{
-		mFactor += (duration > 0f ? Time.deltaTime / duration : 1f) * mDirection;
+		mFactor += duration > 0f ? Time.deltaTime / duration : 1f;
 		bool finished = false;
 		if (style == Style.Loop && mFactor > 1f) mFactor -= Mathf.Floor(mFactor);
-		else if (style == Style.PingPong && (mFactor > 1f || mFactor < 0f))
-		{
-			mFactor = mFactor > 1f ? 2f - mFactor : -mFactor;
-			mDirection = -mDirection;
-		}
 		else if (style == Style.Once && mFactor >= 1f)
 		{
 			mFactor = 1f;

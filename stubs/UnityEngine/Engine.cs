@@ -17,7 +17,7 @@ namespace UnityEngine
 		static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
 		static readonly List<Action> posted = new List<Action>();
 		internal static bool building;
-		static int frame, tick;
+		static int tick;
 		static float fixedTime;
 		static AsyncOperation loading;
 		static int loadingIndex;
@@ -76,8 +76,7 @@ namespace UnityEngine
 				else if (!loading.isDone) { loading.progress = 1f; loading.isDone = true; }
 				else { loading = null; LoadScene(loadingIndex); }
 			}
-			frame++;
-			Time.frameCount = frame;
+			Time.frameCount++;
 			Time.unscaledDeltaTime = FrameTime;
 			Time.realtimeSinceStartup += FrameTime;
 			Time.deltaTime = FrameTime * Time.timeScale;
@@ -115,7 +114,7 @@ namespace UnityEngine
 			doomed.Clear();
 			lock (posted) posted.Clear();
 			loading = null;
-			frame = tick = 0;
+			tick = 0;
 			fixedTime = 0;
 			Time.time = Time.deltaTime = Time.unscaledDeltaTime = Time.realtimeSinceStartup = 0;
 			Time.timeScale = 1;
@@ -207,14 +206,14 @@ namespace UnityEngine
 		}
 		internal static void Log(LogType type, string text) => Logged?.Invoke(type, text);
 
-		internal static Coroutine StartRoutine(MonoBehaviour owner, IEnumerator routine, string name)
+		internal static Coroutine StartRoutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (!owner.gameObject.activeInHierarchy)
 			{
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			var co = new Coroutine { owner = owner, routine = routine, name = name };
+			var co = new Coroutine { owner = owner, routine = routine };
 			routines.Add(co);
 			Advance(co);
 			return co;
@@ -240,17 +239,17 @@ namespace UnityEngine
 				if (co.waiter != null) Advance(co.waiter);
 				return;
 			}
-			int f = frame, t = tick;
+			int f = Time.frameCount, t = tick;
 			co.phase = 0;
 			switch (co.routine.Current)
 			{
-				case WaitForSeconds w: float until = Time.time + w.seconds; co.ready = () => frame > f && Time.time >= until; break;
+				case WaitForSeconds w: float until = Time.time + w.seconds; co.ready = () => Time.frameCount > f && Time.time >= until; break;
 				case WaitForFixedUpdate _: co.phase = 1; co.ready = () => tick > t; break;
 				case WaitForEndOfFrame _: co.phase = 2; co.ready = () => tick > t; break;
 				case Coroutine c when !c.done: c.waiter = co; co.ready = () => false; break;
-				case AsyncOperation a: co.ready = () => frame > f && a.isDone; break;
-				case WWW w: co.ready = () => frame > f && w.Wait(); break;
-				default: co.ready = () => frame > f; break;
+				case AsyncOperation a: co.ready = () => Time.frameCount > f && a.isDone; break;
+				case WWW w: co.ready = () => Time.frameCount > f && w.Wait(); break;
+				default: co.ready = () => Time.frameCount > f; break;
 			}
 		}
 		static void Resume(int phase)

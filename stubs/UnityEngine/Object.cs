@@ -134,12 +134,12 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartRoutine(this, routine, null);
+		public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartRoutine(this, routine);
 		public Coroutine StartCoroutine(string methodName, object value = null)
 		{
 			var m = Engine.Method(GetType(), methodName, 0) ?? Engine.Method(GetType(), methodName, 1);
 			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-			return Engine.StartRoutine(this, (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }), methodName);
+			return Engine.StartRoutine(this, (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }));
 		}
 		public void StopAllCoroutines() => Engine.StopRoutines(c => c.owner == this);
 		public static void print(object message) => Debug.Log(message);
@@ -157,7 +157,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
-		internal string name;
 		internal Func<bool> ready;
 		internal int phase;
 		internal bool done;
