@@ -332,6 +332,8 @@ public class BoardController : MonoBehaviour
 			// game uses whichever LimitType selects.
 			m_fRemainTime = m_nRemainLabelTurn = BoardCommon.GetInstance().m_nTimeLimit;
 			m_fPauseAgoTime = m_fPrevTime = m_fCurTime = Time.realtimeSinceStartup;
+			if (GameController.GetInstance().m_StartingItems[(int)ConstantObj.Items.Add10Second] > 0)
+				AddSecs(10f);
 		}
 		else
 		{
@@ -1185,7 +1187,8 @@ public class BoardController : MonoBehaviour
 	{
 		for (int i = 0; i < BoardCommon.GetInstance().GetBoardSize(); ++i)
 		{
-			if (!mListMatched.Contains(i))
+			BoardCell datCell = BoardCommon.GetInstance().GetCell(i);
+			if (datCell != null && !datCell.IsDead() && !mListMatched.Contains(i))
             {
 				mListMatched.Add(i);
 			}

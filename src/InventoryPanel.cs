@@ -29,7 +29,7 @@ public class InventoryPanel : PanelBase
     private UIButton[] selectedButtons = new UIButton[3];
     private UnityEngine.GameObject[] selectedCountObjs = new UnityEngine.GameObject[3];
     private UILabel[] selectedCountLabels = new UILabel[3];
-    private int[] itemIndexes = new int[3];
+    private int[] itemIndexes = new int[3] { -1, -1, -1 };
     private int[] itemAmounts = new int[3];
 
     public InventoryPanel()

@@ -84,6 +84,17 @@ public class MapTests : TestHost
 	}
 
 	[Fact]
+	public void AClearBombInAChainClearsEveryCellOnAMapWithEmptySlots()
+	{
+		// The opening match sets off the circle bomb under it, which reaches the clear bomb; the NoFirst slot is empty by then.
+		UseTempData(("stage", Stage("None", "", 0, "1 1 1 1 6").Replace("Cells\n6 6 6 2 2\n2", "Cells\n6 6 6 2 0\n5").Replace("Bombs\n0", "Bombs\n2")));
+		OpenMapList();
+		Do("click MapListItem(Clone)", "click InvenBtnStart", "wait 5");
+		Assert.DoesNotContain(errors, e => e.Contains("BoardController"));	// (ScrollToMyMapList's error with one map is left)
+		Assert.True(int.Parse(Text("GameLabelScore"), System.Globalization.NumberStyles.AllowThousands) >= 24 * 100);
+	}
+
+	[Fact]
 	public void EditorPaintsSavesAndLoadsAMap()
 	{
 		UseTempData();

@@ -188,6 +188,20 @@ public class OnlineTests : TestHost
 	}
 
 	[Fact]
+	public void RouletteLeftOpenBecomesReadyWhenItsCountdownRunsOut()
+	{
+		server.Clock = () => 1700000000;
+		Reply("set_attention_reward", Player(Me, "Alice") + ",,");
+		server.Clock = () => 1700000000 + 86400 - 60;	// a minute left
+		OpenLobby();
+		Host.Command("click LobbyBtnRoulette");
+		Assert.True(Shown("RouletteMessageTime") && !Shown("RouletteBtnSpin"));
+		SetField(GameController.GetInstance(), "_rouletteTime", System.DateTime.Now.AddSeconds(-1).ToBinary());	// the minute has passed
+		Host.Command("wait 1");
+		Assert.True(Shown("RouletteBtnSpin") && Shown("RouletteMessageNormal") && !Shown("RouletteMessageTime"));
+	}
+
+	[Fact]
 	public void RouletteRewardIsGrantedOnceAndStartsTheCountdownUntilTheNextDay()
 	{
 		long now = 1700000000;

@@ -136,6 +136,26 @@ public class PlayTests : TestHost
 	}
 
 	[Fact]
+	public void TheTimeItemAddsTenSecondsWhenTheClockStarts()
+	{
+		Online(("05", 1));
+		Lobby();
+		Host.Command("click LobbyBtnStart");
+		Host.Command("click InvenToggle4");
+		Host.Command("click InvenBtnStart");
+		Until(Settled);
+		Assert.InRange(Number("GameLabelTime"), Board.m_nTimeLimit + 8, Board.m_nTimeLimit + 10);
+	}
+
+	[Fact]
+	public void AnOfflineStageShowsNoItemButtons()
+	{
+		Play();
+		Until(Settled);
+		Assert.All(Enumerable.Range(0, 3), i => Assert.False(Shown("GameItem" + i + "/Count")));
+	}
+
+	[Fact]
 	public void AStageUsesALifeCountsDownDropsTheCellsInAndPlaysMoves()
 	{
 		Play();
