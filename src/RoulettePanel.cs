@@ -214,13 +214,13 @@ public class RoulettePanel : PanelBase
     }
     
     /// <summary>
-    /// No connection comes first. A stored time of 0, or one already passed, means no spin is pending.
+    /// No connection comes first. A stored time already passed (0 reads as the earliest time) means no spin is pending.
     /// </summary>
     void CheckInitialState()
     {
         if (!HttpSocket.GetInstance().isLogin)
             m_State = RouletteState.NoConnection;
-        else if (GameController.GetInstance().rouletteTime == 0 || System.DateTime.FromBinary(GameController.GetInstance().rouletteTime) <= System.DateTime.Now)
+        else if (System.DateTime.FromBinary(GameController.GetInstance().rouletteTime) <= System.DateTime.Now)
             m_State = RouletteState.Ready;
         else
             m_State = RouletteState.NotTime;
