@@ -85,7 +85,7 @@ public class AnimationEvent : MonoBehaviour
 
         m_bAnimationEnd = false;
 
-        gameObject.GetComponent<Animator>().Play(0);
+        gameObject.GetComponent<Animator>().Play(0, -1, 0f);
 
     }
 

@@ -247,13 +247,11 @@ public class BoardCommon : MonoBehaviour
 
         if (!sign1)
         {
-            // The even-row correction uses m_colSpacing and the even-column correction uses
-            // m_rowSpacing, as the lines stand.
-            m_kBoardPosStart.y -= (ConstantObj.GetInstance().m_colSpacing / 2.0f);
+            m_kBoardPosStart.y -= (ConstantObj.GetInstance().m_rowSpacing / 2.0f);
         }
         if (!sign2)
         {
-            m_kBoardPosStart.x += (ConstantObj.GetInstance().m_rowSpacing / 2.0f);
+            m_kBoardPosStart.x += (ConstantObj.GetInstance().m_colSpacing / 2.0f);
         }
     }
 

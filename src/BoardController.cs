@@ -178,13 +178,14 @@ public class BoardController : MonoBehaviour
 	{
 		if (b)
 		{
-			m_fPauseStartTime = Time.realtimeSinceStartup;
+			if (_acPause.Count == 0)
+				m_fPauseStartTime = Time.realtimeSinceStartup;
 		}
-		else
+		else if (_acPause.Count == 1 && _acPause.Contains(caller))
 		{
 			// The length of the pause is added to every time reference, so elapsed time, idle time
-			// and combo time all skip the paused span. This runs on every unpause call, even when
-			// the caller was not in the list.
+			// and combo time all skip the paused span. It runs once, when the last caller releases
+			// the pause, so overlapping pauses count their span once.
 			float fPauseNowTime = Time.realtimeSinceStartup - m_fPauseStartTime;
 			m_fPrevTime += fPauseNowTime;
 			m_fPauseAgoTime += fPauseNowTime;
@@ -918,7 +919,7 @@ public class BoardController : MonoBehaviour
 					}
 					if (i < 2)
 					{
-						bcs[i].ChangeToLineBomb(BoardNeighborNames.BNN_BOTTOM_RIGHT);
+						bcs[i].ChangeToLineBomb(i == 0 ? BoardNeighborNames.BNN_BOTTOM_RIGHT : BoardNeighborNames.BNN_TOP_RIGHT);
 					}
 					else
 					{
@@ -2357,8 +2358,8 @@ public class BoardController : MonoBehaviour
 					}
 
 					// In Ver3, swapping two bombs sets off a combination even without a colour
-					// match. Two line bombs do nothing, and the swap stays done with no move
-					// counted.
+					// match. Two line bombs, or two different bombs without a clear bomb, do
+					// nothing: the swap stays done with no move counted, and the player moves again.
 					if (ConstantObj.GetInstance().m_bVer3 && bc.m_bombType != CellBombType.NONE && bcCounter.m_bombType != CellBombType.NONE)
 					{
 						if (bc.m_bombType == CellBombType.CLEAR_BOMB || bcCounter.m_bombType == CellBombType.CLEAR_BOMB)
@@ -2410,6 +2411,15 @@ public class BoardController : MonoBehaviour
 								bMatchRequested = true;
 								break;
 							}
+						}
+						if (!bMatchRequested)
+						{
+							bc.SetBoardIndex(nIndexCounter, nRowCounter, nColumnCounter);
+							BoardCommon.GetInstance().SetCell(btCounter.GetBoardIndex(), bc);
+							bcCounter.SetBoardIndex(nIndex, nRow, nColumn);
+							BoardCommon.GetInstance().SetCell(bt.GetBoardIndex(), bcCounter);
+							mBoardPlayStep = BoardPlayStep.WAIT;
+							PlayerInput.GetInstance().EnableInput(true);
 						}
 					}
 					else if (HasMatch(bc, bcCounter))

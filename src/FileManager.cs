@@ -131,6 +131,7 @@ public class FileManager : MonoBehaviour
             Destroy(screenTexture);
             
             byte[] bytes = screenShot.EncodeToPNG();
+            Destroy(screenShot);
             File.WriteAllBytes(FileUrl, bytes);
             
             IsScreenShot = false;

@@ -305,7 +305,7 @@ public class GameController : MonoBehaviour {
 				// Rank as a share of total users in ten-thousandths; e.g. rank 50 of 2000 users
 				// gives 250, and the first rankTable entry at or above it becomes rankGap. With no
 				// match it stays 9. GetTotUser must not be zero.
-				int gap = (((RankData)_ranks[i]).rank * 10000) / HttpSocket.GetInstance().GetTotUser(); 
+				int gap = (int)((((RankData)_ranks[i]).rank * 10000L) / HttpSocket.GetInstance().GetTotUser()); 
 				int rankGap = 9;
 				for (int j = 0; j < 10; ++j) {
 					if (gap <= ConstantObj.rankTable[j]) {

@@ -200,6 +200,8 @@ public class HttpSocket : MonoBehaviour
 		{
 			if( protocol != PacketType.LOGIN )
 				this.isLogin = false;
+
+			GameController.GetInstance( ).SendMessage( "HttpPacketFail", protocol );
 		}
 		else
 		{

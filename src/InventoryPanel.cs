@@ -160,10 +160,15 @@ public class InventoryPanel : PanelBase
             this.onlineRoot.SetActive(false);
             this.offlineRoot.SetActive(true);
 
-            // If offline mode, reset UIToggles
+            // If offline mode, reset UIToggles and empty the slots
             for (var i = 0; i < 6; ++i)
             {
                 this.itemToggles[i].value = false;
+            }
+            for (var i = 0; i < 3; ++i)
+            {
+                this.itemIndexes[i] = -1;
+                this.itemAmounts[i] = 0;
             }
         }
     }
@@ -236,15 +241,14 @@ public class InventoryPanel : PanelBase
             this.explainIcon.spriteName = this.itemIcons[selI].spriteName;
 
             int emptySlot = -1;
-            // The first empty slot or a slot already holding this item is chosen, so an item never
-            // takes two slots.
+            // The slot already holding this item is chosen, else the first empty slot, so an item
+            // never takes two slots.
             for (int i = 0; i < 3; ++i)
             {
-                // Find an empty slot or the slot already holding this item
-                if (this.itemIndexes[i] == -1 || this.itemIndexes[i] == selI)
+                // Find the slot already holding this item or the first empty slot
+                if (this.itemIndexes[i] == selI || (this.itemIndexes[i] == -1 && emptySlot == -1))
                 {
                     emptySlot = i;
-                    break;
                 }
             }
 
@@ -321,9 +325,11 @@ public class InventoryPanel : PanelBase
 
             if (emptySlot != -1)
             {
-                // Even one pick needs stock; with 0 owned the purchase prompt opens.
+                // Even one pick needs stock; with 0 owned the toggle goes off and the purchase
+                // prompt opens.
                 if (this.itemAmounts[emptySlot] >= HttpSocket.GetInstance().m_Items[selI])
                 {
+                    UIToggle.current.value = false;
                     this.PurchaseItem(selI);
                     return;
                 }

@@ -170,7 +170,7 @@ public class MapDataManager : MonoBehaviour
 								BoardCommon.GetInstance().m_nCellCount = int.Parse( col[1] );
 								break;
 							case KeyValue.LimitType :
-								if (col[1] == MapPreferences.MoveMatchType2String[(int)MapPreferences.MoveMatchType.MoveFreely])
+								if (col[1] == MapPreferences.LimitType2Stirng[(int)MapPreferences.LimitType.Move])
 									BoardCommon.GetInstance().m_eLimitType = MapPreferences.LimitType.Move;
 								else
 									BoardCommon.GetInstance().m_eLimitType = MapPreferences.LimitType.Time;
@@ -196,6 +196,7 @@ public class MapDataManager : MonoBehaviour
 									else
 										BoardCommon.GetInstance().m_arrColorsForMission[j] = int.Parse( col[j + 1] );
 								}
+								BoardCommon.GetInstance().m_arrColorsForMission.RemoveRange(col.Length - 1, BoardCommon.GetInstance().m_arrColorsForMission.Count - (col.Length - 1));
 								break;
 							case KeyValue.MissionScore :
 								BoardCommon.GetInstance().m_nMissionScore = int.Parse( col[1] );
@@ -262,7 +263,7 @@ public class MapDataManager : MonoBehaviour
 		file.Append( MapPreferences2String( KeyValue.Cols, width.ToString( ) ) );
 		file.Append( MapPreferences2String( KeyValue.Rows, height.ToString( ) ) );
 		file.Append( MapPreferences2String( KeyValue.Colors, BoardCommon.GetInstance().m_nCellCount.ToString() ) );
-		file.Append( MapPreferences2String( KeyValue.LimitType, MapPreferences.MoveMatchType2String[(int)BoardCommon.GetInstance( ).m_eLimitType] ) );
+		file.Append( MapPreferences2String( KeyValue.LimitType, MapPreferences.LimitType2Stirng[(int)BoardCommon.GetInstance( ).m_eLimitType] ) );
 		file.Append( MapPreferences2String( KeyValue.LimitValue, BoardCommon.GetInstance().m_nTimeLimit.ToString() ) );
 		file.Append( MapPreferences2String( KeyValue.MissionType, MapPreferences.MissionType2String[(int)BoardCommon.GetInstance( ).m_eMissionType] ) );
 		file.Append( MapPreferences2String( KeyValue.MissionItems, BoardCommon.GetInstance().m_arrColorsForMission ) );

@@ -277,13 +277,13 @@ public class MapEditorPanel : MonoBehaviour
 		
 		Transform tr5 = tr.Find("MapLimit");
 		m_popLimit = tr5.Find("MapLimitType").GetComponent<UIPopupList>();
-		for(int i=0; i<MapPreferences.MoveMatchType2String.Length; i++)
+		for(int i=0; i<MapPreferences.LimitType2Stirng.Length; i++)
 		{
-			m_popLimit.AddItem(MapPreferences.MoveMatchType2String[i]);
+			m_popLimit.AddItem(MapPreferences.LimitType2Stirng[i]);
 		}
 		// m_nLimit is used as an index into m_strMapLimit, so the enum and the string array must
 		// stay in the same order.
-		m_popLimit.value = MapPreferences.MoveMatchType2String[(int)BoardCommon.GetInstance().m_eLimitType];
+		m_popLimit.value = MapPreferences.LimitType2Stirng[(int)BoardCommon.GetInstance().m_eLimitType];
 		m_inputLimit = tr5.Find("MapInputLimit").GetComponent<UIInput>();
 		m_inputLimit.value = BoardCommon.GetInstance().m_nTimeLimit.ToString();
 
@@ -428,7 +428,7 @@ public class MapEditorPanel : MonoBehaviour
 		m_inputColors.value = BoardCommon.GetInstance().m_nCellCount.ToString();
 
 		m_inputMapFilename.value = MapDataManager.GetInstance().loadMapFileName;
-		m_popLimit.value = MapPreferences.MoveMatchType2String[ (int)BoardCommon.GetInstance().m_eLimitType ];
+		m_popLimit.value = MapPreferences.LimitType2Stirng[ (int)BoardCommon.GetInstance().m_eLimitType ];
 		m_inputLimit.value = BoardCommon.GetInstance().m_nTimeLimit.ToString();
 		// m_nMissionType indexes the mission toggles directly, which assumes every MissionType
 		// value has a matching toggle.

@@ -152,8 +152,8 @@ public class MapListPanel : PanelBase
 		if ( m_nSelecteded >= 0 && m_MapListScroll.childCount > m_nSelecteded )
 		{
 			// Never targets a row above m_nBeginTail, so the first rows stay near the top instead
-			// of being centred.
-			Transform child = m_MapListScroll.GetChild(Mathf.Max(m_nSelecteded, m_nBeginTail));
+			// of being centred; a shorter list targets its last row.
+			Transform child = m_MapListScroll.GetChild(Mathf.Min(Mathf.Max(m_nSelecteded, m_nBeginTail), m_MapListScroll.childCount - 1));
 			Vector3 v3Pos = child.InverseTransformPoint(m_MapListScroll.position);
 			v3Pos.x = 0;	v3Pos.z = 0;
 			

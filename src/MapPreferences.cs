@@ -37,8 +37,8 @@ public class MapPreferences
 		Move, Time
 	}
 	//
-	public static string[] LimitType2Stirng = new string[] { "Free", "MatchOnly" };
-	public static string[] MoveMatchType2String = new string[] { "Move", "Time" };
+	public static string[] LimitType2Stirng = new string[] { "Move", "Time" };
+	public static string[] MoveMatchType2String = new string[] { "Free", "MatchOnly" };
 
 	public enum MissionType
 	{

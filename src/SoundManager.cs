@@ -30,10 +30,13 @@ public class SoundManager : MonoBehaviour {
 	public void PlaySound (bool bPlay, Sounds sound, bool bLoop = false, float pitchMin = 1.0f, float pitchMax = 1.0f, bool bForce = true) {
 		SoundContainer sc = ConstantObj.GetInstance().m_sounds [(int)sound];
 		if ( sc ) {
-			// Values 0 to Sounds_BG_Ending are background music. The last one is remembered even
-			// while muted, so unmuting can resume it.
+			// Values 0 to Sounds_BG_Ending are background music. The last one played is remembered
+			// even while muted, so unmuting can resume it; stopping it forgets it.
 			if ( sound <= Sounds.Sounds_BG_Ending ) {
-				nBGSound = sound;
+				if ( bPlay )
+					nBGSound = sound;
+				else if ( nBGSound == sound )
+					nBGSound = Sounds.Sounds_None;
 				
 				if ( !bBGMMute )
 					sc.Play( bPlay, bLoop, pitchMin, pitchMax, bForce );

@@ -4,6 +4,6 @@ public class Tween360Rotation : TweenRotation
     {
         // Euler angles are interpolated rather than quaternions, so 0 to 360 gives a full spin
         // instead of no turn.
-        mTrans.localRotation = UnityEngine.Quaternion.Euler(UnityEngine.Vector3.Slerp(mFrom, mTo, factor));
+        mTrans.localRotation = UnityEngine.Quaternion.Euler(UnityEngine.Vector3.Lerp(mFrom, mTo, factor));
     }
 }

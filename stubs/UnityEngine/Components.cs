@@ -133,20 +133,24 @@ namespace UnityEngine
 		void OnDisable() => Stop();
 	}
 
-	// Plays one clip of `length` seconds of game time from the start, when enabled or told to Play, then
-	// sends "OnAnimationEnd" to its object, as the clip's closing animation event would.
+	// Plays one clip of `length` seconds of game time from the start when enabled, or from a given time when
+	// told to Play, then sends "OnAnimationEnd" to its object, as the clip's closing animation event would.
 	public class Animator : Behaviour
 	{
 		public float length = 1f;
 		float played = -1f;
-		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) => played = 0f;
+		// Without a time, a state already playing (or held at its end) carries on; a time restarts it there.
+		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
+		{
+			if (float.IsNegativeInfinity(normalizedTime)) { if (played < 0) played = 0f; }
+			else played = normalizedTime * length;
+		}
 		void OnEnable() => played = 0f;
 		void Update()
 		{
-			if (played < 0) return;
+			if (played < 0 || played >= length) return;
 			played += Time.deltaTime;
 			if (played < length) return;
-			played = -1f;
 			SendMessage("OnAnimationEnd", null, SendMessageOptions.DontRequireReceiver);
 		}
 	}
