@@ -153,6 +153,7 @@ public class AndroidTests : TestHost
 		Host.Command("click StartFBloginBtn");
 		Engine.Run(2);
 		Assert.Equal("Test User", PlayerData.GetInstance().m_name);
+		Assert.Equal("http://graph.facebook.com/100000000000000000/picture", FacebookManager.GetInstance().MyFacebookPictureUrl);
 		Assert.EndsWith(",Alice,0,14,us,en_US,Stand-in Phone,player@example.com,us,1,100000000000000000", LoginInfo);
 		Assert.False(Shown("StartFBloginBtn"));
 	}

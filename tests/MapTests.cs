@@ -57,6 +57,9 @@ public class MapTests : TestHost
 		for (int i = 0; i < 100 && !Shown("ResultPanel"); i++) Engine.Run(1);
 		Assert.True(Shown("ResultPanel"));
 		Assert.Equal(Text("GameLabelScore"), Text("ResultScore"));
+
+		Do("click ResultBtnRobby", "click LobbyBtnStart", "click MapListItem(Clone)#2");	// score.txt: no mission colours
+		Assert.Empty(Board.m_arrColorsForMission);
 	}
 
 	// A 5x5 map, limit 60 seconds, whose column 0 starts with three Color1 cells in a line (matched at once) on
@@ -90,8 +93,24 @@ public class MapTests : TestHost
 		UseTempData(("stage", Stage("None", "", 0, "1 1 1 1 6").Replace("Cells\n6 6 6 2 2\n2", "Cells\n6 6 6 2 0\n5").Replace("Bombs\n0", "Bombs\n2")));
 		OpenMapList();
 		Do("click MapListItem(Clone)", "click InvenBtnStart", "wait 5");
-		Assert.DoesNotContain(errors, e => e.Contains("BoardController"));	// (ScrollToMyMapList's error with one map is left)
+		Assert.Empty(errors);	// the one-map list scrolls to its row too
 		Assert.True(int.Parse(Text("GameLabelScore"), System.Globalization.NumberStyles.AllowThousands) >= 24 * 100);
+	}
+
+	[Fact]
+	public void TwoLineBombsSwappedStaySwappedAndThePlayerMovesAgain()
+	{
+		UseTempData(("stage", Stage("None", "", 99999, "1 1 1 1 1")));
+		OpenMapList();
+		Do("click MapListItem(Clone)", "click InvenBtnStart", "wait 8");
+		for (int i = 0; i < 25; i++) Board.GetCell(i).m_cellType = CellType.Color1 + (i % 5 + i / 5 % 2) % 5;	// no two neighbours alike
+		BoardCell a = Board.GetCell(11), b = Board.GetCell(12);
+		a.ChangeToLineBomb(BoardNeighborNames.BNN_TOP);
+		b.ChangeToLineBomb(BoardNeighborNames.BNN_TOP_RIGHT);
+		PlayTests.Drag(11, 12);
+		Do("wait 1");
+		Assert.Equal((b, a), (Board.GetCell(11), Board.GetCell(12)));
+		Assert.True((bool)typeof(PlayerInput).GetField("m_bEnable", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(PlayerInput.GetInstance()));
 	}
 
 	[Fact]

@@ -61,7 +61,7 @@ public class PlayTests : TestHost
 	}
 	// Column 2 rows 1, 2 and 4 and the cell beside row 3 (24) alike: 24 dragged to 17 makes four in a line.
 	static void PaintFour() => Paint(1, 15, 16, 18, 24);
-	static void Drag(int from, int to)
+	internal static void Drag(int from, int to)
 	{
 		Vector3 a = At(from), b = At(to);
 		Host.Command($"drag {a.x} {a.y} {b.x} {b.y}");
@@ -98,6 +98,13 @@ public class PlayTests : TestHost
 		Assert.True(Shown("PurchasePanel"));
 		Host.Command("click PurchaseButtonExit");
 		Assert.Equal("3", Text("InvenSelectedItem0/Count"));
+		Host.Command("click InvenToggle4");	// toggled, none in stock: the toggle goes off
+		Host.Command("click PurchaseButtonExit");
+		Assert.False(GameObject.Find("InvenToggle4").GetComponent<UIToggle>().value);
+		for (int i = 0; i < 3; i++) Host.Command("click InvenSelectedItem0");	// Shuffle given back: slot 0 free
+		foreach (var click in new[] { "InvenToggle2", "InvenToggle0", "InvenSelectedItem0", "InvenToggle0" })
+			Host.Command("click " + click);	// a counted item in slot 2 stays there while slot 0 is free
+		Assert.Equal((false, "2"), (Shown("InvenSelectedItem0"), Text("InvenSelectedItem2/Count")));
 		GameController.GetInstance().SetPlayerData(Key.Lifes, 0);
 		Host.Command("click InvenBtnStart");
 		Assert.True(Shown("PurchasePanel"));
@@ -145,6 +152,11 @@ public class PlayTests : TestHost
 		Host.Command("click InvenBtnStart");
 		Until(Settled);
 		Assert.InRange(Number("GameLabelTime"), Board.m_nTimeLimit + 8, Board.m_nTimeLimit + 10);
+		Ctl.AddSecs(5f);
+		Host.Command("wait 0.6");
+		Ctl.AddSecs(5f);	// a second "+5 sec" plays from its start
+		Host.Command("wait 0.6");
+		Assert.True(Shown("GameAdd5Sec"));
 	}
 
 	[Fact]
@@ -153,6 +165,18 @@ public class PlayTests : TestHost
 		Play();
 		Until(Settled);
 		Assert.All(Enumerable.Range(0, 3), i => Assert.False(Shown("GameItem" + i + "/Count")));
+
+		Online(("01", 1));	// a Shuffle picked online, then the game goes offline
+		Lobby();
+		Host.Command("click LobbyBtnStart");
+		Host.Command("click InvenToggle0");
+		Host.Command("click InvenBtnBack");
+		server.Stop();
+		server = null;
+		Host.Command("click LobbyBtnTop10");
+		Host.Command("click LobbyBtnStart");
+		Host.Command("click InvenBtnStart");
+		Assert.Equal(new[] { -1, -1, -1 }, GameController.GetInstance().m_SelIndexes);
 	}
 
 	[Fact]
