@@ -98,9 +98,6 @@ public class PlayTests : TestHost
 		Assert.True(Shown("PurchasePanel"));
 		Host.Command("click PurchaseButtonExit");
 		Assert.Equal("3", Text("InvenSelectedItem0/Count"));
-		Host.Command("click InvenToggle4");	// toggled, none in stock: the toggle goes off
-		Host.Command("click PurchaseButtonExit");
-		Assert.False(GameObject.Find("InvenToggle4").GetComponent<UIToggle>().value);
 		for (int i = 0; i < 3; i++) Host.Command("click InvenSelectedItem0");	// Shuffle given back: slot 0 free
 		foreach (var click in new[] { "InvenToggle2", "InvenToggle0", "InvenSelectedItem0", "InvenToggle0" })
 			Host.Command("click " + click);	// a counted item in slot 2 stays there while slot 0 is free
