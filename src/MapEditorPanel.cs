@@ -281,7 +281,7 @@ public class MapEditorPanel : MonoBehaviour
 		{
 			m_popLimit.AddItem(MapPreferences.LimitType2Stirng[i]);
 		}
-		// m_nLimit is used as an index into m_strMapLimit, so the enum and the string array must
+		// m_eLimitType is used as an index into LimitType2Stirng, so the enum and the string array must
 		// stay in the same order.
 		m_popLimit.value = MapPreferences.LimitType2Stirng[(int)BoardCommon.GetInstance().m_eLimitType];
 		m_inputLimit = tr5.Find("MapInputLimit").GetComponent<UIInput>();
