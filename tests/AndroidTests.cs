@@ -3,7 +3,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -60,8 +59,6 @@ public class AndroidTests : TestHost
 	static string Saved(Key key) => EncryptedPlayerPrefs.GetString(MapPreferences.mapPreferencesString[(int)key], null);
 	static string Text(string path) => GameObject.Find(path).GetComponent<UILabel>().text;
 	static bool Shown(string name) => GameObject.Find(name) != null;
-	static object Get(object target, string field) =>
-		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 	static string LoginInfo => (string)Get(GameController.GetInstance(), "loginInfo");
 	static int[] Items => HttpSocket.GetInstance().m_Items.Take(6).ToArray();
 

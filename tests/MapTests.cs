@@ -110,7 +110,7 @@ public class MapTests : TestHost
 		PlayTests.Drag(11, 12);
 		Do("wait 1");
 		Assert.Equal((b, a), (Board.GetCell(11), Board.GetCell(12)));
-		Assert.True((bool)typeof(PlayerInput).GetField("m_bEnable", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(PlayerInput.GetInstance()));
+		Assert.True((bool)Get(PlayerInput.GetInstance(), "m_bEnable"));
 	}
 
 	[Fact]

@@ -65,6 +65,9 @@ public abstract class TestHost : IDisposable
 	protected static object Call(object target, string method, params object[] args) =>
 		target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
 
+	protected static object Get(object target, string field) =>
+		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+
 	protected static void SetField(object target, string field, object value) =>
 		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 
