@@ -27,8 +27,7 @@ public class SoundContainer : MonoBehaviour {
 	void PlaySound( bool bLoop = false, float pitchMin = 1.0f, float pitchMax = 1.0f ) {
 		audio.Stop ();
 		audio.clip = m_audioClips[ Random.Range( 0, m_audioClips.Length) ];
-		// Pitch is always reset to 1, so pitchMin and pitchMax have no effect here.
-		audio.pitch = 1.0f;
+		audio.pitch = Random.Range( pitchMin, pitchMax );
 		audio.loop = bLoop;
 		audio.Play ();
 	}

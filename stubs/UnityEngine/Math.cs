@@ -164,5 +164,6 @@ namespace UnityEngine
 		public static void InitState(int value) => seed = value;
 		// The int form leaves max out; the float form may return max.
 		public static int Range(int min, int max) => min < max ? rng.Next(min, max) : min;
+		public static float Range(float min, float max) => min < max ? min + (float)rng.NextDouble() * (max - min) : min;
 	}
 }
