@@ -215,7 +215,7 @@ public class OnlineTests : TestHost
 		Engine.Run(30);
 		Assert.True(Shown("RouletteGet") && Shown("RouletteBtnGet"));
 		var panel = Find("RoulettePanel").GetComponent<RoulettePanel>();
-		int sector = (int)panel.GetType().GetField("m_nResultNumber", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(panel);
+		int sector = (int)Get(panel, "m_nResultNumber");
 		int Reward(ConstantObj.ItemPackageIndexes column) => ConstantObj.g_nRouletteReward[sector, (int)column];
 		var items = new[] { ConstantObj.ItemPackageIndexes.Shuffle, ConstantObj.ItemPackageIndexes.Line, ConstantObj.ItemPackageIndexes.Combo,
 			ConstantObj.ItemPackageIndexes.Hint, ConstantObj.ItemPackageIndexes.Time, ConstantObj.ItemPackageIndexes.Box }.Select(c => Reward(c).ToString());	// items 01..06

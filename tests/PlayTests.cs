@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -24,7 +23,7 @@ public class PlayTests : TestHost
 	static BoardCommon Board => BoardCommon.GetInstance();
 	static BoardController Ctl => BoardController.GetInstance();
 	static BoardCell Cell(int i) => Board.GetCell(i);
-	static T Get<T>(string field) => (T)typeof(BoardController).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Ctl);
+	static T Get<T>(string field) => (T)Get(Ctl, field);
 	static bool Shown(string path) => GameObject.Find(path) != null;
 	static string Text(string path) => GameObject.Find(path).GetComponent<UILabel>().text;
 	static int Number(string path) => int.Parse(Text(path), NumberStyles.AllowThousands);
