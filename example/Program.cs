@@ -74,7 +74,7 @@ public static partial class Host
 	}
 
 	// The folder of src/ is found from the folder that holds Game.slnx, above the build output.
-	static string RepoRoot()
+	public static string RepoRoot()
 	{
 		for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
 			if (File.Exists(Path.Combine(d.FullName, "Game.slnx"))) return d.FullName;

@@ -13,7 +13,7 @@ using Xunit;
 public abstract class TestHost : IDisposable
 {
 	/// <summary>The folder holding Game.slnx.</summary>
-	public static readonly string RepoRoot = FindRoot();
+	public static readonly string RepoRoot = Host.RepoRoot();
 	/// <summary>This test's own folder, Application.persistentDataPath.</summary>
 	protected readonly string TempDir = Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));
 	/// <summary>What the game logged: plain lines and warnings, and errors and exceptions.</summary>
@@ -70,11 +70,4 @@ public abstract class TestHost : IDisposable
 
 	protected static void SetField(object target, string field, object value) =>
 		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
-
-	static string FindRoot()
-	{
-		var dir = new DirectoryInfo(AppContext.BaseDirectory);
-		while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Game.slnx"))) dir = dir.Parent;
-		return dir?.FullName ?? throw new InvalidOperationException("Game.slnx not found above " + AppContext.BaseDirectory);
-	}
 }
