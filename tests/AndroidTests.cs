@@ -56,9 +56,6 @@ public class AndroidTests : TestHost
 		if (lobby) Host.Command("click StartBtnStart");
 	}
 
-	static string Saved(Key key) => EncryptedPlayerPrefs.GetString(MapPreferences.mapPreferencesString[(int)key], null);
-	static string Text(string path) => GameObject.Find(path).GetComponent<UILabel>().text;
-	static bool Shown(string name) => GameObject.Find(name) != null;
 	static string LoginInfo => (string)Get(GameController.GetInstance(), "loginInfo");
 	static int[] Items => HttpSocket.GetInstance().m_Items.Take(6).ToArray();
 

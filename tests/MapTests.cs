@@ -7,9 +7,6 @@ using Xunit;
 
 public class MapTests : TestHost
 {
-	static void Do(params string[] commands) { foreach (var c in commands) Host.Command(c); }
-	static bool Shown(string name) => GameObject.Find(name) != null;
-	static string Text(string name) => GameObject.Find(name).GetComponent<UILabel>().text;
 	static BoardCommon Board => BoardCommon.GetInstance();
 	static MapDataManager Data => MapDataManager.GetInstance();
 

@@ -28,13 +28,9 @@ public class MenuTests : TestHost
 		Host.Open("game");
 		Engine.Run(0.5f);
 	}
-	static void Do(params string[] commands) { foreach (var c in commands) Host.Command(c); }
 	// What the console got since the last call.
 	string Printed() { string s = output.ToString(); output.GetStringBuilder().Clear(); return s; }
-	static bool Shown(string name) => GameObject.Find(name) != null;
-	static string Text(string name) => GameObject.Find(name).GetComponent<UILabel>().text;
 	static PanelType Current => PanelManager.GetInstance().panelType;
-	static string Saved(Key key) => EncryptedPlayerPrefs.GetString(MapPreferences.mapPreferencesString[(int)key], null);
 	// The flag and name a country button (or NoNet) shows.
 	static (string, string) Flag(string name) =>
 		(GameObject.Find(name).GetComponentInChildren<UISprite>().spriteName, GameObject.Find(name).GetComponentInChildren<UILabel>().text);

@@ -40,7 +40,6 @@ public class OnlineTests : TestHost
 	}
 
 	static GameObject Find(string path) => GameObject.Find(path);
-	static bool Shown(string path) => Find(path) != null;
 	static UILabel Label(string path) => Find(path).GetComponent<UILabel>();
 	static string Row(int i, string child) =>
 		Find("Rank" + i + "/" + child) is GameObject g ? g.GetComponent<UILabel>()?.text ?? g.GetComponent<UISprite>().spriteName : null;

@@ -24,8 +24,6 @@ public class PlayTests : TestHost
 	static BoardController Ctl => BoardController.GetInstance();
 	static BoardCell Cell(int i) => Board.GetCell(i);
 	static T Get<T>(string field) => (T)Get(Ctl, field);
-	static bool Shown(string path) => GameObject.Find(path) != null;
-	static string Text(string path) => GameObject.Find(path).GetComponent<UILabel>().text;
 	static int Number(string path) => int.Parse(Text(path), NumberStyles.AllowThousands);
 	static bool Settled() => Ctl.IsIdle() && Get<BoardController.BoardPlayStep>("mBoardPlayStep") == BoardController.BoardPlayStep.WAIT;
 	static void Until(Func<bool> done, float seconds = 20)

@@ -9,8 +9,6 @@ using Key = MapPreferences.MapPreferencesEnum;
 
 public class RuleTests : TestHost
 {
-	static string Saved(Key key) => EncryptedPlayerPrefs.GetString(MapPreferences.mapPreferencesString[(int)key], null);
-
 	[Fact]
 	public void LosingALifeStartsTheRefillTimerOnlyFromFullLives()
 	{

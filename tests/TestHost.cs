@@ -68,6 +68,13 @@ public abstract class TestHost : IDisposable
 	protected static object Get(object target, string field) =>
 		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
+	/// <summary>Runs the example host's typed commands in turn.</summary>
+	protected static void Do(params string[] commands) { foreach (var c in commands) Host.Command(c); }
+	protected static bool Shown(string path) => GameObject.Find(path) != null;
+	protected static string Text(string path) => GameObject.Find(path).GetComponent<UILabel>().text;
+	/// <summary>A PlayerPrefs entry as the game saved it, or null.</summary>
+	protected static string Saved(MapPreferences.MapPreferencesEnum key) => EncryptedPlayerPrefs.GetString(MapPreferences.mapPreferencesString[(int)key], null);
+
 	protected static void SetField(object target, string field, object value) =>
 		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 }
