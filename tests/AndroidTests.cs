@@ -46,16 +46,6 @@ public class AndroidTests : TestHost
 		HttpSocket._baseUrl = "http://127.0.0.1:" + server.Port;
 	}
 
-	// The game opened with a nickname saved (Start pressed: the lobby).
-	static void Open(bool lobby = true)
-	{
-		GameController.GetInstance().SetNickName("Alice", false);
-		Restart();
-		Host.Open("game");
-		Engine.Run(3);
-		if (lobby) Host.Command("click StartBtnStart");
-	}
-
 	static string LoginInfo => (string)Get(GameController.GetInstance(), "loginInfo");
 	static int[] Items => HttpSocket.GetInstance().m_Items.Take(6).ToArray();
 
@@ -66,7 +56,7 @@ public class AndroidTests : TestHost
 		phone.Late = true;
 		phone.DeviceId = "dev42";
 		phone.SimCountry = "kr";
-		Open(false);
+		OpenLobby(start: false);
 		Assert.Contains("GetPhoneData()", phone.Calls);
 		Assert.Equal("", LoginInfo);
 		phone.Late = false;
@@ -86,7 +76,7 @@ public class AndroidTests : TestHost
 	{
 		Serve();
 		if (route.Length > 2) GameController.GetInstance().SetPlayerData(Key.Lifes, 1);	// the game takes the last life
-		Open();
+		OpenLobby();
 		foreach (var command in route) Host.Command(command);
 		int bundle = (int)Get(Object.FindObjectOfType(typeof(PurchasePanel)), "m_PackageItem");
 		Assert.Equal((title, help), (Text("PurchaseItems0/Title"), Text("PurchaseItems0/Content").Substring(0, help.Length)));
@@ -111,7 +101,7 @@ public class AndroidTests : TestHost
 	{
 		Serve();
 		phone.Paid = true;
-		Open();
+		OpenLobby();
 		Host.Command("click LobbyBtnstingplus");
 		int bundle = (int)Get(Object.FindObjectOfType(typeof(PurchasePanel)), "m_PackageItem");
 		Host.Command("click PurchasePackageButton");
@@ -132,7 +122,7 @@ public class AndroidTests : TestHost
 	{
 		Serve();
 		ConstantObj.g_bIsIAP = false;
-		Open();
+		OpenLobby();
 		Host.Command("click LobbyBtnstingplus");
 		Host.Command("click PurchaseTest0");
 		Assert.Equal((10, "10"), (PlayerData.GetInstance().hp, Saved(Key.Lifes)));
@@ -143,7 +133,7 @@ public class AndroidTests : TestHost
 	[Fact]
 	public void FacebookLoginNamesThePlayerLogsInWithTheIdAndHidesTheButton()
 	{
-		Open(false);
+		OpenLobby(start: false);
 		Host.Command("click StartFBloginBtn");
 		Engine.Run(2);
 		Assert.Equal("Test User", PlayerData.GetInstance().m_name);
@@ -156,7 +146,7 @@ public class AndroidTests : TestHost
 	public void LobbyTestButtonsReachFacebook()
 	{
 		phone.FriendIds.AddRange(new[] { "2001", "2002" });
-		Open();
+		OpenLobby();
 		Host.Command("click LobbyBtnTest2");
 		Engine.Run(2);
 		Assert.False(Shown("LobbyBtnTest2"));
@@ -179,7 +169,7 @@ public class AndroidTests : TestHost
 	{
 		Serve();
 		phone.Paid = true;
-		Open();
+		OpenLobby();
 		Host.Command("click LobbyBtnStart");
 		Host.Command("click InvenBtnStart");
 		Host.Command("wait 4");

@@ -29,16 +29,6 @@ public class OnlineTests : TestHost
 	}
 	string ServerItem(string key, int itemNumber) => Field(Reply("get_items", key), "item_" + itemNumber.ToString("D2"));
 
-	// The game opened with a nickname saved, then Start pressed: the lobby.
-	static void OpenLobby()
-	{
-		GameController.GetInstance().SetNickName("Alice", false);
-		Restart();
-		Host.Open("game");
-		Engine.Run(5);
-		Host.Command("click StartBtnStart");
-	}
-
 	static GameObject Find(string path) => GameObject.Find(path);
 	static UILabel Label(string path) => Find(path).GetComponent<UILabel>();
 	static string Row(int i, string child) =>
@@ -55,7 +45,7 @@ public class OnlineTests : TestHost
 		Assert.Equal(key, HttpSocket.GetInstance().GetPlayerKey());
 		Assert.Equal((5, 30, 9000), (pd.stage, pd.exp, pd.bestScore7));
 		Assert.Equal("9000", Field(Reply("get_rank7_data", key + ",0,9"), "score"));
-		Assert.Equal("5", Label("LobbyLevelLabel").text);
+		Assert.Equal("5", Text("LobbyLevelLabel"));
 	}
 
 	[Theory]
@@ -147,13 +137,13 @@ public class OnlineTests : TestHost
 		Reply("save_item", key + ",03,1");
 		OpenLobby();
 		Host.Command("click LobbyBtnStart");
-		Assert.Equal(new[] { "2", "0", "1", "0", "0", "0" }, Enumerable.Range(0, 6).Select(i => Label("InvenToggle" + i + "/Label").text));
+		Assert.Equal(new[] { "2", "0", "1", "0", "0", "0" }, Enumerable.Range(0, 6).Select(i => Text("InvenToggle" + i + "/Label")));
 
 		AndroidActivity.Current.Paid = true;
 		Host.Command("click PurchaseButton#1");	// Shuffle: three for one purchase
 		Host.Command("click PurchaseOneButton");
 		Assert.Equal("5", ServerItem(key, 1));
-		Assert.Equal("5", Label("InvenToggle0/Label").text);
+		Assert.Equal("5", Text("InvenToggle0/Label"));
 
 		Host.Command("click InvenToggle2");	// Combo, consumed when the stage starts
 		Host.Command("click InvenBtnStart");
@@ -223,7 +213,7 @@ public class OnlineTests : TestHost
 		{
 			Host.Command("click LobbyBtnRoulette");
 			Assert.True(Shown("RouletteMessageTime") && !Shown("RouletteBtnSpin"));
-			Assert.Equal(hours, Label("RouletteMessageTime/Hour").text);
+			Assert.Equal(hours, Text("RouletteMessageTime/Hour"));
 			Assert.Equal(5 + Reward(ConstantObj.ItemPackageIndexes.Life), PlayerData.GetInstance().hp);
 			Assert.Equal(items, Enumerable.Range(1, 6).Select(i => ServerItem(key, i)));
 			now += 3600;

@@ -32,16 +32,7 @@ public class PlayTests : TestHost
 		Assert.True(done());
 	}
 
-	// The game opened with a nickname saved, then Start: the lobby.
-	static void Lobby()
-	{
-		GameController.GetInstance().SetNickName("Tester", false);
-		Restart();
-		UnityEngine.Random.InitState(6);
-		Host.Open("game");
-		Engine.Run(3);
-		Host.Command("click StartBtnStart");
-	}
+	static void Lobby() => OpenLobby("Tester", seed: 6);
 	static void Play()
 	{
 		Lobby();

@@ -68,6 +68,18 @@ public abstract class TestHost : IDisposable
 	protected static object Get(object target, string field) =>
 		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
+	/// <summary>The game opened with this nickname saved and Random seeded, then (unless start is false) Start
+	/// pressed: the lobby.</summary>
+	protected static void OpenLobby(string nick = "Alice", bool start = true, int seed = 0)
+	{
+		GameController.GetInstance().SetNickName(nick, false);
+		Restart();
+		UnityEngine.Random.InitState(seed);
+		Host.Open("game");
+		Engine.Run(3);
+		if (start) Host.Command("click StartBtnStart");
+	}
+
 	/// <summary>Runs the example host's typed commands in turn.</summary>
 	protected static void Do(params string[] commands) { foreach (var c in commands) Host.Command(c); }
 	protected static bool Shown(string path) => GameObject.Find(path) != null;
