@@ -13,11 +13,9 @@ public class MapTests : TestHost
 	// The ver3 game scene of a player with a nickname, at the map list the lobby's Start opens.
 	static void OpenMapList()
 	{
-		EncryptedPlayerPrefs.SetString(MapPreferences.mapPreferencesString[(int)MapPreferences.MapPreferencesEnum.Nickname], "Alice");
 		Host.Ver3 = true;
-		Host.Open("game");
-		Engine.Run(0.5f);
-		Do("click StartBtnStart", "wait 1", "click LobbyBtnStart");
+		OpenLobby();
+		Do("wait 1", "click LobbyBtnStart");
 	}
 
 	// Resources in a temp folder, with an empty map folder and these maps.
