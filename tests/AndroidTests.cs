@@ -112,9 +112,11 @@ public class AndroidTests : TestHost
 		var items = new[] { ConstantObj.ItemPackageIndexes.Shuffle, ConstantObj.ItemPackageIndexes.Line, ConstantObj.ItemPackageIndexes.Combo,
 			ConstantObj.ItemPackageIndexes.Hint, ConstantObj.ItemPackageIndexes.Time, ConstantObj.ItemPackageIndexes.Box }.Select(Reward).ToArray();	// Items order
 		Assert.True(items.Sum() > 0);
-		Assert.Equal(items, Items);
 		string onServer = server.Answer("/app_ld/src/get_items.php", HttpSocket.GetInstance().GetPlayerKey());
 		Assert.Equal(items, Enumerable.Range(1, 6).Select(i => int.Parse(Regex.Match(onServer, "item_0" + i + "='(-?\\d+)'").Groups[1].Value)));
+		// Each save's reply carries every count and the saves run at once, so the counts are read after a restart.
+		OpenLobby();
+		Assert.Equal(items, Items);
 	}
 
 	[Fact]
