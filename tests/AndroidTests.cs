@@ -3,7 +3,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 using Key = MapPreferences.MapPreferencesEnum;
@@ -39,20 +38,13 @@ public class AndroidTests : TestHost
 		Assert.Empty(errors);
 	}
 
-	void Serve()
-	{
-		server = new GameServer.Server();
-		server.Start(0);
-		HttpSocket._baseUrl = "http://127.0.0.1:" + server.Port;
-	}
-
 	static string LoginInfo => (string)Get(GameController.GetInstance(), "loginInfo");
 	static int[] Items => HttpSocket.GetInstance().m_Items.Take(6).ToArray();
 
 	[Fact]
 	public void DeviceReplyFillsPhoneDataAndTheLoginWaitsForIt()
 	{
-		Serve();
+		StartServer();
 		phone.Late = true;
 		phone.DeviceId = "dev42";
 		phone.SimCountry = "kr";
@@ -74,7 +66,7 @@ public class AndroidTests : TestHost
 	[InlineData(0, "5 Lives", "Five more lives", "click LobbyBtnStart", "click InvenBtnStart", "wait 70", "click ResultBtnRetry")]
 	public void ShopShowsAnItemAndABundleAtTheStorePricesAndUnpaidGrantsNothing(int item, string title, string help, params string[] route)
 	{
-		Serve();
+		StartServer();
 		if (route.Length > 2) GameController.GetInstance().SetPlayerData(Key.Lifes, 1);	// the game takes the last life
 		OpenLobby();
 		foreach (var command in route) Host.Command(command);
@@ -99,7 +91,7 @@ public class AndroidTests : TestHost
 	[Fact]
 	public void PaidBundleGrantsAndSavesItsLivesAndItems()
 	{
-		Serve();
+		StartServer();
 		phone.Paid = true;
 		OpenLobby();
 		Host.Command("click LobbyBtnstingplus");
@@ -112,8 +104,7 @@ public class AndroidTests : TestHost
 		var items = new[] { ConstantObj.ItemPackageIndexes.Shuffle, ConstantObj.ItemPackageIndexes.Line, ConstantObj.ItemPackageIndexes.Combo,
 			ConstantObj.ItemPackageIndexes.Hint, ConstantObj.ItemPackageIndexes.Time, ConstantObj.ItemPackageIndexes.Box }.Select(Reward).ToArray();	// Items order
 		Assert.True(items.Sum() > 0);
-		string onServer = server.Answer("/app_ld/src/get_items.php", HttpSocket.GetInstance().GetPlayerKey());
-		Assert.Equal(items, Enumerable.Range(1, 6).Select(i => int.Parse(Regex.Match(onServer, "item_0" + i + "='(-?\\d+)'").Groups[1].Value)));
+		Assert.Equal(items, Enumerable.Range(1, 6).Select(i => int.Parse(ServerItem(HttpSocket.GetInstance().GetPlayerKey(), i))));
 		// Each save's reply carries every count and the saves run at once, so the counts are read after a restart.
 		OpenLobby();
 		Assert.Equal(items, Items);
@@ -122,7 +113,7 @@ public class AndroidTests : TestHost
 	[Fact]
 	public void WithoutInAppPurchaseTheTestButtonsGrantDirectly()
 	{
-		Serve();
+		StartServer();
 		ConstantObj.g_bIsIAP = false;
 		OpenLobby();
 		Host.Command("click LobbyBtnstingplus");
@@ -169,7 +160,7 @@ public class AndroidTests : TestHost
 	[Fact]
 	public void LosingALifeSetsTheRefillAlarmAndFullLivesReleaseIt()
 	{
-		Serve();
+		StartServer();
 		phone.Paid = true;
 		OpenLobby();
 		Host.Command("click LobbyBtnStart");

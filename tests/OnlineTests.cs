@@ -2,7 +2,6 @@
 // server stand-in started in-process on a free port; the stand-in's own Answer makes other players.
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 using Key = MapPreferences.MapPreferencesEnum;
@@ -18,16 +17,6 @@ public class OnlineTests : TestHost
 	}
 
 	static string Me => AndroidActivity.Current.DeviceId;
-	string Reply(string php, string p) => server.Answer("/app_ld/src/" + php + ".php", p);
-	static string Field(string reply, string key) => Regex.Match(reply, "\\b" + key + "='([^']*)'").Groups[1].Value;
-	// Logs a device in (as GameController.Login words it) and, with a best score, saves its play data; the key.
-	string Player(string device, string nick, int best = -1, int level = 1, int exp = 0, string country = "us")
-	{
-		string key = Field(Reply("login", device + "," + nick + ",0,1.0.0,kr,ko_KR,Phone,a@b.c," + country + ",0,"), "a");
-		if (best >= 0) Reply("save_data", key + "," + best + ",,7," + level + "," + exp);
-		return key;
-	}
-	string ServerItem(string key, int itemNumber) => Field(Reply("get_items", key), "item_" + itemNumber.ToString("D2"));
 
 	static GameObject Find(string path) => GameObject.Find(path);
 	static UILabel Label(string path) => Find(path).GetComponent<UILabel>();

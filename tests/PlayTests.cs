@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 using Key = MapPreferences.MapPreferencesEnum;
@@ -15,9 +14,9 @@ public class PlayTests : TestHost
 	void Online(params (string item, int count)[] items)
 	{
 		StartServer();
-		string reply = server.Answer("/app_ld/src/login.php", AndroidActivity.Current.DeviceId + ",Tester,0,1.0.0,us,en_US,Phone,a@b.c,us,0,");
+		string key = Player(AndroidActivity.Current.DeviceId, "Tester");
 		foreach (var (item, count) in items)
-			server.Answer("/app_ld/src/save_item.php", Regex.Match(reply, "\\ba='([^']*)'").Groups[1].Value + "," + item + "," + count);
+			Reply("save_item", key + "," + item + "," + count);
 	}
 
 	static BoardCommon Board => BoardCommon.GetInstance();

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -40,6 +41,17 @@ public abstract class TestHost : IDisposable
 		server.Start(0);
 		HttpSocket._baseUrl = "http://127.0.0.1:" + server.Port;
 	}
+
+	protected string Reply(string php, string p) => server.Answer("/app_ld/src/" + php + ".php", p);
+	protected static string Field(string reply, string key) => Regex.Match(reply, "\\b" + key + "='([^']*)'").Groups[1].Value;
+	// Logs a device in (as GameController.Login words it) and, with a best score, saves its play data; the key.
+	protected string Player(string device, string nick, int best = -1, int level = 1, int exp = 0, string country = "us")
+	{
+		string key = Field(Reply("login", device + "," + nick + ",0,1.0.0,kr,ko_KR,Phone,a@b.c," + country + ",0,"), "a");
+		if (best >= 0) Reply("save_data", key + "," + best + ",,7," + level + "," + exp);
+		return key;
+	}
+	protected string ServerItem(string key, int itemNumber) => Field(Reply("get_items", key), "item_" + itemNumber.ToString("D2"));
 
 	/// <summary>As if the app were closed and started again: objects, statics and the PlayerPrefs cache
 	/// go, the files under persistentDataPath stay.</summary>
