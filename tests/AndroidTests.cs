@@ -69,7 +69,7 @@ public class AndroidTests : TestHost
 		StartServer();
 		if (route.Length > 2) GameController.GetInstance().SetPlayerData(Key.Lifes, 1);	// the game takes the last life
 		OpenLobby();
-		foreach (var command in route) Host.Command(command);
+		Do(route);
 		int bundle = (int)Get(Object.FindObjectOfType(typeof(PurchasePanel)), "m_PackageItem");
 		Assert.Equal((title, help), (Text("PurchaseItems0/Title"), Text("PurchaseItems0/Content").Substring(0, help.Length)));
 		Assert.InRange(bundle, 7, 27);
