@@ -337,7 +337,8 @@ public class LobbyPanel : PanelBase {
 	
 	/// <summary>
 	/// Loads one row's profile picture. An empty id or "0" skips the request. On a failed request
-	/// only a log line is written and the placeholder sprite stays visible.
+	/// only a log line is written and the placeholder sprite stays visible. A picture that arrives
+	/// after the row has been given another player by a newer list is dropped.
 	/// </summary>
 	IEnumerator DownPic(int nIdx, string _SnsId) {
 		if(!string.IsNullOrEmpty(_SnsId) && _SnsId != "0") {
@@ -345,12 +346,12 @@ public class LobbyPanel : PanelBase {
 			yield return wwwHero;
 			if(wwwHero.error != null) {
 				Debug.Log("Picture error [idx]" + nIdx + "[_SnsId]" + _SnsId);
-			} else {
+			} else if(GameController.GetInstance().m_ranks7[nIdx].time == _SnsId) {
 				m_UILabel_Email[nIdx].gameObject.SetActive(false);
 				m_UIImg_ID[nIdx].gameObject.SetActive(true);
 				m_UIImg_ID[nIdx].mainTexture = wwwHero.texture;
 			}
-
+			wwwHero.Dispose();
 		}
 		yield return null;
 	}
