@@ -80,8 +80,7 @@ public class OnlineTests : TestHost
 	[Fact]
 	public void WithoutAServerLobbyInventoryAndRouletteShowTheOfflineViews()
 	{
-		server.Stop();
-		server = null;
+		Connect(false);
 		OpenLobby();
 		Assert.True(Shown("NoNet") && !Shown("RankContainer"));	// the player's own entry (MenuTests checks it)
 		Host.Command("click LobbyBtnRoulette");
@@ -95,12 +94,10 @@ public class OnlineTests : TestHost
 	public void AFailedRequestGoesOfflineAndTheNextRequestLogsInAgain()
 	{
 		OpenLobby();
-		int port = server.Port;
-		server.Stop();
+		Connect(false);
 		Host.Command("click LobbyBtnTop10");
 		Assert.False(HttpSocket.GetInstance().isLogin);
-		server = new GameServer.Server();
-		server.Start(port);
+		Connect(true);
 		Host.Command("click LobbyBtnMyRanking");
 		Assert.True(HttpSocket.GetInstance().isLogin);
 		Assert.Equal("Alice", Field(Reply("get_rank7_data", HttpSocket.GetInstance().GetPlayerKey() + ",0,9"), "name"));

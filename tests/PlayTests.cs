@@ -155,8 +155,7 @@ public class PlayTests : TestHost
 		Host.Command("click LobbyBtnStart");
 		Host.Command("click InvenToggle0");
 		Host.Command("click InvenBtnBack");
-		server.Stop();
-		server = null;
+		Connect(false);
 		Host.Command("click LobbyBtnTop10");
 		Host.Command("click LobbyBtnStart");
 		Host.Command("click InvenBtnStart");

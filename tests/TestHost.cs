@@ -29,7 +29,7 @@ public abstract class TestHost : IDisposable
 		Application.dataPath = Path.Combine(RepoRoot, "src");
 		Application.platform = RuntimePlatform.Android;
 		AndroidActivity.Current = new AndroidActivity();
-		HttpSocket._baseUrl = "http://127.0.0.1:9";
+		Connect(false);
 		onLog = (type, text) => (type == LogType.Log || type == LogType.Warning ? logs : errors).Add(text);
 		Engine.Logged += onLog;
 	}
@@ -39,8 +39,12 @@ public abstract class TestHost : IDisposable
 	{
 		server = new GameServer.Server(version);
 		server.Start(0);
-		HttpSocket._baseUrl = "http://127.0.0.1:" + server.Port;
+		Connect(true);
 	}
+
+	/// <summary>Points the game at the server stand-in, or (online false) at a closed local port: no server
+	/// is stopped and started again, so its port can't be taken in between.</summary>
+	protected void Connect(bool online) => HttpSocket._baseUrl = "http://127.0.0.1:" + (online ? server.Port : 9);
 
 	protected string Reply(string php, string p) => server.Answer("/app_ld/src/" + php + ".php", p);
 	protected static string Field(string reply, string key) => Regex.Match(reply, "\\b" + key + "='([^']*)'").Groups[1].Value;
