@@ -38,7 +38,7 @@ public class BoardCommon : MonoBehaviour
             m_sInstance = GameObject.FindObjectOfType(typeof(BoardCommon)) as BoardCommon;
             if (m_sInstance == null)
             {
-                m_sInstance = new GameObject("BoardCommon").AddComponent<BoardCommon>() as BoardCommon;
+                m_sInstance = new GameObject("BoardCommon").AddComponent<BoardCommon>();
             }
         }
         return m_sInstance;
@@ -71,8 +71,7 @@ public class BoardCommon : MonoBehaviour
 
     public int GetIndex(int nRow, int col)
     {
-        int retIndex = nRow * m_nSizeRow + col;
-        return retIndex;
+        return nRow * m_nSizeRow + col;
     }
 
     public BoardCell GetCell(int _nIndex)
@@ -467,7 +466,7 @@ public class BoardCommon : MonoBehaviour
         List<BoardCell> _vecMoves = new List<BoardCell>();
         BoardCell _kCell;
 
-        for (int i = 0; i < (int)GetBoardSize(); ++i)
+        for (int i = 0; i < GetBoardSize(); ++i)
         {
             _kCell = GetCell(i);
             if (_kCell == null)

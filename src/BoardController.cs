@@ -1172,7 +1172,7 @@ public class BoardController : MonoBehaviour
 	void AddRandomColors_ToMatch()
 	{
 		// A random colour is chosen from the board's colours, not from the bomb's own colour.
-		CellType celltype = (CellType)(UnityEngine.Random.Range(0, BoardCommon.GetInstance().m_nCellCount) + CellType.Color1);
+		CellType celltype = UnityEngine.Random.Range(0, BoardCommon.GetInstance().m_nCellCount) + CellType.Color1;
 		for (int i = 0; i < BoardCommon.GetInstance().GetBoardSize(); ++i)
 		{
 			BoardCell datCell = BoardCommon.GetInstance().GetCell(i);
@@ -2124,7 +2124,7 @@ public class BoardController : MonoBehaviour
         {
 			// The bomb goes on the cell the player moved when it is in the group, else on the
 			// middle of the line.
-			var nNewPos = (int)(aiMatched.Count / 2);
+			var nNewPos = aiMatched.Count / 2;
 			bcPreMoving = BoardCommon.GetInstance().GetCell(aiMatched[nNewPos]);
 		}
 		bcPreMoving.SetNextType(command);
@@ -2698,7 +2698,7 @@ public class BoardController : MonoBehaviour
 				{
 					// The rows are offset, so the valid band for the backslash diagonal shifts by
 					// half a row each step.
-					int nAdaptCode = j + (int)(i / 2);
+					int nAdaptCode = j + i / 2;
 					if (nAdaptCode < 2 || nAdaptCode >= BoardCommon.GetInstance().m_nSizeRow)
                     {
 						continue;
@@ -2734,7 +2734,7 @@ public class BoardController : MonoBehaviour
 				List<int> alMakeBombList = new List<int>();
 				for (int j = BoardCommon.GetInstance().m_nSizeRow - 1; j >= 0; --j)
 				{
-					int nAdaptCode = j - (int)((i + 1) / 2);
+					int nAdaptCode = j - (i + 1) / 2;
 					if (nAdaptCode > 3 || nAdaptCode < -1)
                     {
 						continue;

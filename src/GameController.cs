@@ -390,8 +390,8 @@ public class GameController : MonoBehaviour {
 			return true;
 		
 		for (int i = 0; i < len_new; ++i) {
-			int int_new = (int)0;
-			int int_cur = (int)0;
+			int int_new = 0;
+			int int_cur = 0;
 			
 			if (
 				Int32.TryParse(store_new[i], out int_new) == false ||
@@ -485,13 +485,13 @@ public class GameController : MonoBehaviour {
 		// Equal server and client times mean no elapsed interval is known, so the roulette is
 		// treated as available at once (0).
 		if (HttpSocket.GetInstance().timestampServer == HttpSocket.GetInstance().attentionTime) {
-			this.rouletteTime = (long)0;
+			this.rouletteTime = 0;
 			return;
 		}
 		
 		// TimeSpan built from a seconds count cast to int; e.g. a 3600 second gap gives
 		// TotalSeconds 3600, so the roulette unlocks 86400 - 3600 = 82800 seconds from now.
-		TimeSpan	ts	= new TimeSpan( (int)0, (int)0, (int)(HttpSocket.GetInstance().timestampServer - HttpSocket.GetInstance().attentionTime) );
+		TimeSpan	ts	= new TimeSpan( 0, 0, (int)(HttpSocket.GetInstance().timestampServer - HttpSocket.GetInstance().attentionTime) );
 		
 		// Seconds still left of the one-day cooldown; zero or negative means the day has already
 		// passed and rouletteTime becomes 0.
@@ -504,7 +504,7 @@ public class GameController : MonoBehaviour {
 			this.rouletteTime = dt.ToBinary();
 		}
 		else {
-			this.rouletteTime = (long)0;
+			this.rouletteTime = 0;
 		}
 	}
 	

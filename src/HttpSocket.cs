@@ -315,8 +315,7 @@ public class HttpSocket : MonoBehaviour
 				case PacketType.SAVE_REWORD:
 					ParseItems( www, ref pos );
 
-					var text2 = ParseText( www, ref pos, @"item_last_utime=" );
-					this.attentionTime = long.Parse( text2 );
+					this.attentionTime = long.Parse( ParseText( www, ref pos, @"item_last_utime=" ) );
 					break;
 				}
 

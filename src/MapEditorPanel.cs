@@ -641,7 +641,7 @@ public class MapEditorPanel : MonoBehaviour
 			{
 				// The tile type comes from the BoardTile component on the toggle itself, so each
 				// toggle must carry one.
-				m_SelectedTileType = (TileType) m_TileTypeToggles[i].GetComponent<BoardTile>().m_NormalTileType;
+				m_SelectedTileType = m_TileTypeToggles[i].GetComponent<BoardTile>().m_NormalTileType;
 				break;
 			}
 		}
@@ -689,13 +689,11 @@ public class MapEditorPanel : MonoBehaviour
 		TileCellBase item = null;
 		if ( bTile )
 		{
-			BoardTile ck = UIButton.current.GetComponent<BoardTile>();
-			item = ck;
+			item = UIButton.current.GetComponent<BoardTile>();
 		}
 		else
 		{
-			BoardCell ck = UIButton.current.GetComponent<BoardCell>();
-			item = ck;
+			item = UIButton.current.GetComponent<BoardCell>();
 		}
 		switch( m_TabSelected )
 		{

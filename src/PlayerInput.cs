@@ -75,7 +75,7 @@ public class PlayerInput : MonoBehaviour
 	void DragObj(Vector3 pos)
     {
 		RaycastHit rayHit;
-		if ( Physics.Raycast(UICamera.mainCamera.ScreenPointToRay(pos), out rayHit, Mathf.Infinity, (int)ConstantObj.GetInstance().m_maskPick) )
+		if ( Physics.Raycast(UICamera.mainCamera.ScreenPointToRay(pos), out rayHit, Mathf.Infinity, ConstantObj.GetInstance().m_maskPick) )
 		{
 			bool bGoDrag = true;
 			if ( !ConstantObj.GetInstance().m_bVer3 )

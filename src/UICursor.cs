@@ -20,7 +20,7 @@ public class UICursor : MonoBehaviour
     void Start ()
     {
         mTrans = transform;
-        mSprite = GetComponentInChildren<UISprite>() as UISprite;
+        mSprite = GetComponentInChildren<UISprite>();
 
         if (uiCamera == null)
         {
@@ -119,7 +119,7 @@ public class UICursor : MonoBehaviour
         {
             // buttonBackground is expected to carry a UISprite, which supplies the atlas and
             // sprite name.
-            UISprite sprite = buttonBackground.GetComponent<UISprite>() as UISprite;
+            UISprite sprite = buttonBackground.GetComponent<UISprite>();
 
             UICursor.instance.mSprite.atlas = sprite.atlas;
             UICursor.instance.mSprite.spriteName = sprite.spriteName;
