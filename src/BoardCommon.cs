@@ -205,7 +205,7 @@ public class BoardCommon : MonoBehaviour
     {
         // Tries the six directions by casting 0..5 to BoardNeighborNames, so the enum's first six
         // values must be the six hex directions.
-        for (int n = 0; n < 6; ++n)
+        for (int n = 0; n < (int)BoardNeighborNames.BNN_MAX; ++n)
         {
             if (GetNeighbourIndex(_kBoard, (BoardNeighborNames)n) == _nIndex)
             {
@@ -376,7 +376,7 @@ public class BoardCommon : MonoBehaviour
                         // In play, a Random cell becomes one of the m_nCellCount prefabs starting
                         // at slot 6. Random.Range excludes its int maximum, so the slots are 6 ..
                         // 5 + m_nCellCount.
-                        kPrefab = ConstantObj.GetInstance().m_pfCellPrefab[Random.Range(0, m_nCellCount) + 6];
+                        kPrefab = ConstantObj.GetInstance().m_pfCellPrefab[Random.Range(0, m_nCellCount) + (int)CellType.Color1];
                     }
                     else
                     {

@@ -239,19 +239,19 @@ public class BoardController : MonoBehaviour
 			}
 			else
 			{
-				// After more than 30 seconds since the stage clock began, starting items 2 and 3
+				// After more than 30 seconds since the stage clock began, the combo and hint items
 				// are cleared, so their longer combo window and faster hint only apply early in
 				// the stage.
 				if (m_fCurTime - m_fPauseAgoTime > 30f)
 				{
-					if (GameController.GetInstance().m_StartingItems[2] > 0)
+					if (GameController.GetInstance().m_StartingItems[(int)ConstantObj.Items.ComboItem] > 0)
 					{
-						GameController.GetInstance().m_StartingItems[2] = 0;
+						GameController.GetInstance().m_StartingItems[(int)ConstantObj.Items.ComboItem] = 0;
 						GamePanel.GetInstance().RepaintItems();
 					}
-					if (GameController.GetInstance().m_StartingItems[3] > 0)
+					if (GameController.GetInstance().m_StartingItems[(int)ConstantObj.Items.HintItem] > 0)
 					{
-						GameController.GetInstance().m_StartingItems[3] = 0;
+						GameController.GetInstance().m_StartingItems[(int)ConstantObj.Items.HintItem] = 0;
 						GamePanel.GetInstance().RepaintItems();
 					}
 				}
@@ -262,9 +262,9 @@ public class BoardController : MonoBehaviour
     void CheckComboing()
     {
 		float fComboDt = m_fCurTime - m_fTimeForComboing;
-		// With starting item 2 the combo survives a 2.5 second gap between matches; otherwise it
+		// With the combo item the combo survives a 2.5 second gap between matches; otherwise it
 		// resets after 1.5 seconds.
-		if (GameController.GetInstance().m_StartingItems[2] > 0)
+		if (GameController.GetInstance().m_StartingItems[(int)ConstantObj.Items.ComboItem] > 0)
 		{
 			if (fComboDt > 2.5f)
 			{
@@ -460,8 +460,8 @@ public class BoardController : MonoBehaviour
         {
 			float fIdleDt = m_fCurTime - m_fTimeForIdling;
 			bool bStarting = false;
-			// Starting item 3 shows the hint after 0.5 idle seconds instead of 2.
-			if (GameController.GetInstance().m_StartingItems[3] > 0)
+			// The hint item shows the hint after 0.5 idle seconds instead of 2.
+			if (GameController.GetInstance().m_StartingItems[(int)ConstantObj.Items.HintItem] > 0)
 			{
 				if (fIdleDt > 0.5f)
 				{
@@ -709,9 +709,9 @@ public class BoardController : MonoBehaviour
                 }
                 CellType celltypeToCreate = (CellType)MapDataManager.GetInstance().mapBoardList[nIndex];
 
-                if ((int)celltypeToCreate >= 20)
+                if (celltypeToCreate >= CellType.RandC1)
                 {
-                    int num = (int)celltypeToCreate - 20;
+                    int num = celltypeToCreate - CellType.RandC1;
                     // A slot number at or above MaxColors is clamped to the last slot, so it
                     // shares that slot's colour.
                     if (num >= BoardCommon.GetInstance().m_nCellCount)
@@ -896,9 +896,9 @@ public class BoardController : MonoBehaviour
 			}
 
 			TimeScale(TimeScaleType.Slow);
-			// With starting item 5, the end sequence places two line bombs and one circle bomb,
+			// With the box item, the end sequence places two line bombs and one circle bomb,
 			// each after its own bonus animation, before the last cascades.
-			if (GameController.GetInstance().m_StartingItems[5] > 0)
+			if (GameController.GetInstance().m_StartingItems[(int)ConstantObj.Items.Box] > 0)
 			{
 				// MakeRandomBomb is called with bMake false, so a cell is only chosen, not
 				// changed, until its animation ends; a null pick here would fail on its transform.
@@ -2514,11 +2514,11 @@ public class BoardController : MonoBehaviour
 		// can be tried.
 		while(nDir < 0)
         {
-			nDir += 6;
+			nDir += (int)BoardNeighborNames.BNN_MAX;
         }
-		if (nDir >= 6)
+		if (nDir >= (int)BoardNeighborNames.BNN_MAX)
 		{
-			nDir %= 6;
+			nDir %= (int)BoardNeighborNames.BNN_MAX;
 		}
 		int nIndex = BoardCommon.GetInstance().GetNeighbourIndex(curTile, (BoardNeighborNames)nDir);
 		if (nIndex != -1)
@@ -2550,7 +2550,7 @@ public class BoardController : MonoBehaviour
 					continue;
                 }
 				// All six directions are checked, so a pair is tried with the gap on either side.
-				for (int nDir = 0; nDir < 6; nDir++)
+				for (int nDir = 0; nDir < (int)BoardNeighborNames.BNN_MAX; nDir++)
                 {
 					int nIdx = BoardCommon.GetInstance().GetNeighbourIndex(bt, (BoardNeighborNames)nDir);
 					if (nIdx == -1)
@@ -2654,11 +2654,11 @@ public class BoardController : MonoBehaviour
     {
 		if(bShowNoMatches == false)
         {
-			if (GameController.GetInstance().m_StartingItems[0] <= 0)
+			if (GameController.GetInstance().m_StartingItems[(int)ConstantObj.Items.ShuffleItem] <= 0)
             {
 				return;
             }
-			GameController.GetInstance().ConsumeItem(0, true);
+			GameController.GetInstance().ConsumeItem((int)ConstantObj.Items.ShuffleItem, true);
         }
 		StartCoroutine(ShuffleCells_Coroutine(bShowNoMatches));
 	}
@@ -2857,11 +2857,11 @@ public class BoardController : MonoBehaviour
 	}
 	public void RandomLineBomb()
 	{
-        if (GameController.GetInstance().m_StartingItems[1] <= 0)
+        if (GameController.GetInstance().m_StartingItems[(int)ConstantObj.Items.LineItem] <= 0)
         {
 			return;
         }
-		GameController.GetInstance().ConsumeItem(1, true);
+		GameController.GetInstance().ConsumeItem((int)ConstantObj.Items.LineItem, true);
 
 		BoardCell boardCell = null;
 		// Range(0,4) gives 0 to 3, so vertical is chosen half the time.

@@ -365,17 +365,17 @@ public class MapEditorPanel : MonoBehaviour
 		MapDataManager.GetInstance().mapBlockList.Clear();
 		for( int i=0; i<BoardCommon.GetInstance().GetBoardSize(); i++ )
 		{
-			MapDataManager.GetInstance().mapBlockList.Add(1);
+			MapDataManager.GetInstance().mapBlockList.Add((int)TileType.Normal);
 		}
 		MapDataManager.GetInstance().mapBoardList.Clear();
 		for( int i=0; i<BoardCommon.GetInstance().GetBoardSize(); i++ )
 		{
-			MapDataManager.GetInstance().mapBoardList.Add(2);
+			MapDataManager.GetInstance().mapBoardList.Add((int)CellType.Random);
 		}
 		MapDataManager.GetInstance().mapBombList.Clear();
 		for( int i=0; i<BoardCommon.GetInstance().GetBoardSize(); i++ )
 		{
-			MapDataManager.GetInstance().mapBombList.Add(0);
+			MapDataManager.GetInstance().mapBombList.Add((int)CellBombType.NONE);
 		}
 		BoardController.GetInstance().CreateTileFromTiletypes();
 	}
@@ -465,7 +465,7 @@ public class MapEditorPanel : MonoBehaviour
 			MapDataManager.GetInstance().mapBombList.Clear();
 			for( int i=0; i<BoardCommon.GetInstance().GetBoardSize(); i++ )
 			{
-				MapDataManager.GetInstance().mapBombList.Add(0);
+				MapDataManager.GetInstance().mapBombList.Add((int)CellBombType.NONE);
 			}
 		}
 		BoardController.GetInstance().CreateTileFromTiletypes();
@@ -743,7 +743,7 @@ public class MapEditorPanel : MonoBehaviour
 		}
 	}
 	CellType m_eSelCell = CellType.None;
-	CellBombType m_eSelCellBomb = 0;
+	CellBombType m_eSelCellBomb = CellBombType.NONE;
 	void OnSelCellTypeChanged()
 	{
 		for (int i = 0; i < m_CellTypeToggles.Count; i++) {
@@ -760,7 +760,7 @@ public class MapEditorPanel : MonoBehaviour
 	/// </summary>
 	void GameCellClicked_Core(TileCellBase a_item)
 	{
-		if ( m_eSelCell == CellType.None && (int)m_eSelCellBomb == 0 )
+		if ( m_eSelCell == CellType.None && m_eSelCellBomb == CellBombType.NONE )
 		{
 			return;
 		}
