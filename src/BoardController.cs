@@ -57,7 +57,7 @@ public class BoardController : MonoBehaviour
 	// Boolean
 	private bool bMatchAndDrop = false;
 	private bool bMatchRequested = false;
-	private bool bHintDragEnable = false;
+	private bool bBusy = false;
 	private bool bComputingAndShuffling = false;
 	private bool bMakeLimitBomb = false;
 	private bool bHintHasShown = false;
@@ -93,7 +93,7 @@ public class BoardController : MonoBehaviour
 	}
 	public bool IsIdle()
 	{
-		return !bHintDragEnable && !bComputingAndShuffling;
+		return !bBusy && !bComputingAndShuffling;
 	}
     public int BestScore
     {
@@ -106,9 +106,9 @@ public class BoardController : MonoBehaviour
             _bestScore = value;
         }
     }
-    public void SetBest(int a)
+    public void SetBest(int nBest)
     {
-        BestScore = a;
+        BestScore = nBest;
     }
 	void SetComboZero()
 	{
@@ -174,9 +174,9 @@ public class BoardController : MonoBehaviour
 			}
 		}
     }
-	void SetPause(bool b, PauseCaller caller)
+	void SetPause(bool bPause, PauseCaller caller)
 	{
-		if (b)
+		if (bPause)
 		{
 			if (_acPause.Count == 0)
 				m_fPauseStartTime = Time.realtimeSinceStartup;
@@ -195,7 +195,7 @@ public class BoardController : MonoBehaviour
 		}
 		// Pause is held while any caller remains in the list; each caller is stored at most once,
 		// so a repeated pause from the same source needs only one release.
-		if (b)
+		if (bPause)
         {
 			if (!_acPause.Contains(caller))
 			{
@@ -387,7 +387,7 @@ public class BoardController : MonoBehaviour
 		ComputeTime();
 		mBoardPlayStep = BoardPlayStep.END;
 		StopAllCoroutines();
-		bHintDragEnable = false;
+		bBusy = false;
 		SoundManager.GetInstance().PlaySound (true, Sounds.Sounds_Cell_Ending, false, 1f, 1f, true);
 		SoundManager.GetInstance().PlaySound(false, Sounds.Sounds_BG_game, false, 1f, 1f, true);
 		SoundManager.GetInstance().PlaySound(false, Sounds.Sounds_BG_lobby, false, 1f, 1f, true);
@@ -427,7 +427,7 @@ public class BoardController : MonoBehaviour
 	{
         TimeScale(TimeScaleType.Normal);
 		StopAllCoroutines();
-        bHintDragEnable = false;
+        bBusy = false;
 		ClearBoard();
 		SoundManager.GetInstance().PlaySound(false, Sounds.Sounds_BG_game, false, 1f, 1f, true);
 		SoundManager.GetInstance().PlaySound(false, Sounds.Sounds_BG_Ending, false, 1f, 1f, true);
@@ -459,23 +459,23 @@ public class BoardController : MonoBehaviour
         if (mBoardPlayStep == BoardController.BoardPlayStep.WAIT)
         {
 			float fIdleDt = m_fCurTime - m_fTimeForIdling;
-			bool bStarting = false;
+			bool bShowHint = false;
 			// The hint item shows the hint after 0.5 idle seconds instead of 2.
 			if (GameController.GetInstance().m_StartingItems[(int)ConstantObj.Items.HintItem] > 0)
 			{
 				if (fIdleDt > 0.5f)
 				{
-					bStarting = true;
+					bShowHint = true;
 				}
 			}
 			else
 			{
 				if (fIdleDt > 2f)
 				{
-					bStarting = true;
+					bShowHint = true;
 				}
 			}
-            if (bStarting)
+            if (bShowHint)
             {
 				ShowHint();
 				// The idle timer restarts after each showing, but ShowHint draws only once until
@@ -514,7 +514,7 @@ public class BoardController : MonoBehaviour
 	public void NewStage()
     {
 		StopAllCoroutines();
-		bHintDragEnable = false;
+		bBusy = false;
         GameController.GetInstance().GetBoardAttributes();
 		PanelManager.GetInstance().OnNewStage();
 		// Every owned starting item with a nonzero price is consumed when the stage begins; free
@@ -537,7 +537,7 @@ public class BoardController : MonoBehaviour
 	}
     IEnumerator NewStage_Coroutine()
     {
-        bHintDragEnable = true;
+        bBusy = true;
 		ResetVariables();
 		m_fPauseAgoTime = m_fPrevTime = Time.realtimeSinceStartup;
 		GamePanel.GetInstance().SetLabelScore(mCurrentScore);
@@ -574,13 +574,13 @@ public class BoardController : MonoBehaviour
 		// move.
 		mBoardPlayStep = BoardPlayStep.MATCH_NORMAL;
 		bMatchRequested = true;
-        bHintDragEnable = false;
+        bBusy = false;
 		yield return null;
     }
 	public void NewStage4Map()
     {
 		StopAllCoroutines();
-		bHintDragEnable = false;
+		bBusy = false;
         GameController.GetInstance().GetBoardAttributes();
 		PanelManager.GetInstance().OnNewStage();
 		for (int i = 0; i < 6; ++i)
@@ -613,7 +613,7 @@ public class BoardController : MonoBehaviour
 	}
     IEnumerator NewStage4Map_Coroutine()
     {
-        bHintDragEnable = true;
+        bBusy = true;
 		ResetVariables();
 		m_fPauseAgoTime = m_fPrevTime = Time.realtimeSinceStartup;
 		GamePanel.GetInstance().SetLabelScore(mCurrentScore);
@@ -643,7 +643,7 @@ public class BoardController : MonoBehaviour
     public void StartStage4PlayTest()
     {
         StopAllCoroutines();
-        bHintDragEnable = false;
+        bBusy = false;
         TimeScale(TimeScaleType.Normal);
         SoundManager.GetInstance().PlaySound(false, Sounds.Sounds_BG_lobby, false, 1f, 1f, true);
         SoundManager.GetInstance().PlaySound(false, Sounds.Sounds_BG_Ending, false, 1f, 1f, true);
@@ -665,16 +665,16 @@ public class BoardController : MonoBehaviour
 
     IEnumerator CreateBoardCells4PlayTest()
     {
-        List<int> availableMatchingCodes = new List<int>();
-        List<int> matchingIdList = new List<int>();
+        List<int> slotColors = new List<int>();
+        List<int> unusedColors = new List<int>();
 
         // Map colours 20 and above stand for random colour slots. Each slot gets its own randomly
         // picked real colour, unused by any other slot, so slots that share a number share a
         // colour, while different slots never match each other by design.
         for (int i = 0; i < BoardCommon.GetInstance().m_nCellCount; ++i)
         {
-            availableMatchingCodes.Add(-1);
-            matchingIdList.Add(i);
+            slotColors.Add(-1);
+            unusedColors.Add(i);
         }
 
         int nIndex = 0;
@@ -711,21 +711,21 @@ public class BoardController : MonoBehaviour
 
                 if (celltypeToCreate >= CellType.RandC1)
                 {
-                    int num = celltypeToCreate - CellType.RandC1;
-                    // A slot number at or above MaxColors is clamped to the last slot, so it
+                    int nSlot = celltypeToCreate - CellType.RandC1;
+                    // A slot number at or above m_nCellCount is clamped to the last slot, so it
                     // shares that slot's colour.
-                    if (num >= BoardCommon.GetInstance().m_nCellCount)
+                    if (nSlot >= BoardCommon.GetInstance().m_nCellCount)
                     {
                         Debug.LogError("Error : Random Color >= m_MaxColors");
-                        num = BoardCommon.GetInstance().m_nCellCount - 1;
+                        nSlot = BoardCommon.GetInstance().m_nCellCount - 1;
                     }
-                    if (availableMatchingCodes[num] == -1)
+                    if (slotColors[nSlot] == -1)
                     {
-                        int num2 = UnityEngine.Random.Range(0, matchingIdList.Count);
-                        availableMatchingCodes[num] = matchingIdList[num2];
-                        matchingIdList.RemoveAt(num2);
+                        int nPick = UnityEngine.Random.Range(0, unusedColors.Count);
+                        slotColors[nSlot] = unusedColors[nPick];
+                        unusedColors.RemoveAt(nPick);
                     }
-                    celltypeToCreate = (CellType)((int)CellType.Color1 + availableMatchingCodes[num]);
+                    celltypeToCreate = (CellType)((int)CellType.Color1 + slotColors[nSlot]);
                 }
 
                 BoardCell newBoardCell = BoardCommon.GetInstance().CreateCell(nIndex, x, y, celltypeToCreate);
@@ -768,7 +768,7 @@ public class BoardController : MonoBehaviour
 
 		mBoardPlayStep = BoardPlayStep.MATCH_NORMAL;
         bMatchRequested = true;
-        bHintDragEnable = false;
+        bBusy = false;
 		yield return null;
     }
 	public void ResetBoard()
@@ -877,7 +877,7 @@ public class BoardController : MonoBehaviour
 	}
 	IEnumerator FindMatch()
 	{
-		bHintDragEnable = true;
+		bBusy = true;
 		StartTurn();
 		mListMatched.Clear();
 		mListCellExplode.Clear();
@@ -993,7 +993,7 @@ public class BoardController : MonoBehaviour
 			break;
         }
 
-		bHintDragEnable = false;
+		bBusy = false;
 		GC.Collect();
 
 		while (IsPaused())
@@ -1282,13 +1282,13 @@ public class BoardController : MonoBehaviour
 		if (false == bMakeNew)
         {
 			int nOldIdx = bc.GetBoardIndex();
-			bool bNeedLoadBombCup = true;
+			bool bFillWithNoCell = true;
 			int column = bc.GetBoardColumn();
 			int row = bc.GetBoardRow();
 			BoardTile boardTileOld = BoardCommon.GetInstance().GetTile(nOldIdx);
-			if (bNeedLoadBombCup)
+			if (bFillWithNoCell)
             {
-				// A row above past MaxX, or an empty, normal or No tile above, top-left or
+				// A row above past m_nSizeRow, or an empty, normal or No tile above, top-left or
 				// top-right, means the old place stays empty. Otherwise a No cell is dropped in to
 				// hold it.
 				if(row + 1 < BoardCommon.GetInstance().m_nSizeRow)
@@ -1299,7 +1299,7 @@ public class BoardController : MonoBehaviour
 					case TileType.No:
 					case TileType.Normal:
 					case TileType.Empty:
-						bNeedLoadBombCup = false;
+						bFillWithNoCell = false;
 						break;
 					default:
 						break;
@@ -1307,10 +1307,10 @@ public class BoardController : MonoBehaviour
                 }
 				else
                 {
-					bNeedLoadBombCup = false;
+					bFillWithNoCell = false;
 				}
 			}
-			if (bNeedLoadBombCup)
+			if (bFillWithNoCell)
             {
 				int nLeftTopIndex = BoardCommon.GetInstance().GetNeighbourIndex(boardTileOld, BoardNeighborNames.BNN_TOP_LEFT);
 
@@ -1322,14 +1322,14 @@ public class BoardController : MonoBehaviour
 					case TileType.No:
 					case TileType.Normal:
 					case TileType.Empty:
-						bNeedLoadBombCup = false;
+						bFillWithNoCell = false;
 						break;
 					default:
 						break;
                     }
                 }
 			}
-			if (bNeedLoadBombCup)
+			if (bFillWithNoCell)
             {
 				int nRightTopIndex = BoardCommon.GetInstance().GetNeighbourIndex(boardTileOld, BoardNeighborNames.BNN_TOP_RIGHT);
 
@@ -1341,14 +1341,14 @@ public class BoardController : MonoBehaviour
 					case TileType.No:
 					case TileType.Normal:
 					case TileType.Empty:
-						bNeedLoadBombCup = false;
+						bFillWithNoCell = false;
 						break;
 					default:
 						break;
                     }
                 }
 			}
-			if (bNeedLoadBombCup)
+			if (bFillWithNoCell)
             {
 				BoardCell cellNew = BoardCommon.GetInstance().GetNewCell(CellType.No);
 				CellIndexAndDrop1(cellNew, BoardCommon.GetInstance().GetTile(nOldIdx), 1, true);
@@ -1390,7 +1390,7 @@ public class BoardController : MonoBehaviour
 		BoardCell boardCell = null;
 		int nRow = 0;
 		// Cells are searched outward along rx from the gap; the first movable one falls in. With
-		// none found, a new cell is made and starts MaxX rows above.
+		// none found, a new cell is made and starts m_nSizeRow rows above.
 		for (int rx = x + 1; boardCell == null && rx < BoardCommon.GetInstance().m_nSizeRow; ++rx)
 		{
 			++nRow;
@@ -1596,12 +1596,12 @@ public class BoardController : MonoBehaviour
         }
 		return false;
     }
-	void SetCellMoveFrom(BoardCell bc, Vector3 vFrom, int nRX)
+	void SetCellMoveFrom(BoardCell bc, Vector3 vTarget, int nRX)
 	{
-		Vector3 vTo = vFrom;
+		Vector3 vStart = vTarget;
 		// A new cell starts nRX row spacings above its target and falls down.
-		vTo.y += ConstantObj.GetInstance().m_rowSpacing * nRX;
-		bc.SetPosition(vTo);
+		vStart.y += ConstantObj.GetInstance().m_rowSpacing * nRX;
+		bc.SetPosition(vStart);
 	}
 	void CellDrop(BoardCell bc, Vector3 v, int nRx, bool bMakeNew = false)
 	{
@@ -1726,12 +1726,12 @@ public class BoardController : MonoBehaviour
     {
 		// A dying cell queued to become a dot or clear bomb changes in place; any other dying cell
 		// is destroyed.
-		CellBombType goClone = bc.GetNextType();
-		if (goClone == CellBombType.DOT_BOMB)
+		CellBombType eNextType = bc.GetNextType();
+		if (eNextType == CellBombType.DOT_BOMB)
 		{
 			BoardCommon.GetInstance().ChangeCell(bc, CellType.DotBomb);
 		}
-		else if (goClone == CellBombType.CLEAR_BOMB)
+		else if (eNextType == CellBombType.CLEAR_BOMB)
 		{
 			BoardCommon.GetInstance().ChangeCell(bc, CellType.ClearBomb);
 		}
@@ -1921,11 +1921,11 @@ public class BoardController : MonoBehaviour
 		else if (bc.m_bombType == CellBombType.CIRCLE_BOMB || (bc.m_bombType == CellBombType.CLOCK_BOMB && mBoardPlayStep.Equals(BoardPlayStep.PREPARE_END)))
         {
 			GameObject circleGo = ConstantObj.GetInstance().m_pfCirclePrefab;
-			BoardCellDir circledo = NGUITools.AddChild(GamePanel.GetInstance().GetPanelCells(), circleGo).GetComponent<BoardCellDir>();
+			BoardCellDir circleDir = NGUITools.AddChild(GamePanel.GetInstance().GetPanelCells(), circleGo).GetComponent<BoardCellDir>();
 			Vector3 vFrom = BoardCommon.GetInstance().GetTile(nIndex).transform.localPosition;
 			vFrom.z -= 1f;
-			circledo.transform.localPosition = vFrom;
-			circledo.ScaleAndDie(Vector3.one * 4f, 15);
+			circleDir.transform.localPosition = vFrom;
+			circleDir.ScaleAndDie(Vector3.one * 4f, 15);
 			if (!ConstantObj.GetInstance().m_bVer3)
 				MakeCellListInCircleExplosion2(nIndex);
 			else
@@ -2235,14 +2235,14 @@ public class BoardController : MonoBehaviour
 		}
 		PlayerInput.GetInstance().EnableInput(true);
 	}
-	int SameColorCount(CellType bc, BoardTile bt, int nDir)
+	int SameColorCount(CellType cellType, BoardTile bt, int nDir)
 	{
 		int nCount = 0;
 		var nIdx = BoardCommon.GetInstance().GetNeighbourIndex(bt, (BoardNeighborNames)nDir);
 		if (nIdx != -1)
 		{
 			var bcNew = BoardCommon.GetInstance().GetCell(nIdx);
-			if (bcNew && bc == bcNew.m_cellType)
+			if (bcNew && cellType == bcNew.m_cellType)
 			{
 				nCount++;
 				var btNew = BoardCommon.GetInstance().GetTile(nIdx);
@@ -2250,7 +2250,7 @@ public class BoardController : MonoBehaviour
 				if (nIdx != -1)
 				{
 					bcNew = BoardCommon.GetInstance().GetCell(nIdx);
-					if (bcNew && bc == bcNew.m_cellType)
+					if (bcNew && cellType == bcNew.m_cellType)
 					{
 						return (++nCount);
 					}
@@ -2319,7 +2319,7 @@ public class BoardController : MonoBehaviour
 	{
 		if (bc != null)
 		{
-			bHintDragEnable = true;
+			bBusy = true;
 			PlayerInput.GetInstance().EnableInput(false);
 
 			int nIndex = bc.GetBoardIndex();
@@ -2456,7 +2456,7 @@ public class BoardController : MonoBehaviour
 					}
 				}
 			}
-			bHintDragEnable = false;
+			bBusy = false;
 		}
 		while (IsPaused())
 		{
@@ -2476,7 +2476,7 @@ public class BoardController : MonoBehaviour
 			}
 			if (bc != null && !bc.IsDead())
 			{
-				bHintDragEnable = true;
+				bBusy = true;
 				PlayerInput.GetInstance().EnableInput(false);
 				int nIndex = bc.GetBoardIndex();
 				CrashCell(nIndex, bc);
@@ -2493,7 +2493,7 @@ public class BoardController : MonoBehaviour
 				IncreaseCombo();
 				GameObject aniObj = NGUITools.AddChild(GamePanel.GetInstance().AniRootObject, ConstantObj.GetInstance().m_pfComboAni);
 				aniObj.transform.GetChild(0).GetComponent<UILabel>().text = mCombo.ToString();
-				bHintDragEnable = false;
+				bBusy = false;
 			}
 		}
 		yield return null;
@@ -2707,8 +2707,8 @@ public class BoardController : MonoBehaviour
 				}
 				while (alMakeBombList.Count > 0)
 				{
-					int nLimit = UnityEngine.Random.Range(0, alMakeBombList.Count);
-					boardCell = BoardCommon.GetInstance().GetCell(alMakeBombList[nLimit]);
+					int nPick = UnityEngine.Random.Range(0, alMakeBombList.Count);
+					boardCell = BoardCommon.GetInstance().GetCell(alMakeBombList[nPick]);
 					if (boardCell.m_bombType == CellBombType.NONE)
 					{
 						bFoundBCK = true;
@@ -2716,7 +2716,7 @@ public class BoardController : MonoBehaviour
 					}
 					else
                     {
-						alMakeBombList.RemoveAt(nLimit);
+						alMakeBombList.RemoveAt(nPick);
 					}
 				}
 			}
@@ -2743,8 +2743,8 @@ public class BoardController : MonoBehaviour
 				}
 				while (alMakeBombList.Count > 0)
 				{
-					int nLimit = UnityEngine.Random.Range(0, alMakeBombList.Count);
-					boardCell = BoardCommon.GetInstance().GetCell(alMakeBombList[nLimit]);
+					int nPick = UnityEngine.Random.Range(0, alMakeBombList.Count);
+					boardCell = BoardCommon.GetInstance().GetCell(alMakeBombList[nPick]);
 					if (boardCell.m_bombType == CellBombType.NONE)
 					{
 						bFoundSlash = true;
@@ -2752,7 +2752,7 @@ public class BoardController : MonoBehaviour
 					}
 					else
 					{
-						alMakeBombList.RemoveAt(nLimit);
+						alMakeBombList.RemoveAt(nPick);
 					}
 				}
 			}
@@ -2772,8 +2772,8 @@ public class BoardController : MonoBehaviour
 			}
 			while (alMakeBombList2.Count > 0)
 			{
-				int nLimit = UnityEngine.Random.Range(0, alMakeBombList2.Count);
-				boardCell = BoardCommon.GetInstance().GetCell(alMakeBombList2[nLimit]);
+				int nPick = UnityEngine.Random.Range(0, alMakeBombList2.Count);
+				boardCell = BoardCommon.GetInstance().GetCell(alMakeBombList2[nPick]);
 				if (boardCell.m_bombType == CellBombType.NONE)
 				{
 					bFoundVertical = true;
@@ -2781,7 +2781,7 @@ public class BoardController : MonoBehaviour
 				}
 				else
 				{
-					alMakeBombList2.RemoveAt(nLimit);
+					alMakeBombList2.RemoveAt(nPick);
 				}
 			}
 			if (bFoundVertical)
@@ -2805,8 +2805,8 @@ public class BoardController : MonoBehaviour
 			}
 			while (alMakeBombList3.Count > 0)
 			{
-				int nLimit = UnityEngine.Random.Range(0, alMakeBombList3.Count);
-				boardCell = BoardCommon.GetInstance().GetCell(alMakeBombList3[nLimit]);
+				int nPick = UnityEngine.Random.Range(0, alMakeBombList3.Count);
+				boardCell = BoardCommon.GetInstance().GetCell(alMakeBombList3[nPick]);
 				if (boardCell.m_bombType == CellBombType.NONE)
 				{
 					bFoundCircle = true;
@@ -2814,7 +2814,7 @@ public class BoardController : MonoBehaviour
 				}
 				else
 				{
-					alMakeBombList3.RemoveAt(nLimit);
+					alMakeBombList3.RemoveAt(nPick);
 				}
 			}
 			if (!bFoundCircle)
@@ -2832,8 +2832,8 @@ public class BoardController : MonoBehaviour
 				}
 				while (alMakeBombList3.Count > 0)
 				{
-					int nLimit = UnityEngine.Random.Range(0, alMakeBombList3.Count);
-					boardCell = BoardCommon.GetInstance().GetCell(alMakeBombList3[nLimit]);
+					int nPick = UnityEngine.Random.Range(0, alMakeBombList3.Count);
+					boardCell = BoardCommon.GetInstance().GetCell(alMakeBombList3[nPick]);
 					if (boardCell.m_bombType == CellBombType.NONE)
 					{
 						bFoundCircle = true;
@@ -2841,7 +2841,7 @@ public class BoardController : MonoBehaviour
 					}
 					else
 					{
-						alMakeBombList3.RemoveAt(nLimit);
+						alMakeBombList3.RemoveAt(nPick);
 					}
 				}
 			}

@@ -280,7 +280,7 @@ public class LobbyPanel : PanelBase {
 				m_UILabel_Score[i].text = rankData.point.ToString("n0");
 				m_UILabel_RankLevel[i].text = rankData.person;
 				
-				// GetMyRank is compared with the zero-based m_iRank, so both must use the same
+				// GetMyRank is compared with the zero-based rank, so both must use the same
 				// base. The matching row is remembered so the view can scroll to it.
 				if(playerPos == rankData.rank) {
 					targetTable = i;
@@ -323,7 +323,7 @@ public class LobbyPanel : PanelBase {
 			m_ObjectRankContainer.SetActive(false);
 			m_ObjectNoNet.SetActive(true);
 			
-			// Offline view. A negative m_iIndex leaves the labels as they were. Missing country or
+			// Offline view. A negative rankGap leaves the labels as they were. Missing country or
 			// name fall back to "_none" and "You".
 			RankData kRankData = GameController.GetInstance().GetMyRankData();
 			if( kRankData.rankGap >= 0 ) {

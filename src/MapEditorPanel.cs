@@ -430,7 +430,7 @@ public class MapEditorPanel : MonoBehaviour
 		m_inputMapFilename.value = MapDataManager.GetInstance().loadMapFileName;
 		m_popLimit.value = MapPreferences.LimitType2Stirng[ (int)BoardCommon.GetInstance().m_eLimitType ];
 		m_inputLimit.value = BoardCommon.GetInstance().m_nTimeLimit.ToString();
-		// m_nMissionType indexes the mission toggles directly, which assumes every MissionType
+		// m_eMissionType indexes the mission toggles directly, which assumes every MissionType
 		// value has a matching toggle.
 		m_Missions[ (int)BoardCommon.GetInstance().m_eMissionType ].value = true;
 		// All colour inputs are reset first, so goals from a previously loaded map do not remain.

@@ -101,7 +101,7 @@ public class RoulettePanel : PanelBase
         {
             System.DateTime cur = System.DateTime.Now;
             System.DateTime time = System.DateTime.FromBinary(GameController.GetInstance().rouletteTime);
-            // m_LastRouletteTime is read as the binary DateTime when the next spin becomes
+            // rouletteTime is read as the binary DateTime when the next spin becomes
             // allowed, so a positive diff is the time left.
             System.TimeSpan diff = time - cur;
             if (diff.TotalSeconds > 0)
