@@ -578,16 +578,16 @@ public class BoardCell : TileCellBase
 	}
 
 	// *** set scale *** //
-	public void ScaleBomb(Vector3 addScale, int divideCount)
+	public void ScaleBomb(Vector3 scale, int divideCount)
 	{
-		Vector3 newSize = addScale - transform.localScale;
+		Vector3 addScale = scale - transform.localScale;
 		// With divideCount 1 or less the whole change lands in a single frame.
 		if (divideCount > 1)
 		{
-			newSize /= divideCount;
+			addScale /= divideCount;
 		}
 
-		m_moveInfoList.Add(new CellMoveInfo (CellMoveType.Scale, divideCount,newSize));
+		m_moveInfoList.Add(new CellMoveInfo (CellMoveType.Scale, divideCount,addScale));
 		m_descCommand = OnMoveDone.ReturnScale;
 	}
 

@@ -224,31 +224,31 @@ public class BoardCommon : MonoBehaviour
         // An odd size is reduced by one and flagged. An even size gets an extra half-spacing shift
         // so the grid stays centred. With 7 rows the rows value is 6, so y = 3 * m_rowSpacing -
         // m_TopSpacing.
-        bool sign1 = false;
+        bool bOddRows = false;
         int row = m_nSizeRow;
         if (row % 2 != 0)
         {
             --row;
-            sign1 = true;
+            bOddRows = true;
         }
 
-        bool sign2 = false;
+        bool bOddCols = false;
         int col = m_nSizeCol;
         if (col % 2 != 0)
         {
             --col;
-            sign2 = true;
+            bOddCols = true;
         }
 
         m_kBoardPosStart = Vector3.zero;
         m_kBoardPosStart.y = (row / 2) * ConstantObj.GetInstance().m_rowSpacing - ConstantObj.GetInstance().m_TopSpacing;
         m_kBoardPosStart.x = -(col / 2) * ConstantObj.GetInstance().m_colSpacing + ConstantObj.GetInstance().m_LeftSpacing;
 
-        if (!sign1)
+        if (!bOddRows)
         {
             m_kBoardPosStart.y -= (ConstantObj.GetInstance().m_rowSpacing / 2.0f);
         }
-        if (!sign2)
+        if (!bOddCols)
         {
             m_kBoardPosStart.x += (ConstantObj.GetInstance().m_colSpacing / 2.0f);
         }
@@ -472,24 +472,24 @@ public class BoardCommon : MonoBehaviour
             if (_kCell == null)
                 continue;
 
-            bool Sign = true;
+            bool bMovable = true;
             switch (_kCell.m_cellType)
             {
                 case CellType.No:
                 case CellType.Random:
-                    Sign = false;
+                    bMovable = false;
                     break;
             }
             
-            if(Sign)
+            if(bMovable)
             {
                 BoardTile _tile = GetTile(i);
                 if (_tile.IsDraggable() == false)
                 {
-                    Sign = false;
+                    bMovable = false;
                 }
             }
-            if(Sign)
+            if(bMovable)
             {
                 _vecMoves.Add(_kCell);
                 _kCell.TransitionSwap(_deltaOffset);

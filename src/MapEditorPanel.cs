@@ -476,15 +476,15 @@ public class MapEditorPanel : MonoBehaviour
 		bool bRet = true;
 		SetMessage(string.Empty);
 
-		// m_nColors
-		int nColors = 0;
+		// m_nCellCount
+		int nValue = 0;
 		// "Parse" and "TryParse" methods convert a string into a number, but "Parse" will throw an exception if it fails.
-		if ( !int.TryParse(m_inputColors.value, out nColors) )
+		if ( !int.TryParse(m_inputColors.value, out nValue) )
 		{
 			SetMessage("MapInputColors Error");
 			bRet = false;
 		}
-		BoardCommon.GetInstance().m_nCellCount = nColors;
+		BoardCommon.GetInstance().m_nCellCount = nValue;
 
 		if ( m_inputMapFilename.value == string.Empty )
 		{
@@ -494,14 +494,14 @@ public class MapEditorPanel : MonoBehaviour
 		m_strFilename = m_inputMapFilename.value;
 
 		BoardCommon.GetInstance().m_eLimitType = (MapPreferences.LimitType)m_popLimit.items.IndexOf(m_popLimit.value);
-		// nColors is reused here as a plain parse target for the limit count, and later for the
+		// nValue is reused here as a plain parse target for the limit count, and later for the
 		// score.
-		if ( !int.TryParse(m_inputLimit.value, out nColors) )
+		if ( !int.TryParse(m_inputLimit.value, out nValue) )
 		{
 			SetMessage("MapLimit s/turn Error");
 			bRet = false;
 		}
-		BoardCommon.GetInstance().m_nTimeLimit = nColors;
+		BoardCommon.GetInstance().m_nTimeLimit = nValue;
 		
 		// The first checked mission toggle wins; with none checked the type stays None.
 		BoardCommon.GetInstance().m_eMissionType = MapPreferences.MissionType.None;
@@ -529,12 +529,12 @@ public class MapEditorPanel : MonoBehaviour
 			}
 			break;
 		}
-		if ( !int.TryParse(m_MissionScore.value, out nColors) )
+		if ( !int.TryParse(m_MissionScore.value, out nValue) )
 		{
 			SetMessage("m_MissionScore Error");
 			bRet = false;
 		}
-		BoardCommon.GetInstance().m_nMissionScore = nColors;
+		BoardCommon.GetInstance().m_nMissionScore = nValue;
 
 		if ( bRet )
 			SetMessage(string.Empty);
@@ -562,7 +562,7 @@ public class MapEditorPanel : MonoBehaviour
 	/// Shows mission progress during test play. For Web, listNextMissions must have at least one
 	/// entry when not cleared. For other types, a zero score hides the message.
 	/// </summary>
-	public void MissionItemChangedMessageOnPlay(bool bClear, List<int> listNextMissions, int m_nMissionScore)
+	public void MissionItemChangedMessageOnPlay(bool bClear, List<int> listNextMissions, int nMissionScore)
 	{
 		const string textCleared = "Mission clear";
 		StringBuilder sb = new StringBuilder();
@@ -594,14 +594,14 @@ public class MapEditorPanel : MonoBehaviour
 			}
 			break;
 		default:
-			if ( m_nMissionScore != 0 )
+			if ( nMissionScore != 0 )
 			{
 				if ( bClear )
 				{
 					SetMessage(textCleared);
 				}
 				else {
-					SetMessage("Score " + m_nMissionScore);
+					SetMessage("Score " + nMissionScore);
 				}
 			}
 			break;

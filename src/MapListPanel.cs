@@ -55,13 +55,13 @@ public class MapListPanel : PanelBase
 		m_MapListContainer = GameObject.Find("MapListContainer");
 		m_MapListScroll = m_MapListContainer.transform.Find("MapListScrollView");
 		m_uiPanelMapListScroll = m_MapListScroll.GetComponent<UIPanel>();
-		UIScrollBar list = m_MapListContainer.transform.Find("MapListScrollBar").GetComponent<UIScrollBar>();
-		EventDelegate.Add( list.onChange, new EventDelegate.Callback(onScrollBar_onChange) );
+		UIScrollBar scrollBar = m_MapListContainer.transform.Find("MapListScrollBar").GetComponent<UIScrollBar>();
+		EventDelegate.Add( scrollBar.onChange, new EventDelegate.Callback(onScrollBar_onChange) );
 
 		// Number of rows that fit in the container, e.g. 640/64 = 10; half of that, 5, is the
 		// smallest row index scrolled to.
-		int ItemHeight = m_MapListContainer.GetComponent<UIWidget>().height / m_ItemHeight;
-		m_nBeginTail = ItemHeight / 2;
+		int nVisibleRows = m_MapListContainer.GetComponent<UIWidget>().height / m_ItemHeight;
+		m_nBeginTail = nVisibleRows / 2;
 	}
 	void OnEnable()
 	{
