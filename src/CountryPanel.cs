@@ -116,8 +116,8 @@ public class CountryPanel : PanelBase
 		this.selectedIndex = System.Array.IndexOf(ConstantObj.COUNTRY_CODE,  GameController.GetInstance().country);
 		if (this.selectedIndex >= 0)
 		{
-			var childPos = this.countryScroll.GetChild(this.selectedIndex);
-			var scrollPos = childPos.InverseTransformPoint(this.countryScroll.position);
+			var selectedItem = this.countryScroll.GetChild(this.selectedIndex);
+			var scrollPos = selectedItem.InverseTransformPoint(this.countryScroll.position);
 			scrollPos.x = 0;
 			scrollPos.z = 0;
 			SpringPanel.Begin(this.countryScroll.gameObject, scrollPos, 6.0f);

@@ -167,11 +167,11 @@ public class FacebookManager : MonoBehaviour
         }
     }
     
-    public void PostToMeWall(string menu_str)
+    public void PostToMeWall(string inMessage)
     {
         if (jo != null)
         {
-            jo.Call("PostToMeWall_U", new object[] { menu_str });
+            jo.Call("PostToMeWall_U", new object[] { inMessage });
         }
     }
     

@@ -6,25 +6,25 @@ using System.Collections;
 public class RankData {
 	public int 			rankGap;
 	public int 			rank;
-	public string	 	http;
+	public string	 	country;
 	public string		nick;
 	public int			point;
-	public string		person;
+	public string		level;
 	public string		time;
 
 	public RankData() {
 		this.rankGap	= -1;
 		this.point = this.rank = 0;
-		this.time = this.person = this.nick = this.http = string.Empty;
+		this.time = this.level = this.nick = this.country = string.Empty;
 	}
 
-	public RankData(int rankGap, int rank, string http, string nick, int point, string person, string time) {
+	public RankData(int rankGap, int rank, string country, string nick, int point, string level, string time) {
 		this.rankGap	= rankGap;
 		this.rank		= rank;
-		this.http 		= http;
+		this.country 	= country;
 		this.nick 		= nick;
 		this.point 		= point;
-		this.person 	= person;
+		this.level 		= level;
 		this.time		= time;
 	}
 }
@@ -219,17 +219,17 @@ public class GameController : MonoBehaviour {
 	/// only reset or released when that value actually changes.
 	/// </summary>
 	public void CheckAlarm() {
-		long lastCountingLife = PlayerData.GetInstance().refreshLeftMsecs;
+		long lastCountingLife = PlayerData.GetInstance().refreshLeftSecs;
 		PlayerData.GetInstance ().ComputeLeftSeconds ();
-		if (ConstantObj.NOTIFICATION_ENABLED && lastCountingLife != PlayerData.GetInstance().refreshLeftMsecs)
+		if (ConstantObj.NOTIFICATION_ENABLED && lastCountingLife != PlayerData.GetInstance().refreshLeftSecs)
 		{
-			if (PlayerData.GetInstance().refreshLeftMsecs == 0) {
+			if (PlayerData.GetInstance().refreshLeftSecs == 0) {
 				if (PhoneData.GetInstance().IsInited() == true)
 					PhoneData.GetInstance().ReleaseAlarm();
 			}
 			else {
 				if (PhoneData.GetInstance().IsInited() == true)
-					PhoneData.GetInstance().SetAlarm(PlayerData.GetInstance().refreshLeftMsecs);
+					PhoneData.GetInstance().SetAlarm(PlayerData.GetInstance().refreshLeftSecs);
 			}
 		}
 	}

@@ -27,7 +27,7 @@ public class LobbyPanel : PanelBase {
 	private UILabel[]	m_UILabel_Score = new UILabel[10];
 
 	private UILabel[]	m_UILabel_RankLevel = new UILabel[10];
-	private UISprite[]	m_UILabel_Email = new UISprite[10];
+	private UISprite[]	m_UISprite_ID = new UISprite[10];
 	private UITexture[]	m_UIImg_ID = new UITexture[10];
 
 	// for mine
@@ -113,7 +113,7 @@ public class LobbyPanel : PanelBase {
 			m_UILabel_Score[i] = child.Find("LobbyScore").GetComponent<UILabel>();
 
 			m_UILabel_RankLevel[i] = child.Find("Level_Number_Label").GetComponent<UILabel>(); // level
-			m_UILabel_Email[i] = child.Find("Lo_ID_Img").GetComponent<UISprite>();
+			m_UISprite_ID[i] = child.Find("Lo_ID_Img").GetComponent<UISprite>();
 			m_UIImg_ID[i] = child.Find("LobbyImgID").GetComponent<UITexture>();
 			// The picture stays hidden until DownPic loads a texture for the row.
 			m_UIImg_ID[i].gameObject.SetActive(false);
@@ -273,12 +273,12 @@ public class LobbyPanel : PanelBase {
 					m_UILabel_Rank[i].gameObject.SetActive(true);
 				}
 				
-				m_UIsprite_Flag[i].spriteName = rankData.http;
+				m_UIsprite_Flag[i].spriteName = rankData.country;
 				m_UILabel_Name[i].text = rankData.nick;
 				// "n0" adds group separators with no decimals, e.g. 12345 becomes "12,345" under
 				// the current culture.
 				m_UILabel_Score[i].text = rankData.point.ToString("n0");
-				m_UILabel_RankLevel[i].text = rankData.person;
+				m_UILabel_RankLevel[i].text = rankData.level;
 				
 				// GetMyRank is compared with the zero-based rank, so both must use the same
 				// base. The matching row is remembered so the view can scroll to it.
@@ -291,7 +291,7 @@ public class LobbyPanel : PanelBase {
 					m_UILabel_Score[i].color = new Color32(120, 70, 0, 255);
 				}
 				
-				m_UILabel_Email[i].gameObject.SetActive(true);
+				m_UISprite_ID[i].gameObject.SetActive(true);
 				m_UIImg_ID[i].gameObject.SetActive(false);
 				
 				// Unity cannot start a coroutine on an inactive GameObject, so pictures are only
@@ -327,7 +327,7 @@ public class LobbyPanel : PanelBase {
 			// name fall back to "_none" and "You".
 			RankData kRankData = GameController.GetInstance().GetMyRankData();
 			if( kRankData.rankGap >= 0 ) {
-				m_UISprite_PlayerFlag.spriteName = kRankData.http == null ? "_none" : kRankData.http;
+				m_UISprite_PlayerFlag.spriteName = kRankData.country == null ? "_none" : kRankData.country;
 				m_UILabel_PlayerName.text = kRankData.nick == null ? "You" : kRankData.nick;
 				m_UILabel_PlayerScore.text = kRankData.point.ToString("n0");
 			}	
@@ -342,16 +342,16 @@ public class LobbyPanel : PanelBase {
 	/// </summary>
 	IEnumerator DownPic(int nIdx, string _SnsId) {
 		if(!string.IsNullOrEmpty(_SnsId) && _SnsId != "0") {
-			WWW wwwHero = new WWW(FacebookManager.GetPictureUrl(_SnsId));
-			yield return wwwHero;
-			if(wwwHero.error != null) {
+			WWW wwwPic = new WWW(FacebookManager.GetPictureUrl(_SnsId));
+			yield return wwwPic;
+			if(wwwPic.error != null) {
 				Debug.Log("Picture error [idx]" + nIdx + "[_SnsId]" + _SnsId);
 			} else if(GameController.GetInstance().m_ranks7[nIdx].time == _SnsId) {
-				m_UILabel_Email[nIdx].gameObject.SetActive(false);
+				m_UISprite_ID[nIdx].gameObject.SetActive(false);
 				m_UIImg_ID[nIdx].gameObject.SetActive(true);
-				m_UIImg_ID[nIdx].mainTexture = wwwHero.texture;
+				m_UIImg_ID[nIdx].mainTexture = wwwPic.texture;
 			}
-			wwwHero.Dispose();
+			wwwPic.Dispose();
 		}
 		yield return null;
 	}

@@ -23,7 +23,7 @@ public class PlayerData {
 	public int hp = 5;			//	lives 
 	public long timeWhenServe;		//	remained time for refilling lives
 	public int exp;
-	public long refreshLeftMsecs;	//	remained time for refreshing
+	public long refreshLeftSecs;	//	remained time for refreshing
 	public int myRank7;
 	public int bestScore7;
 	public string playTime;
@@ -40,12 +40,11 @@ public class PlayerData {
 	}
 
 	/// <summary>
-	/// Despite the name, refreshLeftMsecs is set in seconds. With hp 2 and 100 s left on the
-	/// current timer, it becomes 100 + 720*2 = 1540.
+	/// With hp 2 and 100 s left on the current timer, refreshLeftSecs becomes 100 + 720*2 = 1540.
 	/// </summary>
 	public void ComputeLeftSeconds() {
 		if ( hp >= 5 ) {
-			refreshLeftMsecs = 0;
+			refreshLeftSecs = 0;
 			return;
 		}
 		
@@ -54,13 +53,13 @@ public class PlayerData {
 		TimeSpan sub = futTime - currTime;
 		// A remaining time below zero is kept as is; only exactly zero is replaced by full refill
 		// times.
-		long remainMsecs = (long)sub.TotalSeconds;
-		if ( remainMsecs > 0 )
-			remainMsecs += 720 * (5 - hp - 1);
-		else if ( remainMsecs == 0 )
-			remainMsecs = 720 * (5 - hp);
+		long remainSecs = (long)sub.TotalSeconds;
+		if ( remainSecs > 0 )
+			remainSecs += 720 * (5 - hp - 1);
+		else if ( remainSecs == 0 )
+			remainSecs = 720 * (5 - hp);
 		
-		refreshLeftMsecs = remainMsecs;
+		refreshLeftSecs = remainSecs;
 	}
 
 	//	Return value

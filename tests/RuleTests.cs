@@ -16,10 +16,10 @@ public class RuleTests : TestHost
 		var pd = PlayerData.GetInstance();
 		gc.DecreaseLives();
 		long timer = pd.timeWhenServe;
-		Assert.InRange(pd.refreshLeftMsecs, 718, 720);
+		Assert.InRange(pd.refreshLeftSecs, 718, 720);
 		gc.DecreaseLives();
 		Assert.Equal(timer, pd.timeWhenServe);
-		Assert.InRange(pd.refreshLeftMsecs, 718 + 720, 720 + 720);
+		Assert.InRange(pd.refreshLeftSecs, 718 + 720, 720 + 720);
 		Assert.Equal("3", Saved(Key.Lifes));
 	}
 
@@ -60,7 +60,7 @@ public class RuleTests : TestHost
 		gc.PurchaseOk((int)ConstantObj.BillItems.Life);
 		Assert.Equal(8, pd.hp);
 		Assert.Equal(0, pd.timeWhenServe);
-		Assert.Equal(0, pd.refreshLeftMsecs);
+		Assert.Equal(0, pd.refreshLeftSecs);
 		Assert.Equal("0", Saved(Key.LifeUpTime));
 	}
 
