@@ -1,4 +1,4 @@
-// The map-editor scene (SCENES.md section 3): MapEditorPanel with its tabs and brushes, the map list and
+// The map-editor scene: MapEditorPanel with its tabs and brushes, the map list and
 // GamePanel in edit mode. Tile and cell clicks reach the editor only under ver3, so ConstantObj has it.
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// The host's scenes: the objects the scripts look up (SCENES.md), named and set up as the Unity editor
+// The host's scenes: the objects the scripts look up, named and set up as the Unity editor
 // would have them. 1 world unit = 1 screen pixel, (0,0) at the screen centre. Clickable widgets take the
 // next slot of a grid over the upper screen; lists and the board use the lower 480 pixels.
 using System;

@@ -1,4 +1,4 @@
-// Issue 8: the Android side's jobs (device data, shop, Facebook, alarms), run as the example runs them
+// The Android side's jobs (device data, shop, Facebook, alarms), run as the example runs them
 // with the platform reported as Android, against the activity stand-in; and PhoneData's reply parsing.
 using System.Collections.Generic;
 using System.IO;

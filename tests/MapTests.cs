@@ -1,4 +1,4 @@
-// Issue 7: map stages (ver3) and the map editor, run as the example runs them (Host.Open, Host.Command),
+// Map stages (ver3) and the map editor, run as the example runs them (Host.Open, Host.Command),
 // offline: the server address is a closed local port.
 using System.IO;
 using System.Linq;

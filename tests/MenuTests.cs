@@ -1,4 +1,4 @@
-// Issue 4: the menu screens, run as the example runs them (Host.Open, Host.Command), offline: the server
+// The menu screens, run as the example runs them (Host.Open, Host.Command), offline: the server
 // address is a closed local port. What the game prints (URLs, sounds) is captured from the console.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Issue 5: the online jobs, run as the example runs them (Host.Open, Host.Command) against the game
+// The online jobs, run as the example runs them (Host.Open, Host.Command) against the game
 // server stand-in started in-process on a free port; the stand-in's own Answer makes other players.
 using System.Collections.Generic;
 using System.Linq;
@@ -148,7 +148,7 @@ public class OnlineTests : TestHost
 		Host.Command("click LobbyBtnStart");
 		Host.Command("click InvenBtnStart");
 		Engine.Run(4);	// the countdown
-		// The player's score so far (stages are played by issue 6; any matches add to it)
+		// The player's score so far (stages are played in PlayTests; any matches add to it)
 		SetField(BoardController.GetInstance(), "mCurrentScore", 3000);
 		Engine.Run(70);	// the time runs out
 		Assert.True(Shown("ResultPanel"));

@@ -1,4 +1,4 @@
-// Issue 6: playing a stage, run as the example runs it (Host.Open, Host.Command) on a board made repeatable by a
+// Playing a stage, run as the example runs it (Host.Open, Host.Command) on a board made repeatable by a
 // seeded Random, and the rules the play rests on, through BoardController's own methods on a painted board.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Issue 3: the rules the jobs rest on, one test each, through the game's own classes.
+// The rules the jobs rest on, one test each, through the game's own classes.
 using System;
 using System.Collections;
 using System.IO;
