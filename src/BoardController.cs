@@ -725,7 +725,7 @@ public class BoardController : MonoBehaviour
                         slotColors[nSlot] = unusedColors[nPick];
                         unusedColors.RemoveAt(nPick);
                     }
-                    celltypeToCreate = (CellType)((int)CellType.Color1 + slotColors[nSlot]);
+                    celltypeToCreate = CellType.Color1 + slotColors[nSlot];
                 }
 
                 BoardCell newBoardCell = BoardCommon.GetInstance().CreateCell(nIndex, x, y, celltypeToCreate);

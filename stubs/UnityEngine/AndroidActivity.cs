@@ -21,7 +21,8 @@ namespace UnityEngine
 		public string Locale = "en_US", Model = "Stand-in Phone", OsVersion = "14", DeviceId = "0123456789abcdef",
 			SimCountry = "us", Accounts = "player@example.com";
 
-		// Alarms: seconds from the time it was set (the game passes PlayerData.refreshLeftSecs), and whether one is pending.
+		// Alarms: seconds from the time it was set (the game passes PlayerData.refreshLeftSecs), and whether
+		// one is pending.
 		public long AlarmSeconds;
 		public bool AlarmSet;
 
